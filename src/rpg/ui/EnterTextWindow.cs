@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace rpg.ui {
+
+   /// <summary>
+   /// Generic text prompt; SetText fills the starting value, and submit is disabled while the text
+   /// is empty.
+   /// </summary>
+   public class EnterTextWindow : rpg.ui.Window {
+
+      [SerializeField] private InputField _InputField;
+      [SerializeField] private Button _ButtonSubmit;
+
+
+      public Action< string > onSumbit;
+
+      public void SetText( string name ) {
+         _InputField.text = name;
+      }
+
+      protected override void OnOpenWindow() {
+         // Checked on open as well as every frame, so the button is right before the first update.
+         UpdateSubmitButton();
+      }
+
+      public void UI_Submit() {
+         if ( onSumbit != null ) {
+            onSumbit( _InputField.text );
+         }
+      }
+
+      public override void ManualUpdate( float dt ) {
+         base.ManualUpdate( dt );
+         UpdateSubmitButton();
+      }
+
+      private void UpdateSubmitButton() {
+         _ButtonSubmit.interactable = !string.IsNullOrEmpty( _InputField.text );
+      }
+
+   }
+
+}
