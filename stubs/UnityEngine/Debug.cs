@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine.Debug: the Unity log is standard output here.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static void Log( object message )
+		{
+			Console.WriteLine( message );
+		}
+
+		public static void LogFormat( string format, params object[] args )
+		{
+			Console.WriteLine( format, args );
+		}
+
+		public static void LogWarning( object message )
+		{
+			Console.WriteLine( message );
+		}
+
+		public static void LogError( object message )
+		{
+			Console.WriteLine( message );
+		}
+	}
+}
