@@ -1,0 +1,6 @@
+namespace rpg.game
+{
+    public enum DamageType
+    {
+    }
+}

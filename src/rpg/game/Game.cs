@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using rpg.gameitem;
+
+namespace rpg.game
+{
+    public class Game
+    {
+        public GameMode gameMode { get; set; }
+
+        public List<Hero> heroes { get; } = new List<Hero>();
+
+        public List<Hero> localHeroes { get; } = new List<Hero>();
+
+        public string currentLocationID { get; set; }
+
+        public Hero firstHero
+        {
+            get
+            {
+                return heroes.Count > 0 ? heroes[0] : null;
+            }
+        }
+
+        public bool IsLocalHero(string heroID)
+        {
+            return localHeroes.Exists(h => h.instanceID == heroID);
+        }
+    }
+}

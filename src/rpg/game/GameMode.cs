@@ -1,0 +1,9 @@
+namespace rpg.game
+{
+    public enum GameMode
+    {
+        Single,
+        Couch,
+        Coop,
+    }
+}

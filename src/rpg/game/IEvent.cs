@@ -1,0 +1,7 @@
+namespace rpg.game
+{
+    public interface IEvent
+    {
+        T As<T>() where T : class;
+    }
+}
