@@ -1,0 +1,7 @@
+namespace pellavel.store
+{
+	public interface IGoodInstance : IGood, IInstance
+	{
+		string instanceID { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace pellavel.store
+{
+	public interface IItem
+	{
+		string id { get; }
+	}
+}

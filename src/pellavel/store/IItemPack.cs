@@ -1,0 +1,8 @@
+namespace pellavel.store
+{
+	public interface IItemPack
+	{
+		IItem item { get; }
+		int amount { get; }
+	}
+}

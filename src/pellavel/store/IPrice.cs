@@ -1,0 +1,6 @@
+namespace pellavel.store
+{
+	public interface IPrice
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace pellavel.store
+{
+	public interface IStoreItems
+	{
+		IGood[] goods { get; }
+		IPack[] packs { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace pellavel.store
+{
+	public interface IStorePrice : IPrice
+	{
+		IItemPrice[] prices { get; }
+	}
+}

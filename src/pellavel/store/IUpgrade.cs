@@ -1,0 +1,7 @@
+namespace pellavel.store
+{
+	public interface IUpgrade
+	{
+		IPrice price { get; }
+	}
+}
