@@ -1,0 +1,40 @@
+// Stand-in for UnityEngine.Color: an RGBA colour of floats.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Color : IEquatable<Color>
+	{
+		public float r;
+		public float g;
+		public float b;
+		public float a;
+
+		public Color( float r, float g, float b, float a )
+		{
+			this.r = r;
+			this.g = g;
+			this.b = b;
+			this.a = a;
+		}
+
+		public Color( float r, float g, float b ) : this( r, g, b, 1f )
+		{
+		}
+
+		public static Color white => new Color( 1f, 1f, 1f, 1f );
+		public static Color black => new Color( 0f, 0f, 0f, 1f );
+		public static Color red => new Color( 1f, 0f, 0f, 1f );
+		public static Color clear => new Color( 0f, 0f, 0f, 0f );
+
+		public static Color operator *( Color c, float d ) => new Color( c.r * d, c.g * d, c.b * d, c.a * d );
+		public static bool operator ==( Color x, Color y ) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
+		public static bool operator !=( Color x, Color y ) => !( x == y );
+
+		public bool Equals( Color o ) => this == o;
+		public override bool Equals( object o ) => o is Color c && this == c;
+		public override int GetHashCode() => HashCode.Combine( r, g, b, a );
+		public override string ToString() => string.Format( "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a );
+	}
+}
