@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace rpg.game
 {
     public struct Position
@@ -11,6 +13,18 @@ namespace rpg.game
             this.x = x;
             this.y = y;
             this.z = z;
+        }
+
+        public Position(Vector3 v) : this(v.x, v.y, v.z)
+        {
+        }
+
+        public Vector3 asVector
+        {
+            get
+            {
+                return new Vector3(x, y, z);
+            }
         }
     }
 }
