@@ -3,8 +3,7 @@ using System.Collections.Generic;
 namespace pellavel
 {
 	/// <summary>
-	/// Builds JSON by string concatenation with a stack of open containers; names and string values
-	/// are written unescaped.
+	/// Builds JSON by string concatenation with a stack of open containers.
 	/// </summary>
 	public class JsonWriter
 	{
@@ -217,9 +216,7 @@ namespace pellavel
 			if ( state.count > 0 )
 				m_json += ",";
 
-			// The string is quoted but not escaped, so quotes or backslashes inside it break the
-			// output.
-			m_json += "\"" + value + "\"";
+			AddString( value );
 
 			++state.count;
 		}
@@ -276,7 +273,7 @@ namespace pellavel
 
 		private void AddString( string s )
 		{
-			m_json += "\"" + s + "\"";
+			m_json += System.Web.HttpUtility.JavaScriptStringEncode( s, true );
 		}
 		
 		private string m_json = "";

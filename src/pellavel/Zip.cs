@@ -6,8 +6,7 @@ namespace pellavel
 	public static class Zip
 	{
 		/// <summary>
-		/// decompressed must be at least data.Length long; a single Read is made, so the output may
-		/// hold only part of the data.
+		/// decompressed must be at least data.Length long.
 		/// </summary>
 		public static bool DecompressInplace( byte[] data,
 		                                      byte[] decompressed,
@@ -26,7 +25,9 @@ namespace pellavel
 				using ( var dataStream = new MemoryStream( data ) )
 				using ( var decompressedStream = new GZipStream( dataStream, CompressionMode.Decompress, true ) )
 				{
-					decompressedSize = decompressedStream.Read( decompressed, 0, decompressed.Length );
+					int len;
+					while ( ( len = decompressedStream.Read( decompressed, decompressedSize, decompressed.Length - decompressedSize ) ) > 0 )
+						decompressedSize += len;
 
 					return decompressedSize > 0;
 				}

@@ -201,9 +201,8 @@ namespace pellavel.stat
         {
             if (!m_initialized)
                 return;
-            // A null event name throws here instead of being logged; an empty name is logged and
-            // not sent.
-            if (!(eventName.Length > 0))
+            // A null or empty name is logged and not sent.
+            if (string.IsNullOrEmpty(eventName))
             {
                 LOG.Error("STAT: empty event name");
                 return;

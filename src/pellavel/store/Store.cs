@@ -443,8 +443,7 @@ namespace pellavel.store
             upgradeIndex = 0;
             upgrade = null;
 
-            // An empty instance id is refused here; a null one is passed on to storage.
-            if (instanceID == "" || string.IsNullOrEmpty(parameterID))
+            if (string.IsNullOrEmpty(instanceID) || string.IsNullOrEmpty(parameterID))
                 return false;
 
             var iug = GetGoodInstance(instanceID) as IUpgradableGood;
@@ -961,6 +960,7 @@ namespace pellavel.store
                     return;
 
                 m_pp = pp;
+                m_marketItems.Clear();
 
                 // create list market items
                 foreach (var item in items)
@@ -969,8 +969,6 @@ namespace pellavel.store
                     if (Store.GetMarketPrice(item) == null)
                         continue;
 
-                    // The list is never cleared, so calling Init again adds the same items a
-                    // second time.
                     m_marketItems.Add(item);
                 }
 

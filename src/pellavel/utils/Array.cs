@@ -6,8 +6,8 @@ namespace pellavel.utils
 	public static class Array
 	{
 		/// <summary>
-		/// Order-insensitive membership test: each a1 element must occur somewhere in a2, but
-		/// duplicates are not counted, e.g. {1,1,2} matches {1,2,2}.
+		/// Order-insensitive comparison: each a1 element takes its own match in a2, so duplicates
+		/// count, e.g. {1,1,2} does not match {1,2,2}.
 		/// </summary>
 		public static bool Compare<T>( T[] a1,
 								 	   T[] a2 )
@@ -18,6 +18,7 @@ namespace pellavel.utils
 			if ( a1.Length != a2.Length )
 				return false;
 
+			var used = new bool[ a2.Length ];
 			for ( int i = 0; i < a1.Length; i++ )
 		    {
 		    	var value1 = a1[ i ];
@@ -26,10 +27,9 @@ namespace pellavel.utils
 
 		    	for ( int j = 0, len = a2.Length; j < len; j++ )
 		    	{
-		    		// Throws on a null element in a2.
-		    		if ( a2[ j ].Equals( value1 ) )
+		    		if ( !used[ j ] && EqualityComparer<T>.Default.Equals( a2[ j ], value1 ) )
 		    		{
-		    			found = true;
+		    			used[ j ] = found = true;
 		    			break;
 		    		}
 		    	}
@@ -144,8 +144,7 @@ namespace pellavel.utils
 
 			foreach ( var element in array )
 			{
-				// Throws when the array holds a null element.
-				if ( element.Equals( item ) )
+				if ( EqualityComparer<T>.Default.Equals( element, item ) )
 					return true;
 			}
 

@@ -13,8 +13,7 @@ namespace pellavel.utils
 	        if ( string.IsNullOrEmpty( subpath ) )
 	            return path;
 
-	        // No check for a separator already present, so "a/" plus "b" gives "a//b".
-	        return path + separator + subpath;
+	        return path.TrimEnd( separator ) + separator + subpath;
 	    }
 
 	    public static string GetFullFileNameWithoutExtension( string filePath )
@@ -22,11 +21,9 @@ namespace pellavel.utils
 			if ( string.IsNullOrEmpty( filePath ) )
 				return filePath;
 
-    		// A dot in a directory name with no file extension truncates the path there, e.g.
-    		// "dir.v/file" gives "dir".
     		int last = filePath.LastIndexOf( '.' );
 
-    		if ( last != -1 )
+    		if ( last > filePath.LastIndexOfAny( new[] { '/', '\\' } ) )
     			filePath = filePath.Substring( 0, last );
 
 			return filePath;
