@@ -1,0 +1,8 @@
+namespace pellavel.social
+{
+	public enum AchievementStatType
+	{
+		Integer,
+		Float,
+	}
+}

@@ -1,0 +1,6 @@
+namespace pellavel.social
+{
+	public interface IXBoxToken
+	{
+	}
+}

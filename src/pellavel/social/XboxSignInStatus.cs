@@ -1,0 +1,10 @@
+namespace pellavel.social
+{
+	public enum XboxSignInStatus
+	{
+		Success,
+		UserCancel,
+		UserInteractionRequired,
+		Unknown,
+	}
+}
