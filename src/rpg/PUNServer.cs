@@ -1391,6 +1391,7 @@ namespace rpg
                 case QHEventType.S2S_Frozen:
                 case QHEventType.S2S_ExitLocation:
                 case QHEventType.S2S_CustomEvent:
+                case QHEventType.LocalServerEvent:
                     SendGameEvent(ReceiverGroup.Self, receiver, eventType, data);
                     break;
 

@@ -128,7 +128,6 @@ public static class PhotonNetwork
 			default:
 				return false;
 		}
-		m_server = System.IO.Path.Combine( gameVersion, m_server );
 		m_state = ConnectionState.Connecting;
 		Later( () =>
 		{

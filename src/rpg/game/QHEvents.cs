@@ -1252,8 +1252,7 @@ namespace rpg.game
         public static void SendM2O_EnemyPlaySound(string enemyID, EnemySounds.SoundType soundType, bool looped = false)
         {
             // Looping is encoded in the sign of the value. For example, sound type 3 played looped
-            // is sent as -3. Because -0 is 0, the looping flag is lost for the enum member whose
-            // value is 0.
+            // is sent as -3. Value 0 is SoundType.None, which has nothing to loop.
             int value = (int)soundType;
             if ( looped )
                 value = -value;
