@@ -5,24 +5,20 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static void Log( object message )
-		{
-			Console.WriteLine( message );
-		}
+		public static void Log( object message ) { Console.WriteLine( message ); }
+		public static void Log( object message, Object context ) { Console.WriteLine( message ); }
+		public static void LogFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
+		public static void LogWarning( object message ) { Console.WriteLine( message ); }
+		public static void LogWarning( object message, Object context ) { Console.WriteLine( message ); }
+		public static void LogWarningFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
+		public static void LogError( object message ) { Console.WriteLine( message ); }
+		public static void LogError( object message, Object context ) { Console.WriteLine( message ); }
+		public static void LogErrorFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
+		public static void LogException( Exception exception ) { Console.WriteLine( exception ); }
 
-		public static void LogFormat( string format, params object[] args )
+		public static void Assert( bool condition )
 		{
-			Console.WriteLine( format, args );
-		}
-
-		public static void LogWarning( object message )
-		{
-			Console.WriteLine( message );
-		}
-
-		public static void LogError( object message )
-		{
-			Console.WriteLine( message );
+			if( !condition ) Console.WriteLine( "Assertion failed" );
 		}
 	}
 }

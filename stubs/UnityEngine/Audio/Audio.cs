@@ -1,0 +1,94 @@
+// Stand-in for Unity's audio (AudioSource, AudioClip, AudioListener, AudioMixer, AudioMixerGroup): it plays nothing and records what was asked.
+using System.Collections.Generic;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+	public class AudioClip : Object
+	{
+		public float length { get; internal set; }
+		public int frequency { get; internal set; } = 44100;
+		public int channels { get; internal set; } = 2;
+		public int samples => (int)( length * frequency );
+
+		public static AudioClip Create( string name, int lengthSamples, int channels, int frequency, bool stream )
+		{
+			return new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency };
+		}
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1f;
+		public static bool pause { get; set; }
+	}
+
+	public class AudioSource : Behaviour
+	{
+		float m_started = float.NaN;
+
+		public AudioClip clip { get; set; }
+		public float volume { get; set; } = 1f;
+		public float pitch { get; set; } = 1f;
+		public bool loop { get; set; }
+		public bool mute { get; set; }
+		public bool playOnAwake { get; set; } = true;
+		public float spatialBlend { get; set; }
+		public float minDistance { get; set; } = 1f;
+		public float maxDistance { get; set; } = 500f;
+		public bool ignoreListenerPause { get; set; }
+		public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+		/// <summary>Every clip handed to PlayOneShot, in order (nothing is heard here).</summary>
+		public List<AudioClip> oneShots { get; } = new List<AudioClip>();
+		public int playCount { get; private set; }
+
+		public float time => float.IsNaN( m_started ) ? 0f : Time.unscaledTime - m_started;
+
+		public bool isPlaying => !float.IsNaN( m_started ) && ( loop || time <= ( clip ? clip.length : 0f ) );
+
+		public void Play()
+		{
+			playCount++;
+			m_started = Time.unscaledTime;
+		}
+
+		public void Stop() { m_started = float.NaN; }
+
+		public void PlayOneShot( AudioClip clip ) { PlayOneShot( clip, 1f ); }
+		public void PlayOneShot( AudioClip clip, float volumeScale ) { oneShots.Add( clip ); }
+	}
+}
+
+namespace UnityEngine.Audio
+{
+	public class AudioMixer : Object
+	{
+		readonly Dictionary<string, float> m_params = new Dictionary<string, float>();
+		readonly Dictionary<string, AudioMixerGroup> m_groups = new Dictionary<string, AudioMixerGroup>();
+
+		public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+		public bool SetFloat( string name, float value )
+		{
+			m_params[name] = value;
+			return true;
+		}
+
+		public bool GetFloat( string name, out float value ) { return m_params.TryGetValue( name, out value ); }
+
+		public bool ClearFloat( string name ) { return m_params.Remove( name ); }
+
+		public AudioMixerGroup[] FindMatchingGroups( string subPath )
+		{
+			if( !m_groups.TryGetValue( subPath, out AudioMixerGroup g ) )
+				m_groups[subPath] = g = new AudioMixerGroup { name = subPath.Substring( subPath.LastIndexOf( '/' ) + 1 ), audioMixer = this };
+			return new[] { g };
+		}
+	}
+
+	public class AudioMixerGroup : Object
+	{
+		public AudioMixer audioMixer { get; internal set; }
+	}
+}

@@ -1,0 +1,120 @@
+// Stand-in for UnityEngine.MonoBehaviour: the scripted component whose messages the player loop sends.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool m_awoken;
+		internal bool m_started;
+		internal bool m_onEnabled;
+		internal bool m_listed;
+
+		public bool useGUILayout { get; set; } = true;
+
+		public Coroutine StartCoroutine( IEnumerator routine ) { return PlayerLoop.StartCoroutine( this, routine ); }
+
+		public Coroutine StartCoroutine( string methodName ) { return StartCoroutine( methodName, null ); }
+
+		public Coroutine StartCoroutine( string methodName, object value )
+		{
+			return StartCoroutine( (IEnumerator)PlayerLoop.Message( this, methodName, value ) );
+		}
+
+		public void StopCoroutine( Coroutine routine ) { PlayerLoop.StopCoroutines( this, c => c == routine ); }
+		public void StopCoroutine( IEnumerator routine ) { PlayerLoop.StopCoroutines( this, c => c.m_routine == routine ); }
+		public void StopCoroutine( string methodName ) { PlayerLoop.StopCoroutines( this, c => c.m_method == methodName ); }
+		public void StopAllCoroutines() { PlayerLoop.StopCoroutines( this, c => true ); }
+
+		public void Invoke( string methodName, float time ) { PlayerLoop.Invoke( this, methodName, time, -1 ); }
+		public void InvokeRepeating( string methodName, float time, float repeatRate ) { PlayerLoop.Invoke( this, methodName, time, repeatRate ); }
+		public void CancelInvoke() { PlayerLoop.CancelInvoke( this, null ); }
+		public void CancelInvoke( string methodName ) { PlayerLoop.CancelInvoke( this, methodName ); }
+		public bool IsInvoking( string methodName ) { return PlayerLoop.IsInvoking( this, methodName ); }
+
+		public static void print( object message ) { Debug.Log( message ); }
+	}
+
+	public class YieldInstruction
+	{
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour m_owner;
+		internal IEnumerator m_routine;
+		internal string m_method;
+		internal object m_wait;
+		internal float m_until;
+		internal int m_frame;
+		internal bool m_done;
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float m_seconds;
+		public WaitForSeconds( float seconds ) { m_seconds = seconds; }
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+	}
+
+	public sealed class WaitForFixedUpdate : YieldInstruction
+	{
+	}
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current => null;
+		public bool MoveNext() { return keepWaiting; }
+		public void Reset() { }
+	}
+
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		float m_until = -1;
+		public float waitTime { get; set; }
+
+		public WaitForSecondsRealtime( float time ) { waitTime = time; }
+
+		public override bool keepWaiting
+		{
+			get
+			{
+				if( m_until < 0 ) m_until = Time.realtimeSinceStartup + waitTime;
+				if( Time.realtimeSinceStartup < m_until ) return true;
+				m_until = -1;
+				return false;
+			}
+		}
+	}
+
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		readonly System.Func<bool> m_predicate;
+		public WaitUntil( System.Func<bool> predicate ) { m_predicate = predicate; }
+		public override bool keepWaiting => !m_predicate();
+	}
+
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		readonly System.Func<bool> m_predicate;
+		public WaitWhile( System.Func<bool> predicate ) { m_predicate = predicate; }
+		public override bool keepWaiting => m_predicate();
+	}
+
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; internal set; } = true;
+		public float progress => isDone ? 1f : 0f;
+		public bool allowSceneActivation { get; set; } = true;
+		public int priority { get; set; }
+		public event System.Action<AsyncOperation> completed
+		{
+			add { value( this ); }
+			remove { }
+		}
+	}
+}
