@@ -185,6 +185,7 @@ namespace UnityEngine
 			c.m_wait = w;
 			c.m_frame = Time.frameCount;
 			if( w is WaitForSeconds s ) c.m_until = Time.time + s.m_seconds;
+			else if( w is CustomYieldInstruction y ) _ = y.keepWaiting;
 		}
 
 		static bool Ready( Coroutine c, bool endOfFrame )

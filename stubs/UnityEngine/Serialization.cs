@@ -19,7 +19,7 @@ namespace UnityEngine
 
 		static bool IsSerialized( FieldInfo f )
 		{
-			return ( f.IsPublic || f.IsDefined( typeof( SerializeField ) ) ) && !f.IsNotSerialized && !f.IsInitOnly && !f.IsLiteral;
+			return ( f.IsPublic || f.IsDefined( typeof( SerializeField ) ) ) && !f.IsDefined( typeof( NonSerializedAttribute ) ) && !f.IsInitOnly && !f.IsLiteral;
 		}
 
 		/// <summary>The serialized fields of a type and its bases, up to the engine's own classes; a stand-in type's fields all count unless gameOnly.</summary>

@@ -1,0 +1,168 @@
+// Stand-in for the Unity player: fills the scene table, loads the first scene and runs frames, driven by typed commands on stdin.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace UnityPlayer
+{
+	public static class Program
+	{
+		/// <summary>Scene name → the game types of its root objects (types not written yet are skipped); the first scene starts.</summary>
+		static readonly (string scene, string[] roots)[] s_scenes =
+		{
+			( "app", new[] { "rpg.App" } ),
+			( "main_menu", new[] { "rpg.ui.MainMenu" } ),
+			( "level_map", new[] { "rpg.ui.HUDMap" } ),
+			( "final1", new[] { "rpg.ui.Final" } ),
+			( "xbox_choose_user", new[] { "rpg.ui.XboxChooseUserScreen" } ),
+			( "intro", new[] { "rpg.ui.Intro" } ),
+		};
+
+		static readonly Assembly s_game = Assembly.Load( "Game" );
+		static readonly Assembly s_unity = typeof( GameObject ).Assembly;
+
+		public static int Main( string[] args )
+		{
+			foreach( var s in s_scenes )
+				SceneManager.AddScene( s.scene, s.roots.Select( n => s_game.GetType( n ) ).Where( t => t != null ).ToArray() );
+			SceneManager.LoadScene( s_scenes[0].scene );
+			PlayerLoop.RunFrame();
+			string line;
+			while( !PlayerLoop.quitRequested && ( line = Console.ReadLine() ) != null )
+			{
+				line = line.Trim();
+				if( line.Length == 0 || line.StartsWith( "//" ) ) continue;
+				Console.WriteLine( "> " + line );
+				try
+				{
+					if( !Run( line ) ) break;
+				}
+				catch( Exception ex )
+				{
+					Console.WriteLine( "error: " + ( ex is TargetInvocationException t ? t.InnerException : ex ) );
+				}
+				PlayerLoop.RunFrame();
+			}
+			return 0;
+		}
+
+		static bool Run( string line )
+		{
+			string[] w = line.Split( ' ', 2 );
+			string rest = w.Length > 1 ? w[1].Trim() : "";
+			string[] a = rest.Split( ' ', 2, StringSplitOptions.RemoveEmptyEntries );
+			string arg = a.Length > 1 ? a[1] : null;
+			switch( w[0] )
+			{
+				case "quit": return false;
+				case "frames": PlayerLoop.RunFrames( int.Parse( rest ) - 1 ); break;
+				case "load": SceneManager.LoadScene( rest ); break;
+				case "key": Input.HoldKey( (KeyCode)Enum.Parse( typeof( KeyCode ), rest, true ) ); break;
+				case "dump":
+					foreach( GameObject go in rest.Length > 0 ? new[] { Find( rest ) } : Roots() )
+						Dump( go, 0 );
+					break;
+				case "call": Call( Find( a[0] ), arg ); break;
+				case "click": Click( Find( rest ) ); break;
+				case "set": Set( Find( a[0] ), arg ?? "" ); break;
+				default: Console.WriteLine( "unknown command: " + w[0] + " (frames N, call PATH METHOD [ARG], click PATH, set PATH VALUE, key KEYCODE, load SCENE, dump [PATH], quit)" ); break;
+			}
+			return true;
+		}
+
+		static IEnumerable<GameObject> Roots() { return GameObject.s_live.Where( g => g.transform.parent == null ).ToArray(); }
+
+		/// <summary>Names from a root joined with '/'; a segment #N is the N-th child (or root).</summary>
+		static GameObject Find( string path )
+		{
+			GameObject cur = null;
+			foreach( string seg in path.Split( '/' ) )
+			{
+				List<GameObject> level = cur == null ? Roots().ToList() : cur.transform.m_children.Select( t => t.gameObject ).ToList();
+				cur = seg.StartsWith( "#" ) && int.TryParse( seg.Substring( 1 ), out int n ) ? level.ElementAtOrDefault( n )
+					: level.FirstOrDefault( g => g.name == seg && g.activeInHierarchy ) ?? level.FirstOrDefault( g => g.name == seg );
+				if( cur == null ) throw new ArgumentException( "no object at " + path + " (missing " + seg + ")" );
+			}
+			return cur;
+		}
+
+		static Component UI( GameObject go, string type )
+		{
+			Type t = s_unity.GetType( "UnityEngine.UI." + type );
+			return t == null ? null : go.GetComponent( t );
+		}
+
+		static void Call( GameObject go, string rest )
+		{
+			string[] p = ( rest ?? "" ).Split( ' ', 2 );
+			string method = p[0];
+			string arg = p.Length > 1 ? p[1] : null;
+			foreach( Component c in go.GetComponents<Component>() )
+			{
+				MethodInfo m = c.GetType().GetMethods( BindingFlags.Public | BindingFlags.Instance )
+					.FirstOrDefault( x => x.Name == method && x.GetParameters().Length == ( arg == null ? 0 : 1 ) );
+				if( m == null ) continue;
+				object[] args = arg == null ? null : new[] { Convert( arg, m.GetParameters()[0].ParameterType ) };
+				object r = m.Invoke( c, args );
+				if( m.ReturnType != typeof( void ) ) Console.WriteLine( "= " + r );
+				return;
+			}
+			throw new ArgumentException( "no public method " + method + " on " + go.name );
+		}
+
+		static object Convert( string s, Type t )
+		{
+			if( t == typeof( string ) ) return s;
+			if( t.IsEnum ) return Enum.Parse( t, s, true );
+			return System.Convert.ChangeType( s, t, System.Globalization.CultureInfo.InvariantCulture );
+		}
+
+		static void Click( GameObject go )
+		{
+			dynamic b = UI( go, "Button" ) ?? throw new ArgumentException( go.name + " has no Button" );
+			if( !go.activeInHierarchy || !b.interactable || !b.enabled ) Console.WriteLine( go.name + " is not interactable" );
+			else b.onClick.Invoke();
+		}
+
+		static void Set( GameObject go, string value )
+		{
+			dynamic c;
+			if( ( c = UI( go, "InputField" ) ) != null )
+			{
+				c.text = value;
+				c.onEndEdit.Invoke( value );
+			}
+			else if( ( c = UI( go, "Toggle" ) ) != null ) c.isOn = bool.Parse( value );
+			else if( ( c = UI( go, "Slider" ) ) != null ) c.value = float.Parse( value, System.Globalization.CultureInfo.InvariantCulture );
+			else if( ( c = UI( go, "Dropdown" ) ) != null ) c.value = int.Parse( value );
+			else throw new ArgumentException( go.name + " has no InputField, Toggle, Slider or Dropdown" );
+		}
+
+		static void Dump( GameObject go, int depth )
+		{
+			if( !go.activeInHierarchy ) return;
+			var sb = new StringBuilder( new string( ' ', depth * 2 ) + go.name );
+			var games = go.GetComponents<MonoBehaviour>().Where( c => c.GetType().Assembly == s_game ).Select( c => c.GetType().Name ).ToArray();
+			if( games.Length > 0 ) sb.Append( " [" + string.Join( ", ", games ) + "]" );
+			dynamic c;
+			if( ( c = UI( go, "Text" ) ) != null ) sb.Append( " text=\"" + c.text + "\"" );
+			if( ( c = UI( go, "InputField" ) ) != null ) sb.Append( " input=\"" + c.text + "\"" );
+			if( ( c = UI( go, "Toggle" ) ) != null ) sb.Append( " isOn=" + c.isOn );
+			if( ( c = UI( go, "Slider" ) ) != null ) sb.Append( " value=" + c.value );
+			if( ( c = UI( go, "Dropdown" ) ) != null )
+			{
+				int v = c.value;
+				sb.Append( " caption=\"" + ( v >= 0 && v < c.options.Count ? c.options[v].text : "" ) + "\"" );
+			}
+			if( ( c = UI( go, "Button" ) ) != null ) sb.Append( " interactable=" + c.interactable );
+			Type window = s_game.GetType( "rpg.ui.Window" );
+			if( window != null && go.GetComponent( window ) is Component wc ) sb.Append( " open=" + window.GetProperty( "open" ).GetValue( wc ) );
+			Console.WriteLine( sb );
+			foreach( Transform ch in go.transform ) Dump( ch.gameObject, depth + 1 );
+		}
+	}
+}
