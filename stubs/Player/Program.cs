@@ -47,6 +47,7 @@ namespace UnityPlayer
 				}
 				PlayerLoop.RunFrame();
 			}
+			Application.Quit();
 			return 0;
 		}
 

@@ -87,6 +87,7 @@ namespace UnityEngine
 		{
 			if( PlayerLoop.quitRequested ) return;
 			PlayerLoop.quitRequested = true;
+			PlayerLoop.Broadcast( "OnApplicationQuit" );
 			quitting?.Invoke();
 		}
 

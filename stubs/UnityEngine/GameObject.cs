@@ -178,9 +178,9 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			if( m_destroyed ) return;
-			if( activeInHierarchy ) PlayerLoop.ActiveChanged( this, false );
+			for( int i = m_components.Count - 1; i > 0; i-- ) m_components[i].DestroyNow();
 			foreach( Transform ch in m_transform.m_children.ToArray() ) ch.gameObject.DestroyNow();
-			for( int i = m_components.Count - 1; i >= 0; i-- ) m_components[i].DestroyNow();
+			m_transform.m_destroyed = true;
 			m_transform.SetParent( null, false );
 			m_destroyed = true;
 			s_live.Remove( this );

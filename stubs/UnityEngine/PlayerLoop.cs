@@ -49,18 +49,23 @@ namespace UnityEngine
 			s_coroutines.RemoveAll( c => c.m_done );
 		}
 
+		internal static void Broadcast( string message )
+		{
+			foreach( MonoBehaviour b in s_behaviours.ToArray() )
+				if( !b.m_destroyed ) Message( b, message, null );
+		}
+
 		static bool Runs( MonoBehaviour b ) { return !b.m_destroyed && b.isActiveAndEnabled; }
 
 		internal static void ScheduleDestroy( Object obj, float t ) { s_destroys.Add( ( obj, Time.time + t ) ); }
 
 		internal static object Message( MonoBehaviour b, string name, object arg )
 		{
-			MethodInfo m = FindMethod( b.GetType(), name );
+			MethodInfo m = FindMethod( b.GetType(), name, arg == null ? 0 : 1 );
 			if( m == null ) return null;
-			ParameterInfo[] ps = m.GetParameters();
 			try
 			{
-				object r = m.Invoke( b, ps.Length == 0 ? null : new[] { arg } );
+				object r = m.Invoke( b, arg == null ? null : new[] { arg } );
 				if( r is IEnumerator e && name == "Start" ) b.StartCoroutine( e );
 				return r;
 			}
@@ -71,13 +76,13 @@ namespace UnityEngine
 			}
 		}
 
-		static MethodInfo FindMethod( Type type, string name )
+		static MethodInfo FindMethod( Type type, string name, int args )
 		{
-			if( s_methods.TryGetValue( ( type, name ), out MethodInfo m ) ) return m;
+			if( s_methods.TryGetValue( ( type, name + args ), out MethodInfo m ) ) return m;
 			for( Type t = type; m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
 				foreach( MethodInfo mi in t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
-					if( mi.Name == name && mi.GetParameters().Length <= 1 && !mi.IsGenericMethod ) { m = mi; break; }
-			return s_methods[( type, name )] = m;
+					if( mi.Name == name && mi.GetParameters().Length == args && !mi.IsGenericMethod ) { m = mi; break; }
+			return s_methods[( type, name + args )] = m;
 		}
 
 		/// <summary>Awake (once) and OnEnable for a component whose object is active.</summary>

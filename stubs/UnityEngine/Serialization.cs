@@ -153,13 +153,13 @@ namespace UnityEngine
 		}
 
 		/// <summary>A new object carrying a component of the given type, its serialized fields filled with blank placeholders.</summary>
-		internal static Component Materialize( Type type, string name, Transform parent, bool asset )
+		internal static Component Materialize( Type type, string name, Transform parent, bool asset, List<Type> branch = null )
 		{
 			var go = new GameObject( name, asset, typeof( RectTransform ) );
 			go.m_activeSelf = false;
 			if( parent != null ) go.transform.SetParent( parent, false );
 			Component c = go.AddComponent( type );
-			Fill( c, go.transform, "", new List<Type> { type } );
+			Fill( c, go.transform, "", branch ?? new List<Type> { type } );
 			go.m_activeSelf = true;
 			if( go.activeInHierarchy ) PlayerLoop.ActiveChanged( go, true );
 			return c;
@@ -219,13 +219,14 @@ namespace UnityEngine
 			{
 				if( t.IsAbstract || branch.Contains( t ) ) return null;
 				branch.Add( t );
-				Component c = Materialize( t, name, owner, false );
+				Component c = Materialize( t, name, owner, false, branch );
 				branch.RemoveAt( branch.Count - 1 );
 				return c;
 			}
 			if( typeof( Object ).IsAssignableFrom( t ) ) return t.IsAbstract ? null : BlankAsset( t, name );
-			if( t.IsAbstract || t.IsInterface || !t.IsDefined( typeof( SerializableAttribute ) ) || IsBcl( t ) ) return current;
+			if( t.IsAbstract || t.IsInterface || IsBcl( t ) ) return current;
 			if( !IsGame( t ) ) return current ?? New( t );
+			if( !t.IsDefined( typeof( SerializableAttribute ) ) ) return current;
 			if( branch.Contains( t ) ) return current;
 			object inst = current ?? New( t );
 			branch.Add( t );
