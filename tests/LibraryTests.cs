@@ -1,6 +1,7 @@
 using System.Linq;
 using pellavel;
 using pellavel.crypto;
+using pellavel.extension;
 using pellavel.stat;
 using pellavel.store;
 using pellavel.store.helpers;
@@ -223,8 +224,17 @@ namespace Tests.Library
 	}
 
 	[Collection( "Unity" )]
-	public class LibraryStatTests
+	public class LibraryUnityTests
 	{
+		[Fact]
+		public void IsNull_TakesDestroyedUnityObjectsAsNull()
+		{
+			var go = new UnityEngine.GameObject( "library_isnull" );
+			Assert.False( go.IsNull() || new object().IsNull() );
+			UnityEngine.Object.DestroyImmediate( go );
+			Assert.True( go.IsNull() && ( (object)null ).IsNull() );
+		}
+
 		[Fact]
 		public void Stat_EventReachesEveryTrackerOnce()
 		{

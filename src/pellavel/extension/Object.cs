@@ -5,11 +5,11 @@ namespace pellavel.extension
 	public static class Object
 	{
 		/// <summary>
-		/// Uses a plain reference null check, so a destroyed Unity object still counts as not null.
+		/// A destroyed Unity object counts as null, as Unity's own comparison has it.
 		/// </summary>
 		public static bool IsNull( this object obj )
 		{
-			if ( obj == null )
+			if ( obj == null || ( obj is UnityEngine.Object && !(UnityEngine.Object)obj ) )
 				return true;
 
 			return false;
