@@ -1,0 +1,10 @@
+namespace rpg.game
+{
+	public enum GameDifficulty
+	{
+		None = 0,
+		Easy = 1,
+		Normal = 2,
+		Hard = 3,
+	}
+}
