@@ -232,7 +232,7 @@ namespace rpg.ui
 						SaveData save = new SaveData();
 						save.info = App.GetSaveInfo(i);
 						save.hero = App.LoadHeroFromSave(i);
-						save.heroIcon = heroRender.Render(save.hero);
+						save.heroIcon = heroRender.Render(save.hero.customisation);
 						try
 						{
 							// The culture is built from the current language name and can throw
@@ -336,7 +336,7 @@ namespace rpg.ui
 			_2Zombie.gameObject.SetActive(false);
 
 			m_gameSaves.Init();
-			m_options.Init();
+			m_options.Init(false);
 			_SelectHeroWindow.Init(_GameSlotPrefab, m_gameSaves);
 			_CoopSelectSaveWindow.Init(_GameSlotPrefab, m_gameSaves);
 			_DeleteGameSaveWindow.Init(_GameSlotPrefab, m_gameSaves);
@@ -640,7 +640,7 @@ namespace rpg.ui
                 // Index 0 of m_coopRegions is always the "Auto" entry (none). An index past the
                 // array, such as before the first successful connect when it is empty, also falls
                 // back to none.
-                return App.server.Connect(m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Online : PUNServer.ConnectionType.Lan, token, _DropdownCoopRegions.value < m_coopRegions.Length ? m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none, () =>
+                return App.server.Connect(m_coopMode == CoopMode.Online ? PUNServer.ConnectionType.Cloud : PUNServer.ConnectionType.Lan, token, _DropdownCoopRegions.value < m_coopRegions.Length ? m_coopRegions[_DropdownCoopRegions.value] : CloudRegionCode.none, () =>
                 {
                     SteamHelper.CancelAuthSessionTicket();
                     RebuildCoopGameList();

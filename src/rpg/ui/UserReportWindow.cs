@@ -55,7 +55,7 @@ namespace rpg.ui
         /// Returns silently if the window could not be created, and in that case none of the
         /// callbacks, including finished, is ever invoked.
         /// </summary>
-        public static void ShowReportWindow(IInputActions input, Action prepareToTakeScreenshot, Action afterScreenshotTaken, Action finished)
+        public static void ShowReportWindow(IInputActions input, Action prepareToTakeScreenshot, Action afterScreenshotTaken, Action finished = null)
         {
             var errorWindow = ObjectCreator.CreateUserReportWindow();
             if (!errorWindow)
