@@ -30,7 +30,7 @@ namespace rpg
     {
         public const string MAIN_MENU_SCENE = "main_menu";
         public const string MAP_SCENE = "level_map";
-        public const string CHOOSE_USER_SCENE = "choose_user";
+        public const string CHOOSE_USER_SCENE = "xbox_choose_user";
         public const int MAX_SAVES = 100;
 
         public interface IGameSaveInfo
