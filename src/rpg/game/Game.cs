@@ -13,6 +13,15 @@ namespace rpg.game
 
         public string currentLocationID { get; set; }
 
+        public GameDifficulty difficulty { get; set; }
+
+        /// <summary>
+        /// The save the game is written to; -1 for a game without one (survival).
+        /// </summary>
+        public int saveIndex { get; set; } = -1;
+
+        public int lastTipNumber { get; set; }
+
         public Hero firstHero
         {
             get

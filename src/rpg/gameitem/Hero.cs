@@ -4,6 +4,21 @@ namespace rpg.gameitem
     {
         public int level { get; set; }
 
+        public Customisation customisation { get; set; }
+
+        public int backpackUpgradeIndex { get; set; }
+
+        /// <summary>
+        /// The look picked in the customisation window: an index per layer, from 0.
+        /// </summary>
+        public struct Customisation
+        {
+            public int hair;
+            public int glasses;
+            public int mask;
+            public int body;
+        }
+
         public override Type type
         {
             get
