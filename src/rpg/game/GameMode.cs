@@ -2,6 +2,7 @@ namespace rpg.game
 {
     public enum GameMode
     {
+        None,
         Single,
         Couch,
         Coop,
