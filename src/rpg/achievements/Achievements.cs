@@ -92,6 +92,12 @@ namespace rpg.achievements
 				m_social.AddAchievementProgress( id, (float)a.value );
 		}
 
+		public void ShowLeaderboardUI( string id )
+		{
+			if ( GetLeaderboard( id ) != null )
+				m_social.ShowLeaderboardUI();
+		}
+
 		public Social.Leaderboard GetLeaderboard( string id )
 		{
 			return m_social.GetLeaderboard( id );

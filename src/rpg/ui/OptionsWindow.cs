@@ -29,7 +29,7 @@ namespace rpg.ui
 		[SerializeField] GameObject _ControlsObject = null;
 		[SerializeField] GameObject _ControlsObjectConsole = null;
 		[SerializeField] RectTransform _ControlsParent = null;
-		[SerializeField] ControlType[] _Controls = null;
+		[SerializeField] ControlType[] _Controls = (ControlType[]) Enum.GetValues(typeof(ControlType));
 		[SerializeField] Slider _ControllerDeadZone = null;
 		[SerializeField] AudioSource _ButtonSound = null;
 		[SerializeField] RectTransform _BlockPanel = null;
