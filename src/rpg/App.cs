@@ -32,6 +32,7 @@ namespace rpg
         public const string MAP_SCENE = "level_map";
         public const string CHOOSE_USER_SCENE = "xbox_choose_user";
         public const int MAX_SAVES = 100;
+        const float LOADING_MIN_TIME = 0.5f;
 
         public interface IGameSaveInfo
         {
@@ -307,6 +308,11 @@ namespace rpg
             GameInput.SetLowerDeadZone(settings.controllerDeadZone);
             GameInput.SetInputTo(GameInput.singlePlayerInput);
 
+            var graphics = (Graphics)settings.graphics;
+            if (graphics.resolutionIndex < 0)
+            {
+                graphics.resolutionIndex = Math.Max(0, Array.FindIndex(graphics.availableResolutions, r => r.width == Screen.width && r.height == Screen.height));
+            }
             ApplyGraphicsSettings();
 
             if (Platform.console)
@@ -425,6 +431,7 @@ namespace rpg
             {
                 game.currentLocationID = sceneName;
             }
+            yield return new WaitForSecondsRealtime(LOADING_MIN_TIME);
             DestroyLoading();
         }
 

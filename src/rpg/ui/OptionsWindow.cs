@@ -91,6 +91,8 @@ namespace rpg.ui
 			// Order matters: ManualUpdate cycles tabs by position in this list, so it sets the tab
 			// left/right order.
 			List<Toggle> toggles = new List<Toggle>(new Toggle[] { _ToggleControls, _ToggleGraphics, _ToggleAudio, _ToggleGame, _ToggleLanguage }); 
+			ToggleGroup tabGroup = gameObject.AddComponent<ToggleGroup>();
+			toggles.ForEach(tabGroup.RegisterToggle);
 			_ToggleControls.gameObject.SetActive(!App.isTouchMode || GameInput.isGamepadPresent);
 
 			_ControlsObject.SetActive(true);
