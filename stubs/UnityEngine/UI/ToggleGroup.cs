@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.UI.ToggleGroup: a toggle turned on turns the group's others off.
 using System.Collections.Generic;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
