@@ -504,7 +504,7 @@ namespace pellavel.social
 							il.userID == m_provider.profile.id &&
 							string.IsNullOrEmpty(error))
 						{
-							lb.SetServerValue(lb.value);
+							lb.SetServerValue(il.value);
 							lb.platformSpecificID = il.platformSpecificID;
 
 							if (!lb.uploaded)

@@ -18,9 +18,9 @@ namespace pellavel.social
 
         private IUserProfile[] m_friends = new IUserProfile[0];
 
-        public bool authenticated { get { return Social.localUser.authenticated; } }
+        public bool authenticated { get { return UnityEngine.Social.localUser.authenticated; } }
 
-        public IUserProfile profile { get { return new UserProfile(Social.localUser); } }
+        public IUserProfile profile { get { return new UserProfile(UnityEngine.Social.localUser); } }
 
         public IUserProfile[] friends { get { return m_friends; } }
 
@@ -44,7 +44,7 @@ namespace pellavel.social
                 return;
             }
 
-            Social.localUser.Authenticate((bool success) =>
+            UnityEngine.Social.localUser.Authenticate((bool success) =>
             {
                 ThreadHelper.RunOnGameThread(() => {
                     if (handler != null)
@@ -56,17 +56,17 @@ namespace pellavel.social
         }
 
         public void LoadFriends(Action<string> handler) {
-            Social.localUser.LoadFriends((bool success) =>
+            UnityEngine.Social.localUser.LoadFriends((bool success) =>
             {
                 ThreadHelper.RunOnGameThread(()=> { 
                     if (success)
                     {
                         // The array is sized from Social.localUser.friends, and the loop reads the
                         // friends property, which returns this same new array.
-                        m_friends = new IUserProfile[Social.localUser.friends.Length];
+                        m_friends = new IUserProfile[UnityEngine.Social.localUser.friends.Length];
                         for (int i = 0; i < friends.Length; ++i)
                         {
-                            m_friends[i] = new UserProfile(Social.localUser.friends[i]);
+                            m_friends[i] = new UserProfile(UnityEngine.Social.localUser.friends[i]);
                         }
                     }
                     if (handler != null)
@@ -86,7 +86,7 @@ namespace pellavel.social
                 return;
             }
 
-            Social.LoadAchievements((UnityEngine.SocialPlatforms.IAchievement[] achievements) =>
+            UnityEngine.Social.LoadAchievements((UnityEngine.SocialPlatforms.IAchievement[] achievements) =>
             {
                 ThreadHelper.RunOnGameThread(() => {
                     if (achievements == null)
@@ -122,7 +122,7 @@ namespace pellavel.social
                 return;
             }
 
-            var leaderboard = Social.CreateLeaderboard();
+            var leaderboard = UnityEngine.Social.CreateLeaderboard();
             leaderboard.id = id;
             // Only friends' scores are loaded. Friend scores are stored on the cached friend
             // profiles, so they appear only after LoadFriends.
@@ -174,7 +174,7 @@ namespace pellavel.social
         }
 
         public void SubmitAchievement(string id, double percent, double currentValue, Action<string> handler) {
-            Social.ReportProgress(id, percent, (bool success) =>
+            UnityEngine.Social.ReportProgress(id, percent, (bool success) =>
             {
                 ThreadHelper.RunOnGameThread(() => {
                     if (handler != null)
@@ -186,7 +186,7 @@ namespace pellavel.social
         }
 
         public void SubmitLeaderboard(string id, long value, Action<string> handler) {
-            Social.ReportScore(value, id, (bool success) =>
+            UnityEngine.Social.ReportScore(value, id, (bool success) =>
             {
                 ThreadHelper.RunOnGameThread(() => {
                     if (handler != null)
@@ -198,11 +198,11 @@ namespace pellavel.social
         }
 
 		public void ShowAchievementsUI() {
-            Social.ShowAchievementsUI();
+            UnityEngine.Social.ShowAchievementsUI();
         }
 
         public void ShowLeaderboardUI() {
-            Social.ShowLeaderboardUI();
+            UnityEngine.Social.ShowLeaderboardUI();
         }
 
         private string[] GetAllUserDs()
@@ -231,10 +231,10 @@ namespace pellavel.social
             public string id { get;  private set; }
             public double percentCompleted { get; private set; }
             /// <summary>
-            /// Unlike the Steam provider, this value is derived rather than stored: percent times
-            /// the target value. For example, 50 percent of 10 gives 500.
+            /// Unlike the Steam provider, this value is derived rather than stored: percent of
+            /// the target value. For example, 50 percent of 10 gives 5.
             /// </summary>
-            public double currentValue { get { return percentCompleted * value; } }
+            public double currentValue { get { return percentCompleted * value / 100; } }
             public double value { get { return m_params.value; } }
 			public AchievementStatType statType { get { return m_params.statType; } }
 			public string statID { get { return m_params.statID; } }
