@@ -1,0 +1,7 @@
+namespace rpg
+{
+    public class SimpleLightRanged : SimpleLight
+    {
+        public float _Range = 4f;
+    }
+}

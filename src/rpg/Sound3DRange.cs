@@ -1,0 +1,9 @@
+namespace rpg
+{
+    public enum Sound3DRange
+    {
+        Default,
+        Near,
+        Far
+    }
+}
