@@ -9,6 +9,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		static string s_dataPath;
+		static string s_version;
 
 		internal static Assembly gameAssembly
 		{
@@ -33,8 +34,10 @@ namespace UnityEngine
 
 		public static string version
 		{
+			internal set { s_version = value; }
 			get
 			{
+				if( s_version != null ) return s_version;
 				Assembly a = gameAssembly;
 				string v = a?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
 				if( v == null ) return a?.GetName().Version.ToString( 3 ) ?? "0.0.0";
