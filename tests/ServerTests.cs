@@ -226,8 +226,9 @@ namespace Tests.Server
 
 			QHEvents.SendM2M_SetQuestVariable( new QHEvents.SetQuestVariableParams { variable = "bridge", value = "down" } );
 			m_server.ProcessEvents();
+			STAT.OnCouchGameStarted( 3 );
 			foreach( var t in trackers )
-				Assert.Contains( "QH_quest_variable name=bridge value=down", t.events );
+				Assert.Equal( new[] { "QH_join_coop players=1", "QH_quest_variable name=bridge value=down", "QH_start_couch players=3" }, t.events.Distinct() );
 		}
 	}
 }
