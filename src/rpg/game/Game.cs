@@ -22,6 +22,8 @@ namespace rpg.game
 
         public int lastTipNumber { get; set; }
 
+        public GameVariables gameVariables { get; } = new GameVariables();
+
         public Hero firstHero
         {
             get

@@ -50,8 +50,15 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
+		[SerializeField] private RectTransform m_Content;
 		[SerializeField] private float m_ScrollSensitivity = 1f;
 		[SerializeField] private Vector2 m_NormalizedPosition = new Vector2( 0f, 1f );
+
+		public RectTransform content
+		{
+			get { return m_Content; }
+			set { m_Content = value; }
+		}
 
 		public float scrollSensitivity
 		{
