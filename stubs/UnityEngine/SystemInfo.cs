@@ -54,7 +54,15 @@ namespace UnityEngine
 			OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
 
 		public static string processorType => RuntimeInformation.ProcessArchitecture + " x" + Environment.ProcessorCount;
-		public static int processorFrequency => 0;
+		/// <summary>MHz from /proc/cpuinfo where there is one, else 0 (unknown).</summary>
+		public static int processorFrequency
+		{
+			get
+			{
+				string line = File.Exists( "/proc/cpuinfo" ) ? Array.Find( File.ReadAllLines( "/proc/cpuinfo" ), l => l.StartsWith( "cpu MHz" ) ) : null;
+				return line != null && double.TryParse( line.Substring( line.IndexOf( ':' ) + 1 ), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double mhz ) ? (int)mhz : 0;
+			}
+		}
 		public static int systemMemorySize => (int)( GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / ( 1024 * 1024 ) );
 	}
 }
