@@ -74,15 +74,18 @@ namespace Tests.Server
 			PlayerLoop.RunFrames( 2 );
 			Assert.True( m_server.offlineMode && m_server.isMaster && !m_server.isCoop );
 
-			Subscribe( QHEventType.A2A_Dig, QHEventType.S2S_SetTarget, QHEventType.M2M_QuestEvent, QHEventType.A2O_ItemEquipped );
+			Subscribe( QHEventType.A2A_Dig, QHEventType.S2S_SetTarget, QHEventType.M2M_QuestEvent, QHEventType.A2O_ItemEquipped, QHEventType.A2A_BuyItem, QHEventType.LocalServerEvent );
 			QHEvents.SendA2A_Dig( "h1", new Position( 1, 2, 3 ) );
 			QHEvents.SendS2S_SetTarget( "h1", "orc" );
 			QHEvents.SendM2M_QuestEvent( "bridge_down" );
 			QHEvents.SendA2O_ItemEquipped( "h1", "sword" );
+			QHEvents.SendA2A_BuyItem( "h1", "potion" );
+			QHEvents.SendLocalServerEvent( new PUNServer.Event( 9, null, 0 ) );
 			Assert.Empty( m_got );
 			m_server.ProcessEvents();
 
-			Assert.Equal( new[] { QHEventType.A2A_Dig, QHEventType.S2S_SetTarget, QHEventType.M2M_QuestEvent }, m_got.Select( e => e.eventType ) );
+			Assert.Equal( new[] { QHEventType.A2A_Dig, QHEventType.S2S_SetTarget, QHEventType.M2M_QuestEvent, QHEventType.S2S_BuyItem, QHEventType.LocalServerEvent },
+				m_got.Select( e => e.eventType ) );
 			Assert.Equal( new Position( 1, 2, 3 ), m_got[0].data );
 			Assert.Equal( "orc", m_got[1].data );
 		}
