@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Json;
 using pellavel.social;
 using pellavel.unity;
 using Steamworks;
@@ -105,7 +107,13 @@ namespace Tests.Social
 
 			// A better score saved before it reached Steam: the next start finds Steam's lower 120 and uploads it again.
 			first.SetLeaderboardScore( "s3_best", 200 );
+			// Saved as the game saves its data (a DataContract JSON file) and read back.
 			object state = first.GetState();
+			var json = new DataContractJsonSerializer( state.GetType() );
+			var file = new MemoryStream();
+			json.WriteObject( file, state );
+			file.Position = 0;
+			state = json.ReadObject( file );
 			var second = Start( "s3_", state );
 			Assert.Equal( 50, second.GetAchivement( "s3_kills" ).percentCompleted );
 			Assert.Equal( 200, second.GetLeaderboard( "s3_best" ).value );

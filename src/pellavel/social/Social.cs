@@ -744,11 +744,12 @@ namespace pellavel.social
 			}
 		}
 
+		[DataContract]
 		private class State
 		{
-			public Achievement[] achievements;
-			public Leaderboard[] leaderboards;
-			public Dictionary<string, object> providerStates = new Dictionary<string, object>();
+			[DataMember] public Achievement[] achievements;
+			[DataMember] public Leaderboard[] leaderboards;
+			[DataMember] public Dictionary<string, object> providerStates = new Dictionary<string, object>();
 		}
 
 		private Dictionary<string, Achievement> m_achievements = new Dictionary<string, Achievement>();
