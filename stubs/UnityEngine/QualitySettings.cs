@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.QualitySettings: nothing renders here, so the chosen values are only kept.
+// Stand-in for UnityEngine.QualitySettings: the vertical sync and antialiasing chosen, kept (nothing renders).
 namespace UnityEngine
 {
 	public static class QualitySettings

@@ -504,7 +504,7 @@ namespace pellavel.social
 							il.userID == m_provider.profile.id &&
 							string.IsNullOrEmpty(error))
 						{
-							lb.SetServerValue(lb.value);
+							lb.SetServerValue(il.value);
 							lb.platformSpecificID = il.platformSpecificID;
 
 							if (!lb.uploaded)
@@ -744,11 +744,12 @@ namespace pellavel.social
 			}
 		}
 
+		[DataContract]
 		private class State
 		{
-			public Achievement[] achievements;
-			public Leaderboard[] leaderboards;
-			public Dictionary<string, object> providerStates = new Dictionary<string, object>();
+			[DataMember] public Achievement[] achievements;
+			[DataMember] public Leaderboard[] leaderboards;
+			[DataMember] public Dictionary<string, object> providerStates = new Dictionary<string, object>();
 		}
 
 		private Dictionary<string, Achievement> m_achievements = new Dictionary<string, Achievement>();
