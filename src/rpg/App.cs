@@ -31,6 +31,7 @@ namespace rpg
         public const string MAIN_MENU_SCENE = "main_menu";
         public const string MAP_SCENE = "level_map";
         public const string CHOOSE_USER_SCENE = "xbox_choose_user";
+        public const string FINAL_SCENE = "final1";
         public const int MAX_SAVES = 100;
         const float LOADING_MIN_TIME = 0.5f;
 
@@ -262,6 +263,7 @@ namespace rpg
             }
             m_instance = this;
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded += OnSceneLoaded;
 
             QHLogger.Init();
 
@@ -469,14 +471,20 @@ namespace rpg
             {
                 return false;
             }
+            if (!isMaster && difficulty == GameDifficulty.None)
+            {
+                // A client plays at the difficulty of the game it joined.
+                var room = server.GetCurrentRoomGameData();
+                var joined = server.GetGameList().FirstOrDefault(g => g.gameID == room.gameID);
+                if (joined != null)
+                {
+                    difficulty = joined.difficulty;
+                }
+            }
             var hero = GetHero(saveIndex, customisation, ref difficulty);
             if (isMaster)
             {
                 STAT.OnCreatedCoopGame();
-            }
-            else
-            {
-                STAT.OnJoinedCoopGame(coop.players.Count() + 1);
             }
             StartGame(GameMode.Coop, saveIndex, difficulty, new[] { hero }, new[] { GameInput.singlePlayerInput });
             return true;
@@ -635,8 +643,26 @@ namespace rpg
             return LoadCustomData<StoryCompleteData>(STORY_COMPLETE_KEY);
         }
 
-        public static void SetStoryCompleteData(StoryCompleteData data)
+        /// <summary>
+        /// A game that reaches its ending keeps its outcome, so the menu's story trophy can replay it.
+        /// </summary>
+        static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
+            if (scene.name == FINAL_SCENE && game != null)
+            {
+                SaveStoryCompleteData(game);
+            }
+        }
+
+        static void SaveStoryCompleteData(Game g)
+        {
+            var data = new StoryCompleteData();
+            data.princessSaved = g.gameVariables.GetGlobalQuestVariable_Bool("princess_protected");
+            data.heroes = g.heroes.Select(h => new StoryCompleteData.Hero
+            {
+                customisation = h.customisation,
+                backpackUpgradeIndex = h.backpackUpgradeIndex,
+            }).ToArray();
             SaveCustomData(STORY_COMPLETE_KEY, data);
         }
 

@@ -20,6 +20,7 @@ namespace UnityPlayer
 			( "final1", new[] { "rpg.ui.Final" } ),
 			( "xbox_choose_user", new[] { "rpg.ui.XboxChooseUserScreen" } ),
 			( "intro", new[] { "rpg.ui.Intro" } ),
+			( "level_survival", new[] { "rpg.ui.HUDMap" } ),
 		};
 
 		static readonly Assembly s_game = Assembly.Load( "Game" );

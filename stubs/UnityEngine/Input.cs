@@ -47,6 +47,7 @@ namespace UnityEngine
 		public static float GetAxis( string axisName ) { return s_axes.TryGetValue( axisName, out float v ) ? v : 0f; }
 		public static float GetAxisRaw( string axisName ) { return GetAxis( axisName ); }
 
-		public static string[] GetJoystickNames() { return new string[0]; }
+		/// <summary>A console always has its gamepad; elsewhere none is plugged in.</summary>
+		public static string[] GetJoystickNames() { return Application.isConsolePlatform ? new[] { "Controller (Gamepad)" } : new string[0]; }
 	}
 }

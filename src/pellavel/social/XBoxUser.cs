@@ -54,6 +54,7 @@ namespace pellavel.social
         public async void PickUser(Action<bool> onPicked = null)
         {
             onPicked?.Invoke(true);
+            OnUserSignedIn?.Invoke(this, XboxSignInStatus.Success);
         }
 
         public void Update()

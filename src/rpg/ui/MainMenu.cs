@@ -370,9 +370,7 @@ namespace rpg.ui
 			var storyComplete = storyData != null;
 			var halloweenPassed = App.gameData.IsGameEventPassed("halloween");
 			
-			// This uses the persisted story flag as it was before UpdateTrophyEffect below sets it
-			// for this launch.
-			_TrophiesObject.SetActive(survivalComplete || halloweenPassed || m_menuData.storyComplete);
+			_TrophiesObject.SetActive(survivalComplete || halloweenPassed || storyComplete);
 
 			_TrophyStory._Object.SetActive(storyComplete);
 			_TrophySurvival._Object.SetActive(survivalComplete);
