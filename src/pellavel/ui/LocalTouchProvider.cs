@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace pellavel.ui
+{
+	public class LocalTouchProvider : MonoBehaviour
+	{
+	}
+}

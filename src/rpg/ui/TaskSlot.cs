@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace rpg.ui
+{
+    public class TaskSlot : MonoBehaviour
+    {
+    }
+}
