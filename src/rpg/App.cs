@@ -23,5 +23,20 @@ namespace rpg
                 return m_gameVersion;
             }
         }
+
+        static Aliases m_aliases;
+
+        /// <summary>
+        /// The iOS build asks for a five-star review; the others link to the store page.
+        /// </summary>
+        public static bool giveUs5Stars
+        {
+            get { return Application.platform == RuntimePlatform.IPhonePlayer; }
+        }
+
+        public static Aliases aliases
+        {
+            get { return m_aliases ?? (m_aliases = new Aliases(Resources.Load<TextAsset>("aliases"))); }
+        }
     }
 }

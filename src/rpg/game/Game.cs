@@ -25,5 +25,47 @@ namespace rpg.game
         {
             return localHeroes.Exists(h => h.instanceID == heroID);
         }
+
+        public const string TAVERN_LEVEL = "level_c2_tavern_out";
+        public const string SWAMP_LEVEL = "level_c3_bandits_camp";
+
+        public GameDifficulty difficulty { get; set; }
+
+        public DifficultyParams difficultyParams
+        {
+            get { return DifficultyParams.Get(difficulty); }
+        }
+
+        public GameVariables gameVariables { get; } = new GameVariables();
+
+        public void SetDifficulty(GameDifficulty difficulty)
+        {
+            this.difficulty = difficulty;
+        }
+
+        public bool CanGoTavern()
+        {
+            return gameVariables.IsLevelOpen(TAVERN_LEVEL) && currentLocationID != TAVERN_LEVEL;
+        }
+
+        public bool CanGoSwamp()
+        {
+            return gameVariables.IsLevelOpen(SWAMP_LEVEL) && currentLocationID != SWAMP_LEVEL;
+        }
+
+        public static bool IsQuestItem(GameItem item)
+        {
+            return item.itemID != null && item.itemID.StartsWith("quest_");
+        }
+
+        public static bool IsRoadLevel(string locationID)
+        {
+            return locationID != null && locationID.Contains("_road_");
+        }
+
+        public static bool IsSurvivalLevel(string locationID)
+        {
+            return locationID != null && locationID.StartsWith("level_survival");
+        }
     }
 }

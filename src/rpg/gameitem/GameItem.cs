@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace rpg.gameitem
 {
     public class GameItem
@@ -19,6 +21,42 @@ namespace rpg.gameitem
         public static implicit operator bool(GameItem gi)
         {
             return gi != null;
+        }
+
+        [JsonIgnore]
+        public string title
+        {
+            get { return Localization.GetUIText(itemID); }
+        }
+
+        [JsonIgnore]
+        public string description
+        {
+            get { return Localization.GetUIText(itemID + "_description"); }
+        }
+
+        [JsonIgnore]
+        public Weapon asWeapon
+        {
+            get { return this as Weapon; }
+        }
+
+        [JsonIgnore]
+        public Hat asHat
+        {
+            get { return this as Hat; }
+        }
+
+        [JsonIgnore]
+        public Shield asShield
+        {
+            get { return this as Shield; }
+        }
+
+        [JsonIgnore]
+        public Item asItem
+        {
+            get { return this as Item; }
         }
 
         public enum Type
