@@ -20,8 +20,8 @@ namespace rpg.game
             this.cellSize = cellSize;
             m_minX = bounds.min.x;
             m_minZ = bounds.min.z;
-            sizeX = Mathf.Max(1, Mathf.CeilToInt(bounds.size.x / cellSize));
-            sizeY = Mathf.Max(1, Mathf.CeilToInt(bounds.size.z / cellSize));
+            sizeX = Mathf.Max(1, (int) System.Math.Ceiling(bounds.size.x / cellSize));
+            sizeY = Mathf.Max(1, (int) System.Math.Ceiling(bounds.size.z / cellSize));
             m_explored = new bool[sizeX * sizeY];
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace rpg.gameitem
 {
@@ -44,7 +43,7 @@ namespace rpg.gameitem
         /// </summary>
         public int uiHealth
         {
-            get { return Mathf.CeilToInt(health); }
+            get { return (int) System.Math.Ceiling(health); }
         }
 
         public List<HeroSkill> skills { get; } = new List<HeroSkill>();
