@@ -13,6 +13,17 @@ namespace rpg.game
 
         public string currentLocationID { get; set; }
 
+        public GameDifficulty difficulty { get; set; }
+
+        /// <summary>
+        /// The save the game is written to; -1 for a game without one (survival).
+        /// </summary>
+        public int saveIndex { get; set; } = -1;
+
+        public int lastTipNumber { get; set; }
+
+        public GameVariables gameVariables { get; } = new GameVariables();
+
         public Hero firstHero
         {
             get
@@ -26,17 +37,28 @@ namespace rpg.game
             return localHeroes.Exists(h => h.instanceID == heroID);
         }
 
+        public int heroCount
+        {
+            get { return heroes.Count; }
+        }
+
+        public int localHeroCount
+        {
+            get { return localHeroes.Count; }
+        }
+
+        public int GetLocalHeroIndex(string heroID)
+        {
+            return localHeroes.FindIndex(h => h.instanceID == heroID);
+        }
+
         public const string TAVERN_LEVEL = "level_c2_tavern_out";
         public const string SWAMP_LEVEL = "level_c3_bandits_camp";
-
-        public GameDifficulty difficulty { get; set; }
 
         public DifficultyParams difficultyParams
         {
             get { return DifficultyParams.Get(difficulty); }
         }
-
-        public GameVariables gameVariables { get; } = new GameVariables();
 
         public void SetDifficulty(GameDifficulty difficulty)
         {
