@@ -246,7 +246,7 @@ namespace rpg.bd
             switch (m_state)
             {
                 case State.None:
-                    if (!SelectState(target, dirToTarget))
+                    if (!SelectState(sceneTarget, dirToTarget))
                     {
                         return TaskStatus.Failure;
                     }
@@ -257,7 +257,7 @@ namespace rpg.bd
                     // animation started.
                     if (GameTime.gameTime >= m_lastAttackTime + m_attackInterval)
                     {
-                        if (!SelectState(target, dirToTarget))
+                        if (!SelectState(sceneTarget, dirToTarget))
                         {
                             return TaskStatus.Failure;
                         }
@@ -267,7 +267,7 @@ namespace rpg.bd
                 case State.FaceTarget:
                     if (!NeedFaceTarget(dirToTarget))
                     {
-                        if (!SelectState(target, dirToTarget))
+                        if (!SelectState(sceneTarget, dirToTarget))
                         {
                             return TaskStatus.Failure;
                         }
@@ -283,7 +283,7 @@ namespace rpg.bd
                         {
                             return TaskStatus.Success;
                         }
-                        if (!SelectState(target, dirToTarget))
+                        if (!SelectState(sceneTarget, dirToTarget))
                         {
                             return TaskStatus.Failure;
                         }

@@ -1,0 +1,11 @@
+using System;
+using BehaviorDesigner.Runtime;
+using rpg.gameobject;
+
+namespace rpg.bd.tasks
+{
+    [Serializable]
+    public class SharedEnemySound : SharedVariable<EnemySounds.SoundType>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace rpg.gameitem
+{
+    public class Enemy : Attacker
+    {
+    }
+}

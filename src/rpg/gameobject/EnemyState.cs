@@ -1,0 +1,10 @@
+namespace rpg.gameobject
+{
+    public enum EnemyState
+    {
+        None,
+        Melee,
+        RangedAttack,
+        InstantRangedAttack
+    }
+}
