@@ -59,38 +59,46 @@ namespace Tests.Bd
         {
             animator.Play("AttackIdle");
         }
-
-        public void Destroy()
-        {
-            Object.DestroyImmediate(enemy);
-            Object.DestroyImmediate(targetObject);
-        }
     }
 
     [Collection("Unity")]
-    public class EnemyTaskTests
+    public class EnemyTaskTests : System.IDisposable
     {
+        readonly List<(string, QHEventType, object)> m_sent = new List<(string, QHEventType, object)>();
+        readonly List<GameObject> m_objects = new List<GameObject>();
+        readonly System.Action<string, QHEventType, object> m_sendEvent = QHEvents.sendEvent;
+        readonly Game m_game = App.game;
+
+        public EnemyTaskTests()
+        {
+            QHEvents.sendEvent = (id, type, p) => m_sent.Add((id, type, p));
+        }
+
+        public void Dispose()
+        {
+            QHEvents.sendEvent = m_sendEvent;
+            App.game = m_game;
+            m_objects.ForEach(Object.DestroyImmediate);
+        }
+
+        EnemyRig Rig(Vector3 targetPosition, EnemyAnimationType animation = EnemyAnimationType.Melee, float maxAngle = 0f, bool dontRepeat = false, float meleeDistance = 1.5f)
+        {
+            var rig = new EnemyRig(targetPosition, animation, maxAngle, dontRepeat, meleeDistance);
+            m_objects.Add(rig.enemy);
+            m_objects.Add(rig.targetObject);
+            return rig;
+        }
+
         [Fact]
         public void Job35_EnemyAttacksInRange_SpawnAmountScales()
         {
-            var sent = new List<(string, QHEventType, object)>();
-            var sendEvent = QHEvents.sendEvent;
-            QHEvents.sendEvent = (id, type, p) => sent.Add((id, type, p));
-            var rig = new EnemyRig(new Vector3(0f, 0f, 2f));
-            try
-            {
-                PlayerLoop.RunFrame();
-                Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
-                Assert.Equal(EnemyState.Melee, rig.state.Value);
-                Assert.True(rig.attacking);
-                Assert.Equal(TaskStatus.Running, rig.behavior.ExecutionStatus);
-                Assert.Equal(("enemy7", QHEventType.M2O_EnemyPlaySound, (object)(int)EnemySounds.SoundType.Attack), Assert.Single(sent));
-            }
-            finally
-            {
-                QHEvents.sendEvent = sendEvent;
-                rig.Destroy();
-            }
+            var rig = Rig(new Vector3(0f, 0f, 2f));
+            PlayerLoop.RunFrame();
+            Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
+            Assert.Equal(EnemyState.Melee, rig.state.Value);
+            Assert.True(rig.attacking);
+            Assert.Equal(TaskStatus.Running, rig.behavior.ExecutionStatus);
+            Assert.Equal(("enemy7", QHEventType.M2O_EnemyPlaySound, (object)(int)EnemySounds.SoundType.Attack), Assert.Single(m_sent));
 
             Assert.Equal(6, SpawnAmount(4, 2));
         }
@@ -98,113 +106,76 @@ namespace Tests.Bd
         [Fact]
         public void TurnsTowardTargetBeyondMaxAngle_BeforeAttacking()
         {
-            var rig = new EnemyRig(new Vector3(2f, 0f, 0f), maxAngle: 20f);
-            try
+            var rig = Rig(new Vector3(2f, 0f, 0f), maxAngle: 20f);
+            PlayerLoop.RunFrame();
+            Assert.Equal(EnemyAttack.State.FaceTarget, rig.attackState.Value);
+            Assert.False(rig.attacking);
+            int frames = 1;
+            while (rig.attackState.Value == EnemyAttack.State.FaceTarget && frames++ < 120)
             {
                 PlayerLoop.RunFrame();
-                Assert.Equal(EnemyAttack.State.FaceTarget, rig.attackState.Value);
-                Assert.False(rig.attacking);
-                int frames = 1;
-                while (rig.attackState.Value == EnemyAttack.State.FaceTarget && frames++ < 120)
-                {
-                    PlayerLoop.RunFrame();
-                }
-                // 3 degrees a frame until the last 20 of the 90.
-                Assert.InRange(frames, 24, 26);
-                Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
-                Assert.True(rig.attacking);
-                Assert.InRange(Vector3.Angle(rig.enemy.transform.forward, Vector3.right), 0f, 20f);
             }
-            finally
-            {
-                rig.Destroy();
-            }
+            // 3 degrees a frame until the last 20 of the 90.
+            Assert.InRange(frames, 24, 26);
+            Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
+            Assert.True(rig.attacking);
+            Assert.InRange(Vector3.Angle(rig.enemy.transform.forward, Vector3.right), 0f, 20f);
         }
 
         [Fact]
         public void Interval_CountsFromTheDamageEvent()
         {
-            var rig = new EnemyRig(new Vector3(0f, 0f, 2f));
-            try
-            {
-                PlayerLoop.RunFrames(31);
-                rig.behavior.SendEvent("OnAnimationDamage");
-                Assert.Equal(Time.time, rig.lastAttackTime.Value, 4);
-                PlayerLoop.RunFrames(30);
-                rig.EndAnimation();
-                // Half a second after the damage frame, and a second after the swing began.
-                PlayerLoop.RunFrame();
-                Assert.Equal(EnemyAttack.State.Idle, rig.attackState.Value);
-                PlayerLoop.RunFrames(28);
-                Assert.Equal(EnemyAttack.State.Idle, rig.attackState.Value);
-                PlayerLoop.RunFrames(2);
-                Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
-            }
-            finally
-            {
-                rig.Destroy();
-            }
+            var rig = Rig(new Vector3(0f, 0f, 2f));
+            PlayerLoop.RunFrames(31);
+            rig.behavior.SendEvent("OnAnimationDamage");
+            Assert.Equal(Time.time, rig.lastAttackTime.Value, 4);
+            PlayerLoop.RunFrames(30);
+            rig.EndAnimation();
+            // Half a second after the damage frame, and a second after the swing began.
+            PlayerLoop.RunFrame();
+            Assert.Equal(EnemyAttack.State.Idle, rig.attackState.Value);
+            PlayerLoop.RunFrames(28);
+            Assert.Equal(EnemyAttack.State.Idle, rig.attackState.Value);
+            PlayerLoop.RunFrames(2);
+            Assert.Equal(EnemyAttack.State.Attack, rig.attackState.Value);
         }
 
         [Fact]
         public void Fails_OutOfRange_AndWithoutLiveTarget()
         {
-            var far = new EnemyRig(new Vector3(0f, 0f, 2.6f));
-            var dead = new EnemyRig(new Vector3(0f, 0f, 2f));
+            var far = Rig(new Vector3(0f, 0f, 2.6f));
+            var dead = Rig(new Vector3(0f, 0f, 2f));
             dead.target.alive = false;
-            try
-            {
-                PlayerLoop.RunFrame();
-                Assert.Equal(TaskStatus.Failure, far.behavior.ExecutionStatus);
-                Assert.False(far.attacking);
-                Assert.Equal(TaskStatus.Failure, dead.behavior.ExecutionStatus);
-                Assert.Equal(EnemyAttack.State.None, dead.attackState.Value);
-            }
-            finally
-            {
-                far.Destroy();
-                dead.Destroy();
-            }
+            PlayerLoop.RunFrame();
+            Assert.Equal(TaskStatus.Failure, far.behavior.ExecutionStatus);
+            Assert.False(far.attacking);
+            Assert.Equal(TaskStatus.Failure, dead.behavior.ExecutionStatus);
+            Assert.Equal(EnemyAttack.State.None, dead.attackState.Value);
         }
 
         [Fact]
         public void DontRepeat_SucceedsWhenTheAttackEnds()
         {
-            var rig = new EnemyRig(new Vector3(0f, 0f, 2f), dontRepeat: true);
-            try
-            {
-                PlayerLoop.RunFrames(10);
-                Assert.Equal(TaskStatus.Running, rig.behavior.ExecutionStatus);
-                rig.EndAnimation();
-                PlayerLoop.RunFrame();
-                Assert.Equal(TaskStatus.Success, rig.behavior.ExecutionStatus);
-                Assert.Equal(EnemyAttack.State.None, rig.attackState.Value);
-                Assert.Equal(EnemyState.None, rig.state.Value);
-            }
-            finally
-            {
-                rig.Destroy();
-            }
+            var rig = Rig(new Vector3(0f, 0f, 2f), dontRepeat: true);
+            PlayerLoop.RunFrames(10);
+            Assert.Equal(TaskStatus.Running, rig.behavior.ExecutionStatus);
+            rig.EndAnimation();
+            PlayerLoop.RunFrame();
+            Assert.Equal(TaskStatus.Success, rig.behavior.ExecutionStatus);
+            Assert.Equal(EnemyAttack.State.None, rig.attackState.Value);
+            Assert.Equal(EnemyState.None, rig.state.Value);
         }
 
         [Fact]
         public void RangedMinimumDistance_IsScaledTwice()
         {
             // Melee 2: the ranged minimum gap is 2 x 0.9 x 0.9 = 1.62, not 1.8.
-            var inside = new EnemyRig(new Vector3(0f, 0f, 2.7f), EnemyAnimationType.RangedAttack, meleeDistance: 2f);
-            var tooClose = new EnemyRig(new Vector3(0f, 0f, 2.6f), EnemyAnimationType.RangedAttack, meleeDistance: 2f);
-            try
-            {
-                PlayerLoop.RunFrame();
-                Assert.Equal(EnemyState.RangedAttack, inside.state.Value);
-                Assert.True(inside.attacking);
-                Assert.Equal(TaskStatus.Failure, tooClose.behavior.ExecutionStatus);
-            }
-            finally
-            {
-                inside.Destroy();
-                tooClose.Destroy();
-            }
+            var inside = Rig(new Vector3(0f, 0f, 2.7f), EnemyAnimationType.RangedAttack, meleeDistance: 2f);
+            var tooClose = Rig(new Vector3(0f, 0f, 2.6f), EnemyAnimationType.RangedAttack, meleeDistance: 2f);
+            PlayerLoop.RunFrame();
+            Assert.Equal(EnemyState.RangedAttack, inside.state.Value);
+            Assert.True(inside.attacking);
+            Assert.Equal(TaskStatus.Failure, tooClose.behavior.ExecutionStatus);
         }
 
         [Fact]
@@ -213,30 +184,22 @@ namespace Tests.Bd
             Assert.Equal(7, SpawnAmount(5, 2));
         }
 
-        static int SpawnAmount(int baseAmount, int heroes)
+        int SpawnAmount(int baseAmount, int heroes)
         {
-            var game = App.game;
             App.game = new Game();
             for (int i = 0; i < heroes; i++)
             {
                 App.game.heroes.Add(new Hero());
             }
             var spawner = new GameObject("Spawner");
+            m_objects.Add(spawner);
             var result = new SharedInt();
-            try
-            {
-                var behavior = spawner.AddComponent<Behavior>();
-                behavior.SetVariable("_BaseSpawnAmount", new SharedInt { Value = baseAmount });
-                behavior.SetVariable("_ResultSpawnAmount", result);
-                behavior.task = new CalculateSpawnAmount();
-                PlayerLoop.RunFrame();
-                Assert.Equal(TaskStatus.Success, behavior.ExecutionStatus);
-            }
-            finally
-            {
-                App.game = game;
-                Object.DestroyImmediate(spawner);
-            }
+            var behavior = spawner.AddComponent<Behavior>();
+            behavior.SetVariable("_BaseSpawnAmount", new SharedInt { Value = baseAmount });
+            behavior.SetVariable("_ResultSpawnAmount", result);
+            behavior.task = new CalculateSpawnAmount();
+            PlayerLoop.RunFrame();
+            Assert.Equal(TaskStatus.Success, behavior.ExecutionStatus);
             return result.Value;
         }
     }
