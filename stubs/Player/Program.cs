@@ -1,11 +1,13 @@
 // Stand-in for the Unity player: fills the scene table, loads the first scene and runs frames, driven by typed commands on stdin.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace UnityPlayer
 {
@@ -43,7 +45,7 @@ namespace UnityPlayer
 				}
 				catch( Exception ex )
 				{
-					Console.WriteLine( "error: " + ( ex is TargetInvocationException t ? t.InnerException : ex ) );
+					Console.WriteLine( "error: " + ( ex is TargetInvocationException t ? t.InnerException.ToString() : ex.Message ) );
 				}
 				PlayerLoop.RunFrame();
 			}
@@ -91,12 +93,6 @@ namespace UnityPlayer
 			return cur;
 		}
 
-		static Component UI( GameObject go, string type )
-		{
-			Type t = s_unity.GetType( "UnityEngine.UI." + type );
-			return t == null ? null : go.GetComponent( t );
-		}
-
 		static void Call( GameObject go, string rest )
 		{
 			string[] p = ( rest ?? "" ).Split( ' ', 2 );
@@ -119,27 +115,28 @@ namespace UnityPlayer
 		{
 			if( t == typeof( string ) ) return s;
 			if( t.IsEnum ) return Enum.Parse( t, s, true );
-			return System.Convert.ChangeType( s, t, System.Globalization.CultureInfo.InvariantCulture );
+			return System.Convert.ChangeType( s, t, CultureInfo.InvariantCulture );
 		}
 
 		static void Click( GameObject go )
 		{
-			dynamic b = UI( go, "Button" ) ?? throw new ArgumentException( go.name + " has no Button" );
-			if( !go.activeInHierarchy || !b.interactable || !b.enabled ) Console.WriteLine( go.name + " is not interactable" );
+			Button b = go.GetComponent<Button>() ?? throw new ArgumentException( go.name + " has no Button" );
+			if( !b.isActiveAndEnabled || !b.interactable ) Console.WriteLine( go.name + " is not interactable" );
 			else b.onClick.Invoke();
 		}
 
 		static void Set( GameObject go, string value )
 		{
-			dynamic c;
-			if( ( c = UI( go, "InputField" ) ) != null )
+			if( go.GetComponent<Selectable>() is Selectable sel && ( !sel.isActiveAndEnabled || !sel.interactable ) )
+				Console.WriteLine( go.name + " is not interactable" );
+			else if( go.GetComponent<InputField>() is InputField f )
 			{
-				c.text = value;
-				c.onEndEdit.Invoke( value );
+				f.text = value;
+				f.onEndEdit.Invoke( value );
 			}
-			else if( ( c = UI( go, "Toggle" ) ) != null ) c.isOn = bool.Parse( value );
-			else if( ( c = UI( go, "Slider" ) ) != null ) c.value = float.Parse( value, System.Globalization.CultureInfo.InvariantCulture );
-			else if( ( c = UI( go, "Dropdown" ) ) != null ) c.value = int.Parse( value );
+			else if( go.GetComponent<Toggle>() is Toggle t ) t.isOn = bool.Parse( value );
+			else if( go.GetComponent<Slider>() is Slider s ) s.value = float.Parse( value, CultureInfo.InvariantCulture );
+			else if( go.GetComponent<Dropdown>() is Dropdown d ) d.value = int.Parse( value );
 			else throw new ArgumentException( go.name + " has no InputField, Toggle, Slider or Dropdown" );
 		}
 
@@ -149,17 +146,12 @@ namespace UnityPlayer
 			var sb = new StringBuilder( new string( ' ', depth * 2 ) + go.name );
 			var games = go.GetComponents<MonoBehaviour>().Where( c => c.GetType().Assembly == s_game ).Select( c => c.GetType().Name ).ToArray();
 			if( games.Length > 0 ) sb.Append( " [" + string.Join( ", ", games ) + "]" );
-			dynamic c;
-			if( ( c = UI( go, "Text" ) ) != null ) sb.Append( " text=\"" + c.text + "\"" );
-			if( ( c = UI( go, "InputField" ) ) != null ) sb.Append( " input=\"" + c.text + "\"" );
-			if( ( c = UI( go, "Toggle" ) ) != null ) sb.Append( " isOn=" + c.isOn );
-			if( ( c = UI( go, "Slider" ) ) != null ) sb.Append( " value=" + c.value );
-			if( ( c = UI( go, "Dropdown" ) ) != null )
-			{
-				int v = c.value;
-				sb.Append( " caption=\"" + ( v >= 0 && v < c.options.Count ? c.options[v].text : "" ) + "\"" );
-			}
-			if( ( c = UI( go, "Button" ) ) != null ) sb.Append( " interactable=" + c.interactable );
+			if( go.GetComponent<Text>() is Text tx ) sb.Append( " text=\"" + tx.text + "\"" );
+			if( go.GetComponent<InputField>() is InputField f ) sb.Append( " input=\"" + f.text + "\"" );
+			if( go.GetComponent<Toggle>() is Toggle t ) sb.Append( " isOn=" + t.isOn );
+			if( go.GetComponent<Slider>() is Slider s ) sb.Append( " value=" + s.value );
+			if( go.GetComponent<Dropdown>() is Dropdown d ) sb.Append( " caption=\"" + ( d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "" ) + "\"" );
+			if( go.GetComponent<Button>() is Button b ) sb.Append( " interactable=" + b.interactable );
 			Type window = s_game.GetType( "rpg.ui.Window" );
 			if( window != null && go.GetComponent( window ) is Component wc ) sb.Append( " open=" + window.GetProperty( "open" ).GetValue( wc ) );
 			Console.WriteLine( sb );
