@@ -61,11 +61,11 @@ namespace UnityEngine
 
 		internal static object Message( MonoBehaviour b, string name, object arg )
 		{
-			MethodInfo m = FindMethod( b.GetType(), name, arg == null ? 0 : 1 );
-			if( m == null ) return null;
+			MethodInfo m = arg == null ? null : FindMethod( b.GetType(), name, 1 );
+			if( m == null && ( m = FindMethod( b.GetType(), name, 0 ) ) == null ) return null;
 			try
 			{
-				object r = m.Invoke( b, arg == null ? null : new[] { arg } );
+				object r = m.Invoke( b, m.GetParameters().Length == 0 ? null : new[] { arg } );
 				if( r is IEnumerator e && name == "Start" ) b.StartCoroutine( e );
 				return r;
 			}
