@@ -534,6 +534,10 @@ namespace rpg
             g.localHeroes.AddRange(heroes);
             g.saveIndex = save ? (saveIndex != -1 ? saveIndex : GetFreeSaveIndex()) : -1;
             game = g;
+            if (mode != GameMode.Coop)
+            {
+                server.CreateGameOffline();
+            }
             GameInput.ResetInput(inputs);
             GameInput.SetInputToFirstAssigned();
             if (save)
