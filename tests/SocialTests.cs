@@ -158,7 +158,7 @@ namespace Tests.Social
 			user.SignIn();
 			bool picked = false;
 			user.PickUser( ok => picked = ok );
-			Assert.Equal( new[] { XboxSignInStatus.Success, XboxSignInStatus.Success }, statuses );
+			Assert.Equal( new[] { XboxSignInStatus.Success, XboxSignInStatus.Success, XboxSignInStatus.Success }, statuses );
 			Assert.True( picked );
 			Assert.True( user.signedIn );
 		}

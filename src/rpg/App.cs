@@ -664,6 +664,9 @@ namespace rpg
             data.princessSaved = g.gameVariables.GetGlobalQuestVariable_Bool("princess_protected");
             data.heroes = g.heroes.Select(h => new StoryCompleteData.Hero
             {
+                hat = h.hat?.itemID,
+                weapon = h.weapon?.itemID,
+                shield = h.shield?.itemID,
                 customisation = h.customisation,
                 backpackUpgradeIndex = h.backpackUpgradeIndex,
             }).ToArray();

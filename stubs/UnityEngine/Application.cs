@@ -52,6 +52,7 @@ namespace UnityEngine
 
 		public static string persistentDataPath
 		{
+			internal set { s_dataPath = value; }
 			get
 			{
 				if( s_dataPath != null ) return s_dataPath;

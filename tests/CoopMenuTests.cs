@@ -1,0 +1,361 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using ExitGames.Client.Photon;
+using pellavel.crypto;
+using pellavel.social;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.ui;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Lobby = PhotonStandInLobby;
+using Object = UnityEngine.Object;
+
+namespace Tests.CoopMenu
+{
+	[Collection( "Unity" )]
+	public class CoopMenuTests : IDisposable
+	{
+		readonly string m_dir = Path.Combine( Path.GetTempPath(), "coop-menu-tests-" + Guid.NewGuid() );
+
+		public CoopMenuTests()
+		{
+			Directory.CreateDirectory( m_dir );
+			Environment.SetEnvironmentVariable( "PHOTON_STANDIN_DIR", Path.Combine( m_dir, "lobby" ) );
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable( "UNITY_PLATFORM", null );
+			PlayerLoop.RunFrames( 40 );
+			StopApp();
+			PlayerLoop.RunFrames( 2 );
+			Directory.Delete( m_dir, true );
+		}
+
+		// The program's start on a fresh App (its Awake reads the data folder), as the Player's first scene does.
+		MainMenu Start()
+		{
+			PlayerLoop.RunFrames( 40 );
+			Application.persistentDataPath = m_dir;
+			SceneManager.AddScene( "app", typeof( App ) );
+			SceneManager.AddScene( "main_menu", typeof( MainMenu ) );
+			SceneManager.AddScene( "level_map", typeof( HUDMap ) );
+			SceneManager.AddScene( "level_survival", typeof( HUDMap ) );
+			SceneManager.AddScene( "final1", typeof( Final ) );
+			SceneManager.AddScene( "xbox_choose_user", typeof( XboxChooseUserScreen ) );
+			StopApp();
+			SceneManager.LoadScene( "app" );
+			PlayerLoop.RunFrames( 3 );
+			App.server.SetPlayerName( App.settings.playerName );
+			return Object.FindObjectOfType<MainMenu>();
+		}
+
+		static void StopApp()
+		{
+			foreach( var a in Object.FindObjectsOfType<App>() ) Object.DestroyImmediate( a.gameObject );
+			foreach( var s in Object.FindObjectsOfType<PUNServer>() ) Object.DestroyImmediate( s.gameObject );
+			PhotonNetwork.Disconnect();
+		}
+
+		static string[] Rooms()
+		{
+			return Directory.Exists( Lobby.directory ) ? Directory.GetFiles( Lobby.directory, "*.json", SearchOption.AllDirectories ) : new string[0];
+		}
+
+		static T F<T>( object o, string name )
+		{
+			return (T)o.GetType().GetField( name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance ).GetValue( o );
+		}
+
+		static string Text( Component c, string child ) { return c.GetComponentsInChildren<Text>().First( t => t.name == child ).text; }
+
+		// Closing the options saves the menu's data.
+		static void SaveSettings( MainMenu menu )
+		{
+			menu.UI_OpenOptions();
+			F<OptionsWindow>( menu, "m_options" ).CloseWindow();
+		}
+
+		static void NewHero( MainMenu menu, SelectHeroWindow select )
+		{
+			select.UI_SelectHero( -1 );
+			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+		}
+
+		// The player-name prompt comes first when no name is set; its name goes to the settings and the server.
+		static void EnterName( MainMenu menu, string name )
+		{
+			var prompt = F<EnterTextWindow>( menu, "_EnterPlayerNameWindow" );
+			Assert.True( prompt.open );
+			F<InputField>( prompt, "_InputField" ).text = name;
+			prompt.UI_Submit();
+			PlayerLoop.RunFrames( 3 );
+			Assert.Equal( name, App.settings.playerName );
+			Assert.Equal( name, App.server.playerName );
+		}
+
+		[Fact]
+		public void Coop_CreateListsRoomAndStartsAsMaster()
+		{
+			var menu = Start();
+			menu.UI_OnCoop();
+			PlayerLoop.RunFrames( 5 );
+			Assert.True( App.server.connected && App.server.onlineMode );
+			var regions = F<Dropdown>( menu, "_DropdownCoopRegions" ).options.Select( o => o.text ).ToArray();
+			Assert.Equal( "Auto", regions[0] );
+			Assert.Equal( App.server.GetAvailableRegions().Length + 1, regions.Length );
+			Assert.StartsWith( PUNServer.GetRegionName( App.server.GetAvailableRegions()[0] ) + " [", regions[1] );
+
+			menu.UI_CreateCoopGame();
+			NewHero( menu, F<SelectHeroWindow>( menu, "_CoopSelectSaveWindow" ) );
+			F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Hard();
+			var create = F<CreateCoopWindow>( menu, "_CreateCoopWindow" );
+			Assert.True( create.open );
+			F<InputField>( create, "_GameName" ).text = "Night raid";
+			F<InputField>( create, "_Password" ).text = "secret";
+			create.UI_Create();
+			Assert.Empty( Rooms() );
+			EnterName( menu, "Alice" );
+
+			Assert.True( App.isMaster && App.isCoop );
+			Assert.Equal( GameDifficulty.Hard, App.game.difficulty );
+			string file = Rooms().Single();
+			var props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
+			Assert.Equal( "Night raid", props["gn"] );
+			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
+			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
+		}
+
+		[Fact]
+		public void Coop_JoinListedGameChecksPasswordAndStartsAsClient()
+		{
+			var room = new Lobby.RoomFile { name = "other|1", maxPlayers = 4, master = 1, nextActor = 2, lobbyProperties = new[] { "gn", "pw", "hl", "gv", "gd" } };
+			Lobby.SetProperties( room, new Hashtable { { "gn", "Cave" }, { "pw", MD5.Compute_Base64( "secret" ) }, { "hl", 7 },
+				{ "gv", App.gameVersion.ToString() }, { "gd", (byte)GameDifficulty.Hard } } );
+			room.players.Add( new Lobby.PlayerEntry { id = 1, name = "Bob", pid = Environment.ProcessId } );
+			Lobby.Save( "lan", room );
+
+			var menu = Start();
+			menu.UI_OnCoop();
+			PlayerLoop.RunFrames( 5 );
+			menu.UI_OnCoopMode( 1 );
+			PlayerLoop.RunFrames( 5 );
+			Assert.True( App.server.lanMode );
+			var slot = F<RectTransform>( F<object>( menu, "_Coop" ), "_GameSlots" ).GetChild( 0 ).GetComponent<NetGameSlot>();
+			Assert.Equal( "Cave", Text( slot, "_Name" ) );
+			Assert.Equal( "1/4", Text( slot, "_Players" ) );
+			Assert.Equal( "Hard", Text( slot, "_Difficulty" ) );
+			Assert.Equal( "Lv.7", Text( slot, "_HeroLevels" ) );
+			Assert.True( F<GameObject>( slot, "_Lock" ).activeSelf && slot.button.interactable );
+
+			var password = F<EnterPasswordWindow>( menu, "_EnterPasswordWindow" );
+			var error = F<MessageWindow>( menu, "_ErrorWindow" );
+			foreach( string pw in new[] { "wrong", "secret" } )
+			{
+				slot.UI_OnButton();
+				Assert.True( password.open );
+				F<InputField>( password, "_Password" ).text = pw;
+				password.UI_Submit();
+			}
+			Assert.Equal( Localization.GetUIText( "invalid_password" ), error.text );
+			var select = F<SelectHeroWindow>( menu, "_SelectHeroWindow" );
+			Assert.True( select.open );
+			NewHero( menu, select );
+			EnterName( menu, "Carol" );
+
+			Assert.True( App.isCoop && !App.isMaster );
+			Assert.Equal( GameDifficulty.Hard, App.game.difficulty );
+			Assert.Equal( 2, Lobby.Load( "lan", "other|1" ).players.Count );
+		}
+
+		[Fact]
+		public void News_ReadMarkingAndChangelogOncePerNewerVersion()
+		{
+			File.WriteAllText( Path.Combine( m_dir, "server_config.json" ), "{\"news\":{\"newsNumber\":3,\"autoOpen\":false,\"text\":\"Event week\"}}" );
+			File.WriteAllText( Path.Combine( m_dir, "changelog.txt" ), "v1.0.7: fixes" );
+			var menu = Start();
+			var news = F<NewsWindow>( menu, "_News" );
+			var sign = F<GameObject>( menu, "_HasNewsSign" );
+			var changelog = F<ChangelogWindow>( menu, "m_changeLog" );
+			PlayerLoop.RunFrames( 2 );
+			// A first start takes the running version as seen.
+			Assert.True( sign.activeSelf && !news.open && !changelog.open );
+			news.UI_Open();
+			Assert.Equal( "Event week", Text( news, "_Text" ) );
+			Assert.False( sign.activeSelf );
+			news.UI_Close();
+			SaveSettings( menu );
+
+			menu = Start();
+			Assert.False( F<GameObject>( menu, "_HasNewsSign" ).activeSelf );
+
+			File.WriteAllText( Path.Combine( m_dir, "server_config.json" ), "{\"news\":{\"newsNumber\":4,\"autoOpen\":true,\"text\":\"Patch\"}}" );
+			string menuData = Path.Combine( m_dir, "main_menu.json" );
+			File.WriteAllText( menuData, File.ReadAllText( menuData ).Replace( "\"" + App.gameVersion + "\"", "\"1.0.6\"" ) );
+			menu = Start();
+			news = F<NewsWindow>( menu, "_News" );
+			changelog = F<ChangelogWindow>( menu, "m_changeLog" );
+			Assert.True( news.open );
+			PlayerLoop.RunFrames( 2 );
+			Assert.False( changelog.open );
+			news.UI_Close();
+			PlayerLoop.RunFrames( 2 );
+			Assert.True( changelog.open );
+			Assert.Equal( "v1.0.7: fixes", Text( changelog, "_Text" ) );
+			changelog.CloseWindow();
+			SaveSettings( menu );
+
+			menu = Start();
+			PlayerLoop.RunFrames( 2 );
+			Assert.False( F<ChangelogWindow>( menu, "m_changeLog" ).open || F<NewsWindow>( menu, "_News" ).open );
+		}
+
+		[Fact]
+		public void StoryEnding_KeptForTheTrophyThatReplaysIt()
+		{
+			Start();
+			App.StartSingle( -1, GameDifficulty.Easy, new Hero.Customisation { hair = 2 } );
+			PlayerLoop.RunFrames( 40 );
+			App.game.gameVariables.SetGlobalQuestVariable( "princess_protected", true );
+			App.LoadNonGameScene( App.FINAL_SCENE );
+			PlayerLoop.RunFrames( 40 );
+			var data = App.GetStoryCompleteData();
+			Assert.True( data.princessSaved );
+			Assert.Equal( 2, data.heroes.Single().customisation.hair );
+
+			Object.FindObjectOfType<Final>().UI_LoadMainMenu();
+			var menu = Object.FindObjectOfType<MainMenu>();
+			var trophy = F<MainMenu.Trophy>( menu, "_TrophyStory" );
+			Assert.True( F<GameObject>( menu, "_TrophiesObject" ).activeSelf && trophy._Object.activeSelf && trophy._Effect.activeSelf );
+			Assert.True( App.social.IsAchievementComplete( "questSavePrincessFinal" ) );
+
+			menu.UI_StoryCompleteTrophy();
+			PlayerLoop.RunFrames( 40 );
+			var final = Object.FindObjectOfType<Final>();
+			Assert.Null( App.game );
+			Assert.True( F<GameObject>( final, "_Princess" ).activeSelf && !F<GameObject>( final, "_Ship" ).activeSelf );
+			Assert.Null( Final.overrideStoryData );
+		}
+
+		[Fact]
+		public void Survival_OpensAtHeroLevelFiveAndStartsWithoutSave()
+		{
+			Start();
+			App.StartSingle( -1, GameDifficulty.Hard, new Hero.Customisation() );
+			App.game.firstHero.level = 4;
+			App.SaveGame();
+			var menu = Start();
+			Assert.False( F<GameObject>( menu, "_GameEventOn" ).activeSelf );
+
+			App.StartSingle( 0, GameDifficulty.None, null );
+			App.game.firstHero.level = 5;
+			App.SaveGame();
+			menu = Start();
+			Assert.True( F<GameObject>( menu, "_GameEventOn" ).activeSelf && F<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
+
+			menu.UI_PlaySurvival( "level_survival" );
+			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+			PlayerLoop.RunFrames( 40 );
+			Assert.Equal( "level_survival", SceneManager.GetActiveScene().name );
+			Assert.Equal( -1, App.game.saveIndex );
+			Assert.Equal( GameDifficulty.Normal, App.game.difficulty );
+			Assert.Equal( 1, App.game.firstHero.level );
+			Assert.False( App.HasSave( 1 ) );
+		}
+
+		[Fact]
+		public void UserReport_EmptyFieldSendsNothingAndFirstTypeWins()
+		{
+			var menu = Start();
+			menu.UI_ReportFrom2Z();
+			PlayerLoop.RunFrames( 2 );
+			var window = Object.FindObjectOfType<UserReportWindow>();
+			F<InputField>( window, "_Subject" ).text = "Stuck";
+			F<InputField>( window, "_Description" ).text = "The bridge does not open.";
+			window.UI_Submit();
+			PlayerLoop.RunFrames( 2 );
+			Assert.Equal( Color.red, F<InputField>( window, "_Email" ).image.color );
+			Assert.Equal( Color.white, F<InputField>( window, "_Subject" ).image.color );
+			string reports = Path.Combine( m_dir, "UserReports" );
+			Assert.False( Directory.Exists( reports ) );
+
+			F<InputField>( window, "_Email" ).text = "player@example.com";
+			F<Toggle>( window, "_TypePerfomance" ).isOn = true;
+			F<Toggle>( window, "_TypeBug" ).isOn = true;
+			F<Toggle>( window, "_AttachLog" ).isOn = true;
+			window.UI_Submit();
+			PlayerLoop.RunFrames( 70 );
+			Assert.False( Object.FindObjectOfType<UserReportWindow>() );
+			var report = JsonDocument.Parse( File.ReadAllText( Directory.GetFiles( reports ).Single() ) ).RootElement;
+			Assert.Equal( "Stuck", report.GetProperty( "Summary" ).GetString() );
+			string Field( string name ) => report.GetProperty( "Fields" ).EnumerateArray().First( f => f.GetProperty( "Name" ).GetString() == name ).GetProperty( "Value" ).GetString();
+			Assert.Equal( "bug", Field( "Category" ) );
+			Assert.Equal( "player@example.com", Field( "Email" ) );
+			Assert.Single( report.GetProperty( "Attachments" ).EnumerateArray() );
+		}
+
+		[Fact]
+		public void Intro_SkipControlsByPlatformAndFocusMovesToSkip()
+		{
+			SceneManager.AddScene( "intro", typeof( Intro ) );
+			foreach( string platform in new[] { null, "XboxOne" } )
+			{
+				Environment.SetEnvironmentVariable( "UNITY_PLATFORM", platform );
+				SceneManager.LoadScene( "intro" );
+				PlayerLoop.RunFrames( 1 );
+				var intro = Object.FindObjectOfType<Intro>();
+				object shown = F<object>( intro, platform == null ? "_Default" : "_Xbox" );
+				object hidden = F<object>( intro, platform == null ? "_Xbox" : "_Default" );
+				Assert.True( F<Text>( shown, "_StartText" ).gameObject.activeSelf );
+				Assert.False( F<Button>( hidden, "_SkipButton" ).gameObject.activeSelf );
+
+				var showSkip = F<Button>( shown, "_ShowSkipButton" );
+				var skip = F<Button>( shown, "_SkipButton" );
+				skip.gameObject.SetActive( false );
+				PlayerLoop.RunFrames( 1 );
+				Assert.Equal( showSkip.gameObject, UI.selectedOrDealyedGameObject );
+				showSkip.gameObject.SetActive( false );
+				skip.gameObject.SetActive( true );
+				PlayerLoop.RunFrames( 1 );
+				Assert.Equal( skip.gameObject, UI.selectedOrDealyedGameObject );
+			}
+		}
+
+		[Fact]
+		public void ConsoleUser_ShowsTagPickerAndEveryStatusReturnsToScreen()
+		{
+			Environment.SetEnvironmentVariable( "UNITY_PLATFORM", "XboxOne" );
+			Assert.Null( Start() );
+			var screen = Object.FindObjectOfType<XboxChooseUserScreen>();
+			Assert.Equal( App.xboxUser.gameTag, F<Text>( screen, "_CurrentUserName" ).text );
+			FieldInfo state = typeof( XboxChooseUserScreen ).GetField( "m_state", BindingFlags.NonPublic | BindingFlags.Instance );
+
+			screen.ShowUserPicker();
+			PlayerLoop.RunFrames( 2 );
+			Assert.Equal( "Default", state.GetValue( screen ).ToString() );
+			Assert.Empty( Object.FindObjectsOfType<Tip>() );
+
+			var signedIn = (MulticastDelegate)typeof( XBoxUser ).GetField( "OnUserSignedIn", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( App.xboxUser );
+			foreach( XboxSignInStatus status in Enum.GetValues( typeof( XboxSignInStatus ) ) )
+			{
+				state.SetValue( screen, Enum.Parse( state.FieldType, "PickUser" ) );
+				App.CreateLoading();
+				signedIn.DynamicInvoke( App.xboxUser, status );
+				PlayerLoop.RunFrames( 1 );
+				Assert.Equal( "Default", state.GetValue( screen ).ToString() );
+				Assert.Empty( Object.FindObjectsOfType<Tip>() );
+			}
+
+			Input.HoldKey( KeyCode.Return );
+			PlayerLoop.RunFrames( 3 );
+			Assert.NotNull( Object.FindObjectOfType<MainMenu>() );
+		}
+	}
+}
