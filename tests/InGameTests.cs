@@ -1,0 +1,404 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using pellavel.ui;
+using rpg;
+using rpg.game;
+using rpg.gameitem;
+using rpg.ui;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests.InGame
+{
+	/// <summary>
+	/// The in-game windows as their callers use them: a started game for the map HUD and the pause
+	/// window; the item, drop, dialog and journal parts have no opener in the first commit, so the
+	/// tests call them as the inventory and dialogue screens would.
+	/// </summary>
+	[Collection( "Unity" )]
+	public class InGameTests
+	{
+		static T Make<T>() where T : Component
+		{
+			return Object.Instantiate( Resources.Load<T>( "InGameTests/" + typeof( T ).Name ) );
+		}
+
+		static T F<T>( object o, string name )
+		{
+			for ( Type t = o.GetType(); t != null; t = t.BaseType )
+			{
+				FieldInfo f = t.GetField( name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance );
+				if ( f != null )
+					return (T)f.GetValue( o );
+			}
+			throw new MissingFieldException( name );
+		}
+
+		static bool On( object o, string name )
+		{
+			return F<Component>( o, name ).gameObject.activeSelf;
+		}
+
+		static void Frames( int n )
+		{
+			PlayerLoop.RunFrames( n );
+		}
+
+		static Hero NewHero( string id, int level = 1 )
+		{
+			var hero = new Hero { itemID = "hero", instanceID = id, level = level, maxHealth = 100, health = 41.5f };
+			hero.defaultWeapon = new Weapon { itemID = "fists", instanceID = id + "_fists" };
+			hero.weapon = hero.defaultWeapon;
+			return hero;
+		}
+
+		static Game NewGame( params Hero[] local )
+		{
+			var game = new Game { currentLocationID = "level_c1_village", difficulty = GameDifficulty.Normal };
+			game.heroes.AddRange( local );
+			game.localHeroes.AddRange( local );
+			App.game = game;
+			GameInput.ResetInput( local.Select( h => GameInput.singlePlayerInput ).ToArray() );
+			return game;
+		}
+
+		static Item NewItem( Item.ItemType type, int value, string id = "potion" )
+		{
+			return new Item { itemID = id, instanceID = id + Guid.NewGuid().ToString( "N" ), itemType = type, itemValue = value };
+		}
+
+		static UIItem InSlot( GameItem gi, int amount, UISlot.SlotType type, Hero hero )
+		{
+			UISlot slot = Make<UISlot>();
+			slot.SetSlotType( type );
+			UIItem item = Make<UIItem>();
+			item.Init( slot, hero, gi, amount );
+			slot.SetItem( item );
+			return item;
+		}
+
+		static readonly string[] ITEM_BUTTONS = { "_EquipButton", "_UnequipButton", "_UseButton", "_ToChestButton", "_ToInventoryButton", "_DropButton" };
+
+		static string Buttons( InventoryItemWindow w, UIItem item, Hero hero )
+		{
+			w.SetItem( item, hero );
+			return string.Join( " ", ITEM_BUTTONS.Where( b => On( w, b ) ).Select( b => b.Substring( 1, b.Length - 7 ) ) );
+		}
+
+		// Job 15
+		[Fact]
+		public void ItemWindowShowsValuesAndButtonsPerTypeAndSetsTheQuickPanel()
+		{
+			Hero hero = NewHero( "h1" );
+			NewGame( hero );
+			var w = Make<InventoryItemWindow>();
+			var inv = UISlot.SlotType.Inventory;
+
+			var sword = new Weapon { itemID = "sword", instanceID = "sword1" };
+			sword.weaponParams.damage = 12;
+			Assert.Equal( "Equip Drop", Buttons( w, InSlot( sword, 1, inv, hero ), hero ) );
+			Assert.Equal( "12", F<Text>( w, "_DamageValue" ).text );
+			Assert.True( On( w, "_DamageValue" ) );
+			Assert.False( On( w, "_ArmorValue" ) );
+			Assert.Equal( "Unequip Drop", Buttons( w, InSlot( sword, 1, UISlot.SlotType.Weapon, hero ), hero ) );
+
+			Assert.Equal( "Equip Drop", Buttons( w, InSlot( new Hat { itemID = "cap", armor = 3 }, 1, inv, hero ), hero ) );
+			Assert.Equal( "3", F<Text>( w, "_ArmorValue" ).text );
+			Assert.Equal( "Unequip Drop", Buttons( w, InSlot( new Shield { itemID = "buckler", block = 4 }, 1, UISlot.SlotType.Shield, hero ), hero ) );
+			Assert.Equal( "4", F<Text>( w, "_ArmorValue" ).text );
+
+			UIItem heal = InSlot( NewItem( Item.ItemType.Heal, 25 ), 3, inv, hero );
+			Assert.Equal( "Use Drop", Buttons( w, heal, hero ) );
+			Assert.Equal( InventoryItemWindow.UseType.Heal, w.useType );
+			Assert.Equal( "25", F<Text>( w, "_UseValue" ).text );
+			Assert.Equal( "42", F<Text>( w, "_HealthValue" ).text );
+			Assert.Equal( "3", F<Text>( w, "_ItemAmount" ).text );
+			Assert.True( On( w, "_ItemAmount" ) && On( w, "_QuickPanel" ) && F<GameObject>( w, "_Heal" ).activeSelf );
+
+			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Heal, -10 ), 1, inv, hero ), hero ) );
+			Assert.Equal( InventoryItemWindow.UseType.Poison, w.useType );
+			Assert.False( F<GameObject>( w, "_Heal" ).activeSelf || On( w, "_ItemAmount" ) );
+			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Explosion, 50 ), 1, inv, hero ), hero ) );
+			Assert.Equal( InventoryItemWindow.UseType.Explosion, w.useType );
+			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Trap, 50 ), 1, inv, hero ), hero ) );
+			Assert.Equal( InventoryItemWindow.UseType.Trap, w.useType );
+
+			int calls = 0;
+			w.drop = w.use = w.equip = w.unequip = w.toChest = w.toInventory = () => calls++;
+			w.UI_Drop(); w.UI_Use(); w.UI_Equip(); w.UI_Unequip(); w.UI_ToChest(); w.UI_ToInventory();
+			Assert.Equal( 6, calls );
+
+			// A quick-panel slot assigns the item; pressing the slot that holds it clears it.
+			var sent = new List<(string id, QHEventType type, object p)>();
+			QHEvents.sendEvent = ( id, type, p ) => sent.Add( ( id, type, p ) );
+			hero.backpack.Put( heal.gameItem, 3 );
+			w.SetItem( heal, hero );
+			QuickPanel panel = F<QuickPanel>( w, "_QuickPanel" );
+			panel.slots[2].button.onClick.Invoke();
+			var set = (QHEvents.SetQuickPanelItemParams)sent.Single().p;
+			Assert.Equal( ( "h1", QHEventType.S2S_SetQuickPanelItem ), ( sent[0].id, sent[0].type ) );
+			Assert.Equal( ( 2, heal.gameItem.instanceID ), ( set.slot, set.enityID ) );
+
+			hero.quickPanel.SetItem( 2, heal.gameItem.instanceID );
+			w.SetItem( heal, hero );
+			Assert.Equal( 3, panel.slots[2].item.amount );
+			F<Animator>( w, "_Animator" ).Play( "On" );
+			Input.HoldKey( KeyCode.Alpha3 );
+			UI.SetInput( GameInput.singlePlayerInput );
+			Frames( 1 );
+			w.ManualUpdate();
+			Assert.Null( ( (QHEvents.SetQuickPanelItemParams)sent[1].p ).enityID );
+			Assert.Equal( 2, ( (QHEvents.SetQuickPanelItemParams)sent[1].p ).slot );
+		}
+
+		[Fact]
+		public void ItemWindowKeepsTheDefaultWeaponAndHidesTransfersThatDoNotFit()
+		{
+			Hero hero = NewHero( "h1" );
+			NewGame( hero );
+			var w = Make<InventoryItemWindow>();
+
+			Assert.Equal( "", Buttons( w, InSlot( hero.defaultWeapon, 1, UISlot.SlotType.Weapon, hero ), hero ) );
+			Assert.Equal( "Equip", Buttons( w, InSlot( new Weapon { itemID = "quest_sword" }, 1, UISlot.SlotType.Inventory, hero ), hero ) );
+
+			w.chest = true;
+			Item potion = NewItem( Item.ItemType.Heal, 10 );
+			Assert.Equal( "Use ToChest Drop", Buttons( w, InSlot( potion, 2, UISlot.SlotType.Inventory, hero ), hero ) );
+			Assert.Equal( "ToChest Drop", Buttons( w, InSlot( new Hat { itemID = "cap" }, 1, UISlot.SlotType.Inventory, hero ), hero ) );
+			Assert.Equal( "Use ToInventory Drop", Buttons( w, InSlot( potion, 2, UISlot.SlotType.Chest, hero ), hero ) );
+
+			hero.backpack.Put( NewItem( Item.ItemType.Heal, 10 ), 1 );
+			for ( int i = 1; i < Hero.BACKPACK_SIZE; i++ )
+				hero.backpack.Put( new Hat { itemID = "cap" + i }, 1 );
+			Assert.Equal( "Use ToInventory Drop", Buttons( w, InSlot( potion, 2, UISlot.SlotType.Chest, hero ), hero ) );
+			Assert.Equal( "Drop", Buttons( w, InSlot( new Hat { itemID = "cap" }, 1, UISlot.SlotType.Chest, hero ), hero ) );
+		}
+
+		// Job 16
+		[Fact]
+		public void DropWindowStartsAtTheStackAndStepsFasterWhileHeld()
+		{
+			var w = Make<DropWindow>();
+			int dropped = 0;
+			w.drop = n => dropped = n;
+			Sprite icon = Sprite.Create( new Texture2D( 4, 4 ), new Rect( 0, 0, 4, 4 ), Vector2.zero );
+			w.Reset( icon, 7 );
+			Assert.Equal( "7", F<Text>( w, "_Amount" ).text );
+			Assert.Same( icon, F<Image>( w, "_ItemIcon" ).sprite );
+			w.UI_Drop();
+			Assert.Equal( 7, dropped );
+
+			w.Reset( icon, 1000 );
+			F<Slider>( w, "_AmountSlider" ).value = 1;
+			w.OpenWindow();
+			UI.SetInput( GameInput.singlePlayerInput );
+			var steps = new List<int>();
+			Input.HoldKey( KeyCode.RightArrow, 400 );
+			for ( int i = 0; i < 400; i++ )
+			{
+				Frames( 1 );
+				int before = (int)F<Slider>( w, "_AmountSlider" ).value;
+				w.ManualUpdate( Time.deltaTime );
+				int step = (int)F<Slider>( w, "_AmountSlider" ).value - before;
+				if ( step != 0 )
+					steps.Add( step );
+			}
+			Assert.Equal( Enumerable.Repeat( 1, 6 ).Concat( Enumerable.Repeat( 5, 6 ) ).Concat( Enumerable.Repeat( 25, 6 ) ).Concat( new[] { 100 } ), steps.Take( 19 ) );
+			Assert.Equal( 1000f, F<Slider>( w, "_AmountSlider" ).value );
+
+			Frames( 2 );
+			w.ManualUpdate( Time.deltaTime );
+			Input.HoldKey( KeyCode.LeftArrow, 1 );
+			Frames( 1 );
+			w.ManualUpdate( Time.deltaTime );
+			w.UI_Drop();
+			Assert.Equal( 999, dropped );
+		}
+
+		static QHEvents.DialogSpeechParams Speech( string text, bool branch, bool hero = false, string sender = null )
+		{
+			return new QHEvents.DialogSpeechParams { text = text, branch = branch, actorID = hero ? QHEvents.DialogSpeechParams.HERO_ID : "npc", senderID = sender };
+		}
+
+		// Job 17
+		[Fact]
+		public void DialogFillsLineAndAnswersJournalsTheChoiceAndListsGotItems()
+		{
+			Hero hero = NewHero( "h1" );
+			NewGame( hero );
+			var dialog = Make<Dialog>();
+			var conversation = new Journal.Conversation();
+			var chosen = new List<string>();
+			dialog.ReinitDialog( new QHEvents.StartDialogParams { heroID = "h1", npcID = "npc_smith", npcIcon = "Icons/NPC/smith" }, conversation, s => chosen.Add( s ) );
+			Assert.Equal( "npc_smith", F<Text>( dialog, "_NPCName" ).text );
+			Assert.Equal( 1, F<RectTransform>( dialog, "_NPCIcon" ).childCount );
+
+			dialog.SetSpeech( Speech( "Lv.", true ), "npc1" );
+			Assert.Equal( "Lv.", F<Text>( dialog, "_Text" ).text );
+			for ( int i = 1; i <= 4; i++ )
+				dialog.SetSpeech( Speech( "answer_" + i, false, true ), "sender" + i );
+			var answers = new[] { 1, 2, 3 }.Select( i => F<DialogAnswer>( dialog, "_AnswerText" + i ) ).ToArray();
+			Assert.All( answers, a => Assert.True( a.gameObject.activeSelf ) );
+			Assert.Equal( "answer_3", F<Text>( answers[2], "_Text" ).text );
+
+			F<Button>( answers[1], "_Button" ).onClick.Invoke();
+			Assert.Equal( new[] { "sender2" }, chosen );
+			Assert.Equal( new[] { ( false, "Lv." ), ( true, "answer_2" ) }, conversation.speeches.Select( s => ( s.hero, s.text ) ) );
+			Assert.All( answers, a => Assert.False( a.gameObject.activeSelf ) );
+
+			var got = Make<GotItemsWindow>();
+			got.AddItem( new Hat { itemID = "cap" }, 2 );
+			got.AddItem( NewItem( Item.ItemType.Heal, 5 ), 1 );
+			Transform slots = F<Transform>( got, "_Slots" );
+			Assert.Equal( 2, slots.childCount );
+			UISlot first = slots.GetChild( 0 ).GetComponent<UISlot>();
+			Assert.Equal( ( UISlot.SlotType.NonInteractable, 2, "cap" ), ( first.slotType, first.item.amount, first.item.gameItem.itemID ) );
+			Assert.False( first.button.interactable );
+		}
+
+		[Fact]
+		public void DialogAnswersOnlyForTheOwningLocalHeroAndSkipsRoadAndEmptyLines()
+		{
+			NewGame( NewHero( "h1" ) );
+			UI.SetInput( GameInput.singlePlayerInput );
+			var dialog = Make<Dialog>();
+			var conversation = new Journal.Conversation();
+			var chosen = new List<string>();
+			var answer1 = F<DialogAnswer>( dialog, "_AnswerText1" );
+
+			dialog.ReinitDialog( new QHEvents.StartDialogParams { heroID = "remote", npcID = "npc_smith" }, conversation, s => chosen.Add( s ) );
+			dialog.SetSpeech( Speech( "answer_1", false, true ), "s1" );
+			Assert.False( F<Button>( dialog, "_ButtonNext" ).interactable );
+			F<Button>( answer1, "_Button" ).onClick.Invoke();
+			Input.HoldKey( KeyCode.Z );
+			Frames( 1 );
+			dialog.ManualUpdate( 0 );
+			Assert.Empty( chosen );
+
+			Frames( 2 );
+			dialog.ReinitDialog( new QHEvents.StartDialogParams { heroID = "h1", npcID = "npc_smith" }, conversation, s => chosen.Add( s ) );
+			dialog.SetSpeech( Speech( "answer_1", false, true ), "s1" );
+			Input.HoldKey( KeyCode.Z );
+			Frames( 1 );
+			dialog.ManualUpdate( 0 );
+			Assert.Equal( new[] { "s1" }, chosen );
+			Assert.Single( conversation.speeches );
+
+			dialog.SetSpeech( Speech( "", true ), "npc" );
+			App.game.currentLocationID = "level_c2_road_encounter_first_warrior";
+			dialog.SetSpeech( Speech( "npc_line", true ), "npc" );
+			Assert.Single( conversation.speeches );
+		}
+
+		// Job 19
+		[Fact]
+		public void SkillSlotShowsLevelAvailabilityAndMarksOrHidesItself()
+		{
+			var slot = Make<UIHeroSkillSlot>();
+			Hero hero = NewHero( "h1", 3 );
+			var skill = new HeroSkill( slot.skillType, 2, 4, 6 ) { skillLevel = 1 };
+			hero.skills.Add( skill );
+			hero.quickSkills.Add( slot.skillType );
+
+			slot.UpdateSlot( hero );
+			Assert.True( slot.gameObject.activeSelf );
+			Assert.Equal( "1", F<Text>( slot, "_SkillLevel" ).text );
+			Assert.Equal( "Lv.4", F<Text>( slot, "_NeededHeroLevel" ).text );
+			Assert.Equal( Color.white, F<Image>( slot, "_SkillIcon" ).color );
+			Assert.Equal( new[] { true, true, false, false }, new[] { "_SkillLevelObject", "_InQuickPanelObject", "_ReadyToUpgradeObject", "_NeededHeroLevel" }.Select( n => F<object>( slot, n ) is GameObject g ? g.activeSelf : On( slot, n ) ) );
+
+			hero.level = 4;
+			hero.skillPoints = 1;
+			slot.UpdateSlot( hero );
+			Assert.True( F<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
+
+			skill.skillLevel = 0;
+			hero.level = 1;
+			hero.quickSkills.Clear();
+			slot.UpdateSlot( hero );
+			Assert.Equal( "Lv.2", F<Text>( slot, "_NeededHeroLevel" ).text );
+			Assert.True( On( slot, "_NeededHeroLevel" ) );
+			Assert.False( F<GameObject>( slot, "_SkillLevelObject" ).activeSelf || F<GameObject>( slot, "_InQuickPanelObject" ).activeSelf || F<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
+			Assert.Equal( F<Color>( slot, "_NotAvailableSkillColor" ), F<Image>( slot, "_SkillIcon" ).color );
+
+			slot.UpdateSlot( NewHero( "h2" ) );
+			Assert.False( slot.gameObject.activeSelf );
+		}
+
+		// Job 20
+		[Fact]
+		public void FogOfWarRecordsCellsAndRendersOnlyAfterANewOne()
+		{
+			var bounds = new Bounds( new Vector3( 0, 0, 0 ), new Vector3( 20, 2, 10 ) );
+			var data = new FogOfWarData( bounds, 2 );
+			var fog = new FogOfWarRender();
+			fog.Init( bounds, 64, data );
+			var texture = (Texture2D)fog.texture;
+			Transform markers = GameObject.Find( "@FogOfWarRenderer" ).transform;
+			Assert.Equal( 32, markers.childCount );
+
+			fog.UpdateTexture();
+			Assert.Equal( 1u, texture.updateCount );
+			fog.SetPoint( new Vector3( -9, 0, -4 ) );
+			fog.UpdateTexture();
+			Assert.Equal( 2u, texture.updateCount );
+			Assert.Equal( new Vector3( -9, 101, -4 ), markers.GetChild( 0 ).position );
+			Assert.Equal( 1000, markers.GetChild( 1 ).position.y );
+
+			fog.SetPoint( new Vector3( -8.5f, 0, -3.2f ) );
+			fog.UpdateTexture();
+			Assert.Equal( 2u, texture.updateCount );
+			Assert.True( data.CheckPosition( new Position( -9.9f, 0, -4.9f ) ) );
+			Assert.False( data.CheckPosition( new Position( -7, 0, -4 ) ) );
+
+			fog.SetPoint( new Vector3( 9, 0, 4 ) );
+			fog.UpdateTexture();
+			Assert.Equal( 3u, texture.updateCount );
+			Assert.Equal( new Vector3( 9, 101, 4 ), markers.GetChild( 1 ).position );
+			Object.Destroy( markers.gameObject );
+		}
+
+		// Job 22
+		[Fact]
+		public void JournalEntriesAndSmallPartsDoWhatTheyOffer()
+		{
+			var dialogEntry = Make<JournalDialog>();
+			JournalDialog selectedDialog = null;
+			dialogEntry.onSelect += d => selectedDialog = d;
+			dialogEntry.SetCaption( "Smith" );
+			dialogEntry.UI_OnSelect();
+			Assert.Same( dialogEntry, selectedDialog );
+			Assert.Equal( "Smith", F<Text>( dialogEntry, "_Caption" ).text );
+			Assert.Same( F<Button>( dialogEntry, "_Button" ), dialogEntry.selectable );
+
+			var task = Make<JournalTask>();
+			JournalTask selectedTask = null;
+			task.onSelect += t => selectedTask = t;
+			task.SetInteractable( false );
+			Assert.False( task.interactable );
+			task.UI_OnSelect();
+			Assert.Same( task, selectedTask );
+			Assert.Same( F<TaskSlot>( task, "_TaskSlot" ), task.taskSlot );
+
+			var location = Make<JournalLocation>();
+			location.SetLocationName( "Village" );
+			Assert.Equal( "Village", F<Text>( location, "_TextLocationName" ).text );
+			var speech = Make<JournalSpeech>();
+			speech.SetCaption( "Hero" );
+			speech.SetText( "Hello" );
+			Assert.Equal( ( "Hero", "Hello" ), ( F<Text>( speech, "_Caption" ).text, F<Text>( speech, "_Text" ).text ) );
+
+			var galre = Make<GalreNexWindow>();
+			galre.OpenWindow();
+			Assert.True( galre.open );
+			var touch = Make<GameTouchProvider>();
+			Assert.NotNull( touch.localTouchProvider );
+			Assert.Same( F<LocalTouchProvider>( touch, "_LocalTouchProvider" ), touch.localTouchProvider );
+			Assert.NotNull( ObjectCreator.CreateGamepadMap() );
+		}
+	}
+}
