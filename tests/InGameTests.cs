@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using pellavel.ui;
+using Coop;
+using pellavel;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
 using rpg.ui;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -20,8 +23,20 @@ namespace Tests.InGame
 	/// tests call them as the inventory and dialogue screens would.
 	/// </summary>
 	[Collection( "Unity" )]
-	public class InGameTests
+	public class InGameTests : IDisposable
 	{
+		/// <summary>No object of a test (the started App above all) lives on into the next.</summary>
+		public void Dispose()
+		{
+			DestroyAll();
+		}
+
+		static void DestroyAll()
+		{
+			foreach ( var go in Object.FindObjectsOfType<GameObject>().Where( g => g.transform.parent == null ) )
+				Object.DestroyImmediate( go );
+		}
+
 		static T Make<T>() where T : Component
 		{
 			return Object.Instantiate( Resources.Load<T>( "InGameTests/" + typeof( T ).Name ) );
@@ -87,6 +102,116 @@ namespace Tests.InGame
 		{
 			w.SetItem( item, hero );
 			return string.Join( " ", ITEM_BUTTONS.Where( b => On( w, b ) ).Select( b => b.Substring( 1, b.Length - 7 ) ) );
+		}
+
+		static void Press( KeyCode key )
+		{
+			Input.HoldKey( key );
+			Frames( 3 );
+		}
+
+		/// <summary>The program's start (the first scene's App), then a single game as the menu starts it.</summary>
+		static HUDMap StartGame( GameDifficulty difficulty )
+		{
+			DestroyAll();
+			SceneManager.AddScene( "app", typeof( App ) );
+			SceneManager.AddScene( App.MAIN_MENU_SCENE, typeof( MainMenu ) );
+			SceneManager.AddScene( App.MAP_SCENE, typeof( HUDMap ) );
+			SceneManager.LoadScene( "app" );
+			Frames( 1 );
+			App.StartSingle( -1, difficulty, null );
+			Frames( 5 );
+			return Object.FindObjectOfType<HUDMap>();
+		}
+
+		class RemotePlayer : IPlayer
+		{
+			public int playerID { get; set; }
+			public int coopID { get; set; }
+			public string name { get; set; }
+			public Hero hero { get; set; }
+			public int health { get; set; }
+			public int maxHealth { get; set; }
+		}
+
+		// Job 13
+		[Fact]
+		public void MapHudPausesOnCancelAndPauseShowsThePartyAndTheLostServer()
+		{
+			HUDMap hud = StartGame( GameDifficulty.Normal );
+			var pause = F<PauseWindow>( hud, "_PauseWindow" );
+			Press( KeyCode.Escape );
+			Assert.True( pause.open && hud.paused );
+			Press( KeyCode.Escape );
+			Assert.False( pause.open );
+			Press( KeyCode.P );
+			Assert.True( pause.open );
+			Press( KeyCode.P );
+			Assert.False( pause.open || hud.paused );
+			Assert.False( F<GameObject>( hud, "_CoopObject" ).activeSelf );
+
+			App.game.gameMode = GameMode.Coop;
+			Hero local = App.game.firstHero;
+			local.maxHealth = 90;
+			local.health = 50;
+			Hero remote = NewHero( "remote", 7 );
+			App.game.heroes.Add( remote );
+			var player = new RemotePlayer { playerID = 2, coopID = 1, name = "Bob", hero = remote, health = 30, maxHealth = 80 };
+			App.coop.AddPlayer( player );
+			Frames( 1 );
+			App.coop.RemovePlayer( 2 );
+			Array slots = F<Array>( hud, "_CoopPlayers" );
+			object p0 = slots.GetValue( 0 ), p1 = slots.GetValue( 1 );
+			Assert.Equal( ( "50", "1", 90f ), ( F<Text>( p0, "_Health" ).text, F<Text>( p0, "_HeroLevel" ).text, F<Slider>( p0, "_HealthBar" ).maxValue ) );
+			Assert.False( F<Text>( p0, "_Name" ).gameObject.activeSelf );
+			Assert.Equal( ( "Bob", "30", "7", 80f, 30f ), ( F<Text>( p1, "_Name" ).text, F<Text>( p1, "_Health" ).text, F<Text>( p1, "_HeroLevel" ).text, F<Slider>( p1, "_HealthBar" ).maxValue, F<Slider>( p1, "_HealthBar" ).value ) );
+			Assert.Same( F<Sprite[]>( hud, "_CoopIndicators" )[1], F<Image>( p1, "_CoopIndicator" ).sprite );
+			Assert.NotNull( F<Image>( p1, "_Icon" ).sprite );
+			Assert.Equal( new[] { true, true, false, false }, Enumerable.Range( 0, 4 ).Select( i => F<GameObject>( slots.GetValue( i ), "_Object" ).activeSelf ) );
+			App.game.gameMode = GameMode.Single;
+
+			Assert.False( F<Window>( hud, "_DisconnectedWindow" ).open );
+			App.server.Disconnect( null );
+			Frames( 3 );
+			Assert.True( F<Window>( hud, "_DisconnectedWindow" ).open );
+		}
+
+		// Job 14
+		[Fact]
+		public void PauseWindowSetsDifficultyFollowsOpenLevelsAndOpensOptionsRateUsAndReport()
+		{
+			HUDMap hud = StartGame( GameDifficulty.Hard );
+			var pause = F<PauseWindow>( hud, "_PauseWindow" );
+			var difficulty = F<ListControl>( pause, "_Difficulty" );
+			pause.OpenWindow();
+			Assert.Equal( "Hard", F<Text>( difficulty, "_Value" ).text );
+			difficulty.UI_Prev();
+			Assert.Equal( GameDifficulty.Normal, App.game.difficulty );
+			Assert.True( F<Button>( difficulty, "_Prev" ).interactable );
+			Assert.True( On( pause, "_GoCamp" ) );
+			Assert.False( F<Button>( pause, "_GoCamp" ).interactable || On( pause, "_GoTavern" ) || On( pause, "_GoSwamp" ) );
+			pause.CloseWindow();
+
+			App.game.gameVariables.OpenLevel( "level_camp" );
+			App.game.gameVariables.OpenLevel( Game.TAVERN_LEVEL );
+			App.game.currentLocationID = "level_survival_graveyard";
+			pause.OpenWindow();
+			Assert.False( F<Button>( difficulty, "_Prev" ).interactable );
+			Assert.True( F<Button>( pause, "_GoCamp" ).interactable && On( pause, "_GoTavern" ) && F<Button>( pause, "_GoTavern" ).interactable );
+			Assert.False( On( pause, "_GoSwamp" ) );
+			App.game.currentLocationID = App.MAP_SCENE;
+
+			pause.UI_OpenOptions();
+			var options = Object.FindObjectOfType<OptionsWindow>();
+			Assert.True( options.open && options.transform.parent == pause.transform );
+			Assert.True( pause.OnCancel() );
+			Assert.False( options.open );
+			Assert.True( pause.open );
+
+			pause.UI_RateUs();
+			Assert.EndsWith( "stat: QH_rate_us {place=map_pause}\n", LOG.GetLog() );
+			pause.UI_Report();
+			Assert.True( Object.FindObjectOfType<UserReportWindow>().open );
 		}
 
 		// Job 15
