@@ -50,8 +50,10 @@ namespace rpg.gameitem
 
         public HeroQuickPanel quickPanel { get; } = new HeroQuickPanel();
 
-        public float health { get; set; }
-        public int maxHealth { get; set; }
+        public const int START_HEALTH = 100;
+
+        public float health { get; set; } = START_HEALTH;
+        public int maxHealth { get; set; } = START_HEALTH;
 
         /// <summary>
         /// Health as the UI shows it: any part of a point left counts as a whole point.
