@@ -718,12 +718,24 @@ namespace rpg
             serverChangelog = File.Exists(changelog) ? File.ReadAllText(changelog) : null;
         }
 
+        /// <summary>
+        /// The social state is opaque here: it is kept with its type's name and its DataContract.
+        /// </summary>
         static object LoadSocialState()
         {
             string file = Path.Combine(dataPath, SOCIAL_FILE);
+            if (!File.Exists(file))
+            {
+                return null;
+            }
             try
             {
-                return File.Exists(file) ? Serializer.Deserialize(File.ReadAllText(file)) : null;
+                var lines = File.ReadAllText(file).Split(new[] { '\n' }, 2);
+                var type = Type.GetType(lines[0], true);
+                using (var s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(lines[1])))
+                {
+                    return new DataContractJsonSerializer(type).ReadObject(s);
+                }
             }
             catch (Exception e)
             {
@@ -741,8 +753,12 @@ namespace rpg
             }
             try
             {
-                Directory.CreateDirectory(dataPath);
-                File.WriteAllText(Path.Combine(dataPath, SOCIAL_FILE), Serializer.Serialize_WithTypeName(state));
+                var type = state.GetType();
+                using (var s = new MemoryStream())
+                {
+                    new DataContractJsonSerializer(type).WriteObject(s, state);
+                    File.WriteAllText(Path.Combine(dataPath, SOCIAL_FILE), type.FullName + ", " + type.Assembly.GetName().Name + "\n" + System.Text.Encoding.UTF8.GetString(s.ToArray()));
+                }
             }
             catch (Exception e)
             {
