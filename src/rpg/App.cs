@@ -262,6 +262,7 @@ namespace rpg
             }
             m_instance = this;
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded += OnSceneLoaded;
 
             QHLogger.Init();
 
@@ -348,6 +349,38 @@ namespace rpg
             QHLogger.SetCurrentFrame();
         }
 
+        void OnDestroy()
+        {
+            if (m_instance == this)
+            {
+                SceneManager.sceneLoaded -= OnSceneLoaded;
+            }
+        }
+
+        /// <summary>
+        /// The main menu and the console user screen start once their scene is loaded, whoever
+        /// loads it.
+        /// </summary>
+        static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == MAIN_MENU_SCENE)
+            {
+                var menu = FindObjectOfType<MainMenu>();
+                if (menu)
+                {
+                    menu.Init();
+                }
+            }
+            else if (scene.name == CHOOSE_USER_SCENE && xboxUser != null)
+            {
+                var screen = FindObjectOfType<XboxChooseUserScreen>();
+                if (screen)
+                {
+                    screen.Init(xboxUser);
+                }
+            }
+        }
+
         void OnApplicationQuit()
         {
             SaveSocialState();
@@ -362,11 +395,6 @@ namespace rpg
             GameInput.ResetInput(null);
             GameInput.SetInputTo(GameInput.singlePlayerInput);
             LoadScene(MAIN_MENU_SCENE);
-            var menu = FindObjectOfType<MainMenu>();
-            if (menu)
-            {
-                menu.Init();
-            }
         }
 
         public static void LoadNonGameScene(string sceneName)
@@ -377,11 +405,6 @@ namespace rpg
         public static void LoadChooseUser()
         {
             LoadScene(CHOOSE_USER_SCENE);
-            var screen = FindObjectOfType<XboxChooseUserScreen>();
-            if (screen)
-            {
-                screen.Init(xboxUser);
-            }
         }
 
         public static void XboxLoadGame()
