@@ -557,6 +557,10 @@ namespace rpg
             g.localHeroes.AddRange(heroes);
             g.saveIndex = save ? (saveIndex != -1 ? saveIndex : GetFreeSaveIndex()) : -1;
             game = g;
+            if (mode != GameMode.Coop)
+            {
+                server.CreateGameOffline();
+            }
             GameInput.ResetInput(inputs);
             GameInput.SetInputToFirstAssigned();
             if (save)
@@ -816,6 +820,21 @@ namespace rpg
             {
                 new DataContractJsonSerializer(typeof(T)).WriteObject(s, data);
             }
+        }
+
+        static Aliases m_aliases;
+
+        /// <summary>
+        /// The iOS build asks for a five-star review; the others link to the store page.
+        /// </summary>
+        public static bool giveUs5Stars
+        {
+            get { return Application.platform == RuntimePlatform.IPhonePlayer; }
+        }
+
+        public static Aliases aliases
+        {
+            get { return m_aliases ?? (m_aliases = new Aliases(Resources.Load<TextAsset>("aliases"))); }
         }
     }
 }

@@ -49,6 +49,14 @@ namespace rpg.ui {
          return Create< HeroCustomisationRender >( "HeroRender" );
       }
 
+      public static UIItem CreateSlotItem() {
+         return Create< UIItem >( "SlotItem" );
+      }
+
+      public static UISlot CreateSlot() {
+         return Create< UISlot >( "Slot" );
+      }
+
       public static Tip CreateLoading() {
          return Create< Tip >( "Loading" );
       }
