@@ -262,6 +262,7 @@ namespace rpg
             }
             m_instance = this;
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded -= OnSceneLoaded;
             SceneManager.sceneLoaded += OnSceneLoaded;
 
             QHLogger.Init();
@@ -315,7 +316,17 @@ namespace rpg
                 graphics.resolutionIndex = Math.Max(0, Array.FindIndex(graphics.availableResolutions, r => r.width == Screen.width && r.height == Screen.height));
             }
             ApplyGraphicsSettings();
+        }
 
+        /// <summary>
+        /// The first screen loads once the first scene has finished loading.
+        /// </summary>
+        void Start()
+        {
+            if (m_instance != this)
+            {
+                return;
+            }
             if (Platform.console)
             {
                 xboxUser = new XBoxUser();
@@ -347,14 +358,6 @@ namespace rpg
                 xboxUser.Update();
             }
             QHLogger.SetCurrentFrame();
-        }
-
-        void OnDestroy()
-        {
-            if (m_instance == this)
-            {
-                SceneManager.sceneLoaded -= OnSceneLoaded;
-            }
         }
 
         /// <summary>
