@@ -46,10 +46,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static string productName => "rpg";
-		public static string companyName => "pellavel";
-		public static string identifier => companyName + "." + productName;
-
 		public static string persistentDataPath
 		{
 			get
@@ -57,15 +53,12 @@ namespace UnityEngine
 				if( s_dataPath != null ) return s_dataPath;
 				string p = Environment.GetEnvironmentVariable( "PERSISTENT_DATA_PATH" );
 				if( string.IsNullOrEmpty( p ) )
-					p = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.UserProfile ), ".config", "unity3d", companyName, productName );
+					p = Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.UserProfile ), ".config", "unity3d", "pellavel", "rpg" );
 				Directory.CreateDirectory( p );
 				return s_dataPath = p;
 			}
 		}
 
-		public static string dataPath => gameFolder;
-		public static string streamingAssetsPath => Path.Combine( gameFolder, "StreamingAssets" );
-		public static string temporaryCachePath => Path.GetTempPath();
 
 		public static RuntimePlatform platform
 		{
@@ -76,25 +69,15 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool isEditor => false;
-		public static bool isPlaying => true;
 		public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 		public static bool isConsolePlatform => platform == RuntimePlatform.XboxOne || platform == RuntimePlatform.PS4 || platform == RuntimePlatform.Switch || platform == RuntimePlatform.GameCoreXboxOne || platform == RuntimePlatform.GameCoreXboxSeries || platform == RuntimePlatform.PS5;
-		public static bool isFocused => true;
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
-
-		public static event Action quitting;
 
 		public static void Quit()
 		{
 			if( PlayerLoop.quitRequested ) return;
 			PlayerLoop.quitRequested = true;
 			PlayerLoop.Broadcast( "OnApplicationQuit" );
-			quitting?.Invoke();
 		}
-
-		public static void Quit( int exitCode ) { Quit(); }
 
 		public static void OpenURL( string url ) { Debug.Log( "OpenURL: " + url ); }
 	}

@@ -9,20 +9,14 @@ namespace UnityEngine
 
 		public GameObject gameObject => m_gameObject;
 		public Transform transform => m_gameObject?.transform;
-		public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
-
-		public bool CompareTag( string t ) { return m_gameObject.CompareTag( t ); }
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component GetComponent( Type type ) { return m_gameObject.GetComponent( type ); }
-		public bool TryGetComponent<T>( out T component ) { return m_gameObject.TryGetComponent( out component ); }
 		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>( bool includeInactive ) { return m_gameObject.GetComponentInChildren<T>( includeInactive ); }
 		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>( bool includeInactive ) { return m_gameObject.GetComponentsInChildren<T>( includeInactive ); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-		public void SendMessage( string methodName ) { m_gameObject.SendMessage( methodName ); }
-		public void SendMessage( string methodName, object value ) { m_gameObject.SendMessage( methodName, value ); }
 
 		internal override void DestroyNow()
 		{

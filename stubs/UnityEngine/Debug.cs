@@ -10,15 +10,8 @@ namespace UnityEngine
 		public static void LogFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
 		public static void LogWarning( object message ) { Console.WriteLine( message ); }
 		public static void LogWarning( object message, Object context ) { Console.WriteLine( message ); }
-		public static void LogWarningFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
 		public static void LogError( object message ) { Console.WriteLine( message ); }
 		public static void LogError( object message, Object context ) { Console.WriteLine( message ); }
-		public static void LogErrorFormat( string format, params object[] args ) { Console.WriteLine( format, args ); }
 		public static void LogException( Exception exception ) { Console.WriteLine( exception ); }
-
-		public static void Assert( bool condition )
-		{
-			if( !condition ) Console.WriteLine( "Assertion failed" );
-		}
 	}
 }

@@ -19,11 +19,6 @@ namespace UnityEngine
 
 		public GameObject( string name ) : this( name, false, typeof( Transform ) ) { }
 
-		public GameObject( string name, params Type[] components ) : this( name, false, typeof( Transform ) )
-		{
-			foreach( Type t in components ) AddComponent( t );
-		}
-
 		internal GameObject( string name, bool asset, Type transformType )
 		{
 			this.name = name;
@@ -36,11 +31,7 @@ namespace UnityEngine
 
 		public Transform transform => m_transform;
 		public GameObject gameObject => this;
-		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
 		public bool activeSelf => m_activeSelf;
-		public bool isStatic { get; set; }
-		public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
 		public bool activeInHierarchy
 		{
@@ -53,8 +44,6 @@ namespace UnityEngine
 		}
 
 		internal bool isAsset => m_asset || ( m_transform.parent != null && m_transform.parent.gameObject.isAsset );
-
-		public bool CompareTag( string t ) { return tag == t; }
 
 		public void SetActive( bool value )
 		{
@@ -83,8 +72,7 @@ namespace UnityEngine
 				return m_transform;
 			}
 			foreach( RequireComponent rc in type.GetCustomAttributes<RequireComponent>( true ) )
-				foreach( Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 } )
-					if( req != null && GetComponent( req ) == null ) AddComponent( req );
+				if( GetComponent( rc.m_Type0 ) == null ) AddComponent( rc.m_Type0 );
 			var c = (Component)Activator.CreateInstance( type, true );
 			c.m_gameObject = this;
 			m_components.Add( c );
@@ -99,19 +87,6 @@ namespace UnityEngine
 			foreach( Component c in m_components )
 				if( type.IsInstanceOfType( c ) && !c.m_destroyed ) return c;
 			return null;
-		}
-
-		public Component GetComponent( string type )
-		{
-			foreach( Component c in m_components )
-				if( c.GetType().Name == type && !c.m_destroyed ) return c;
-			return null;
-		}
-
-		public bool TryGetComponent<T>( out T component )
-		{
-			component = GetComponent<T>();
-			return component != null;
 		}
 
 		public T[] GetComponents<T>()
@@ -158,14 +133,6 @@ namespace UnityEngine
 			if( children )
 				foreach( Transform ch in m_transform.m_children.ToArray() )
 					ch.gameObject.Collect( res, true, includeInactive, false );
-		}
-
-		public void SendMessage( string methodName ) { SendMessage( methodName, null ); }
-
-		public void SendMessage( string methodName, object value )
-		{
-			foreach( Component c in m_components.ToArray() )
-				if( c is MonoBehaviour mb ) PlayerLoop.Message( mb, methodName, value );
 		}
 
 		public static GameObject Find( string name )

@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal bool m_onEnabled;
 		internal bool m_listed;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine( IEnumerator routine ) { return PlayerLoop.StartCoroutine( this, routine ); }
 
 		public Coroutine StartCoroutine( string methodName ) { return StartCoroutine( methodName, null ); }
@@ -26,13 +24,7 @@ namespace UnityEngine
 		public void StopCoroutine( string methodName ) { PlayerLoop.StopCoroutines( this, c => c.m_method == methodName ); }
 		public void StopAllCoroutines() { PlayerLoop.StopCoroutines( this, c => true ); }
 
-		public void Invoke( string methodName, float time ) { PlayerLoop.Invoke( this, methodName, time, -1 ); }
-		public void InvokeRepeating( string methodName, float time, float repeatRate ) { PlayerLoop.Invoke( this, methodName, time, repeatRate ); }
-		public void CancelInvoke() { PlayerLoop.CancelInvoke( this, null ); }
-		public void CancelInvoke( string methodName ) { PlayerLoop.CancelInvoke( this, methodName ); }
-		public bool IsInvoking( string methodName ) { return PlayerLoop.IsInvoking( this, methodName ); }
-
-		public static void print( object message ) { Debug.Log( message ); }
+		public void Invoke( string methodName, float time ) { PlayerLoop.s_invokes.Add( ( this, methodName, Time.time + time ) ); }
 	}
 
 	public class YieldInstruction
@@ -60,10 +52,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -88,33 +76,6 @@ namespace UnityEngine
 				m_until = -1;
 				return false;
 			}
-		}
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly System.Func<bool> m_predicate;
-		public WaitUntil( System.Func<bool> predicate ) { m_predicate = predicate; }
-		public override bool keepWaiting => !m_predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly System.Func<bool> m_predicate;
-		public WaitWhile( System.Func<bool> predicate ) { m_predicate = predicate; }
-		public override bool keepWaiting => m_predicate();
-	}
-
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; } = true;
-		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event System.Action<AsyncOperation> completed
-		{
-			add { value( this ); }
-			remove { }
 		}
 	}
 }

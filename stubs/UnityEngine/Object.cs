@@ -21,10 +21,6 @@ namespace UnityEngine
 				else m_name = value;
 			}
 		}
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_id; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public override bool Equals( object other ) { return ReferenceEquals( this, other ) || ( other == null && !this ); }
@@ -121,7 +117,4 @@ namespace UnityEngine
 			return null;
 		}
 	}
-
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

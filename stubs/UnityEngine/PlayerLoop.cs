@@ -11,7 +11,7 @@ namespace UnityEngine
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		static readonly List<(Object obj, float due)> s_destroys = new List<(Object, float)>();
-		static readonly List<(MonoBehaviour owner, string method, float due, float repeat)> s_invokes = new List<(MonoBehaviour, string, float, float)>();
+		internal static readonly List<(MonoBehaviour owner, string method, float due)> s_invokes = new List<(MonoBehaviour, string, float)>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
 
 		/// <summary>Set by Application.Quit; the host stops running frames.</summary>
@@ -34,7 +34,8 @@ namespace UnityEngine
 				}
 			foreach( MonoBehaviour b in s_behaviours.ToArray() )
 				if( b.m_started && Runs( b ) ) Message( b, "Update", null );
-			StepInvokes();
+			foreach( var i in s_invokes.ToArray() )
+				if( i.due <= Time.time && s_invokes.Remove( i ) && !i.owner.m_destroyed ) Message( i.owner, i.method, null );
 			StepCoroutines( false );
 			foreach( MonoBehaviour b in s_behaviours.ToArray() )
 				if( b.m_started && Runs( b ) ) Message( b, "LateUpdate", null );
@@ -130,7 +131,6 @@ namespace UnityEngine
 		{
 			if( !( c is MonoBehaviour b ) ) return;
 			StopCoroutines( b, x => true );
-			CancelInvoke( b, null );
 			if( b.m_awoken ) Message( b, "OnDestroy", null );
 		}
 
@@ -201,7 +201,6 @@ namespace UnityEngine
 				case WaitForSeconds _: return !endOfFrame && Time.time >= c.m_until;
 				case Coroutine other: return !endOfFrame && other.m_done;
 				case CustomYieldInstruction y: return !endOfFrame && !y.keepWaiting;
-				case AsyncOperation op: return !endOfFrame && op.isDone;
 				default: return !endOfFrame && Time.frameCount > c.m_frame;
 			}
 		}
@@ -217,32 +216,6 @@ namespace UnityEngine
 					continue;
 				}
 				if( Ready( c, endOfFrame ) ) Advance( c );
-			}
-		}
-
-		internal static void Invoke( MonoBehaviour owner, string method, float time, float repeat )
-		{
-			s_invokes.Add( ( owner, method, Time.time + time, repeat ) );
-		}
-
-		internal static void CancelInvoke( MonoBehaviour owner, string method )
-		{
-			s_invokes.RemoveAll( i => i.owner == (object)owner && ( method == null || i.method == method ) );
-		}
-
-		internal static bool IsInvoking( MonoBehaviour owner, string method )
-		{
-			return s_invokes.Exists( i => i.owner == (object)owner && i.method == method );
-		}
-
-		static void StepInvokes()
-		{
-			foreach( var i in s_invokes.ToArray() )
-			{
-				if( i.due > Time.time || !s_invokes.Remove( i ) ) continue;
-				if( i.owner.m_destroyed ) continue;
-				if( i.repeat >= 0 ) s_invokes.Add( ( i.owner, i.method, i.due + Math.Max( i.repeat, Time.FrameStep ), i.repeat ) );
-				if( i.owner.isActiveAndEnabled ) Message( i.owner, i.method, null );
 			}
 		}
 	}

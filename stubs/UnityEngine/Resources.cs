@@ -45,7 +45,6 @@ namespace UnityEngine
 		internal TextAsset( byte[] bytes ) { m_bytes = bytes; }
 
 		public string text => Encoding.UTF8.GetString( m_bytes ).TrimStart( '\uFEFF' );
-		public byte[] bytes => m_bytes;
 		public override string ToString() { return text; }
 	}
 }

@@ -73,7 +73,7 @@ namespace UnityEngine
 
 		static GameObject CloneTree( GameObject src, Dictionary<object, object> map )
 		{
-			var go = new GameObject( src.name, false, src.transform.GetType() ) { tag = src.tag, layer = src.layer };
+			var go = new GameObject( src.name, false, src.transform.GetType() );
 			go.m_activeSelf = false;
 			map[src] = go;
 			map[src.transform] = go.transform;

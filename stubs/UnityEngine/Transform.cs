@@ -60,8 +60,6 @@ namespace UnityEngine
 			if( !m_destroyed && wasActive != gameObject.activeInHierarchy ) PlayerLoop.ActiveChanged( gameObject, !wasActive );
 		}
 
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf( this ); }
-
 		public void SetSiblingIndex( int index )
 		{
 			if( m_parent == null ) return;
@@ -70,18 +68,9 @@ namespace UnityEngine
 			list.Insert( System.Math.Max( 0, System.Math.Min( index, list.Count ) ), this );
 		}
 
-		public void SetAsFirstSibling() { SetSiblingIndex( 0 ); }
-		public void SetAsLastSibling() { SetSiblingIndex( int.MaxValue ); }
-
 		public void DetachChildren()
 		{
 			foreach( Transform c in m_children.ToArray() ) c.SetParent( null );
-		}
-
-		public bool IsChildOf( Transform p )
-		{
-			for( Transform t = this; t != null; t = t.m_parent ) if( t == p ) return true;
-			return false;
 		}
 
 		public Transform Find( string path )
@@ -108,20 +97,17 @@ namespace UnityEngine
 			return new Vector3( b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z );
 		}
 
-		public Vector3 TransformPoint( Vector3 p )
+		Vector3 TransformPoint( Vector3 p )
 		{
 			Vector3 v = localRotation * Mul( localScale, p ) + localPosition;
 			return m_parent == null ? v : m_parent.TransformPoint( v );
 		}
 
-		public Vector3 InverseTransformPoint( Vector3 p )
+		Vector3 InverseTransformPoint( Vector3 p )
 		{
 			if( m_parent != null ) p = m_parent.InverseTransformPoint( p );
 			return Div( Inverse( localRotation ) * ( p - localPosition ), localScale );
 		}
-
-		public Vector3 TransformDirection( Vector3 d ) { return rotation * d; }
-		public Vector3 InverseTransformDirection( Vector3 d ) { return Inverse( rotation ) * d; }
 
 		public Vector3 position
 		{
@@ -135,49 +121,14 @@ namespace UnityEngine
 			set => localRotation = m_parent == null ? value : Inverse( m_parent.rotation ) * value;
 		}
 
-		public Vector3 lossyScale => m_parent == null ? localScale : Mul( m_parent.lossyScale, localScale );
-
-		public Vector3 eulerAngles
-		{
-			get => rotation.eulerAngles;
-			set => rotation = Quaternion.Euler( value );
-		}
-
 		public Vector3 forward
 		{
 			get => rotation * Vector3.forward;
 			set => rotation = Quaternion.LookRotation( value );
 		}
-
-		public Vector3 right => rotation * new Vector3( 1, 0, 0 );
-		public Vector3 up => rotation * new Vector3( 0, 1, 0 );
-
-		public void Translate( Vector3 d ) { position = position + rotation * d; }
-
-		public void LookAt( Vector3 target ) { forward = target - position; }
-		public void LookAt( Transform target ) { LookAt( target.position ); }
 	}
 
 	public class RectTransform : Transform
 	{
-		public Vector2 anchoredPosition { get; set; }
-		public Vector2 sizeDelta { get; set; }
-		public Vector2 anchorMin { get; set; }
-		public Vector2 anchorMax { get; set; }
-		public Vector2 pivot { get; set; } = new Vector2( 0.5f, 0.5f );
-		public Rect rect => new Rect( -pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y );
-
-		internal override void CopyValues( Transform o )
-		{
-			base.CopyValues( o );
-			if( o is RectTransform r )
-			{
-				anchoredPosition = r.anchoredPosition;
-				sizeDelta = r.sizeDelta;
-				anchorMin = r.anchorMin;
-				anchorMax = r.anchorMax;
-				pivot = r.pivot;
-			}
-		}
 	}
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
 
 	public class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 
 	public class AudioSource : Behaviour
@@ -29,14 +27,8 @@ namespace UnityEngine
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public float spatialBlend { get; set; }
-		public float minDistance { get; set; } = 1f;
-		public float maxDistance { get; set; } = 500f;
-		public bool ignoreListenerPause { get; set; }
 		public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
 		/// <summary>Every clip handed to PlayOneShot, in order (nothing is heard here).</summary>
@@ -76,8 +68,6 @@ namespace UnityEngine.Audio
 		}
 
 		public bool GetFloat( string name, out float value ) { return m_params.TryGetValue( name, out value ); }
-
-		public bool ClearFloat( string name ) { return m_params.Remove( name ); }
 
 		public AudioMixerGroup[] FindMatchingGroups( string subPath )
 		{
