@@ -500,10 +500,6 @@ namespace rpg
             {
                 STAT.OnCreatedCoopGame();
             }
-            else
-            {
-                STAT.OnJoinedCoopGame(coop.players.Count() + 1);
-            }
             StartGame(GameMode.Coop, saveIndex, difficulty, new[] { hero }, new[] { GameInput.singlePlayerInput });
             return true;
         }

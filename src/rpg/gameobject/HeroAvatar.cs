@@ -22,7 +22,7 @@ namespace rpg.gameobject
 
 		public void Setup( Hero hero )
 		{
-			Setup( null, null, null, hero.customisation, hero.backpackUpgradeIndex );
+			Setup( hero.hat ? hero.hat.itemID : null, hero.weapon ? hero.weapon.itemID : null, hero.shield ? hero.shield.itemID : null, hero.customisation, hero.backpackUpgradeIndex );
 		}
 
 		public void Setup( string hat, string weapon, string shield, Hero.Customisation customisation, int backpackUpgradeIndex )
