@@ -17,11 +17,6 @@ namespace rpg.gameitem
 
         public int size { get; private set; }
 
-        public IList<Slot> slots
-        {
-            get { return m_slots; }
-        }
-
         public Backpack(int size)
         {
             this.size = size;
