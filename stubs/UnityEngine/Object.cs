@@ -51,8 +51,6 @@ namespace UnityEngine
 			if( obj ) obj.DestroyNow();
 		}
 
-		public static void DestroyImmediate( Object obj, bool allowDestroyingAssets ) { DestroyImmediate( obj ); }
-
 		internal virtual void DestroyNow() { m_destroyed = true; }
 
 		public static void DontDestroyOnLoad( Object target )
@@ -85,8 +83,6 @@ namespace UnityEngine
 			return clone;
 		}
 
-		public static Object Instantiate( Object original ) { return Instantiate<Object>( original ); }
-
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			T[] all = FindObjectsOfType<T>();
@@ -104,17 +100,6 @@ namespace UnityEngine
 					if( c is T t && c ) res.Add( t );
 			}
 			return res.ToArray();
-		}
-
-		public static Object FindObjectOfType( Type type )
-		{
-			foreach( GameObject go in GameObject.s_live )
-				if( go.activeInHierarchy )
-				{
-					Component c = go.GetComponent( type );
-					if( c ) return c;
-				}
-			return null;
 		}
 	}
 }

@@ -73,19 +73,6 @@ namespace UnityEngine
 			foreach( Transform c in m_children.ToArray() ) c.SetParent( null );
 		}
 
-		public Transform Find( string path )
-		{
-			Transform t = this;
-			foreach( string part in path.Split( '/' ) )
-			{
-				Transform found = null;
-				foreach( Transform c in t.m_children ) if( c.name == part ) { found = c; break; }
-				if( found == null ) return null;
-				t = found;
-			}
-			return t;
-		}
-
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
 		static Quaternion Inverse( Quaternion q ) { return new Quaternion( -q.x, -q.y, -q.z, q.w ); }
