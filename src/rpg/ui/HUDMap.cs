@@ -299,10 +299,13 @@ namespace rpg.ui
         /// </summary>
         private void SetupPlayer(int playerIndex, Hero hero, Coop.IPlayer player)
         {
-            // Skips the slot without hiding it, so its previous contents stay visible.
-            if(!hero) return;
-
             Player coopPlayer = _CoopPlayers[playerIndex];
+
+            if(!hero)
+            {
+                coopPlayer._Object.SetActive(false);
+                return;
+            }
 
             coopPlayer._Icon.sprite = HeroCustomisationTextures.GetFullSprite(hero.instanceID);
 
