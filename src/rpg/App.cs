@@ -263,6 +263,7 @@ namespace rpg
             }
             m_instance = this;
             DontDestroyOnLoad(gameObject);
+            SceneManager.sceneLoaded -= OnSceneLoaded;
             SceneManager.sceneLoaded += OnSceneLoaded;
 
             QHLogger.Init();
@@ -316,7 +317,17 @@ namespace rpg
                 graphics.resolutionIndex = Math.Max(0, Array.FindIndex(graphics.availableResolutions, r => r.width == Screen.width && r.height == Screen.height));
             }
             ApplyGraphicsSettings();
+        }
 
+        /// <summary>
+        /// The first screen loads once the first scene has finished loading.
+        /// </summary>
+        void Start()
+        {
+            if (m_instance != this)
+            {
+                return;
+            }
             if (Platform.console)
             {
                 xboxUser = new XBoxUser();
@@ -350,6 +361,34 @@ namespace rpg
             QHLogger.SetCurrentFrame();
         }
 
+        /// <summary>
+        /// The main menu and the console user screen start once their scene is loaded, whoever
+        /// loads it; a game that reaches its ending keeps its outcome for the menu's story trophy.
+        /// </summary>
+        static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == MAIN_MENU_SCENE)
+            {
+                var menu = FindObjectOfType<MainMenu>();
+                if (menu)
+                {
+                    menu.Init();
+                }
+            }
+            else if (scene.name == CHOOSE_USER_SCENE && xboxUser != null)
+            {
+                var screen = FindObjectOfType<XboxChooseUserScreen>();
+                if (screen)
+                {
+                    screen.Init(xboxUser);
+                }
+            }
+            else if (scene.name == FINAL_SCENE && game != null)
+            {
+                SaveStoryCompleteData(game);
+            }
+        }
+
         void OnApplicationQuit()
         {
             SaveSocialState();
@@ -364,11 +403,6 @@ namespace rpg
             GameInput.ResetInput(null);
             GameInput.SetInputTo(GameInput.singlePlayerInput);
             LoadScene(MAIN_MENU_SCENE);
-            var menu = FindObjectOfType<MainMenu>();
-            if (menu)
-            {
-                menu.Init();
-            }
         }
 
         public static void LoadNonGameScene(string sceneName)
@@ -379,11 +413,6 @@ namespace rpg
         public static void LoadChooseUser()
         {
             LoadScene(CHOOSE_USER_SCENE);
-            var screen = FindObjectOfType<XboxChooseUserScreen>();
-            if (screen)
-            {
-                screen.Init(xboxUser);
-            }
         }
 
         public static void XboxLoadGame()
@@ -647,17 +676,6 @@ namespace rpg
             return LoadCustomData<StoryCompleteData>(STORY_COMPLETE_KEY);
         }
 
-        /// <summary>
-        /// A game that reaches its ending keeps its outcome, so the menu's story trophy can replay it.
-        /// </summary>
-        static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-        {
-            if (scene.name == FINAL_SCENE && game != null)
-            {
-                SaveStoryCompleteData(game);
-            }
-        }
-
         static void SaveStoryCompleteData(Game g)
         {
             var data = new StoryCompleteData();
@@ -751,12 +769,24 @@ namespace rpg
             serverChangelog = File.Exists(changelog) ? File.ReadAllText(changelog) : null;
         }
 
+        /// <summary>
+        /// The social state is opaque here: it is kept with its type's name and its DataContract.
+        /// </summary>
         static object LoadSocialState()
         {
             string file = Path.Combine(dataPath, SOCIAL_FILE);
+            if (!File.Exists(file))
+            {
+                return null;
+            }
             try
             {
-                return File.Exists(file) ? Serializer.Deserialize(File.ReadAllText(file)) : null;
+                var lines = File.ReadAllText(file).Split(new[] { '\n' }, 2);
+                var type = Type.GetType(lines[0], true);
+                using (var s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(lines[1])))
+                {
+                    return new DataContractJsonSerializer(type).ReadObject(s);
+                }
             }
             catch (Exception e)
             {
@@ -774,8 +804,12 @@ namespace rpg
             }
             try
             {
-                Directory.CreateDirectory(dataPath);
-                File.WriteAllText(Path.Combine(dataPath, SOCIAL_FILE), Serializer.Serialize_WithTypeName(state));
+                var type = state.GetType();
+                using (var s = new MemoryStream())
+                {
+                    new DataContractJsonSerializer(type).WriteObject(s, state);
+                    File.WriteAllText(Path.Combine(dataPath, SOCIAL_FILE), type.FullName + ", " + type.Assembly.GetName().Name + "\n" + System.Text.Encoding.UTF8.GetString(s.ToArray()));
+                }
             }
             catch (Exception e)
             {

@@ -21,10 +21,6 @@ namespace UnityEngine
 				else m_name = value;
 			}
 		}
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_id; }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public override bool Equals( object other ) { return ReferenceEquals( this, other ) || ( other == null && !this ); }
@@ -54,8 +50,6 @@ namespace UnityEngine
 		{
 			if( obj ) obj.DestroyNow();
 		}
-
-		public static void DestroyImmediate( Object obj, bool allowDestroyingAssets ) { DestroyImmediate( obj ); }
 
 		internal virtual void DestroyNow() { m_destroyed = true; }
 
@@ -89,8 +83,6 @@ namespace UnityEngine
 			return clone;
 		}
 
-		public static Object Instantiate( Object original ) { return Instantiate<Object>( original ); }
-
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			T[] all = FindObjectsOfType<T>();
@@ -109,19 +101,5 @@ namespace UnityEngine
 			}
 			return res.ToArray();
 		}
-
-		public static Object FindObjectOfType( Type type )
-		{
-			foreach( GameObject go in GameObject.s_live )
-				if( go.activeInHierarchy )
-				{
-					Component c = go.GetComponent( type );
-					if( c ) return c;
-				}
-			return null;
-		}
 	}
-
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }
