@@ -259,6 +259,8 @@ namespace Tests.CoopMenu
 			App.SaveGame();
 			menu = Start();
 			Assert.True( F<GameObject>( menu, "_GameEventOn" ).activeSelf && F<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
+			menu.UI_OpenLeaderboard( "Halloween" );
+			Assert.Equal( "Stats", Steamworks.SteamFriends.overlay );
 
 			menu.UI_PlaySurvival( "level_survival" );
 			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();

@@ -302,6 +302,8 @@ namespace pellavel.social
 			{
 				return;
 			}
+
+			Steamworks.SteamFriends.ActivateGameOverlay("Achievements");
 		}
 
 		public void ShowLeaderboardUI()
@@ -310,6 +312,8 @@ namespace pellavel.social
 			{
 				return;
 			}
+
+			Steamworks.SteamFriends.ActivateGameOverlay("Stats");
 		}
 
 		public void Update()
