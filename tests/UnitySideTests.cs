@@ -242,7 +242,7 @@ namespace Tests.UnitySide
 		[Fact]
 		public void Url_EscapesSpacesAsPercent20()
 		{
-			Assert.Equal( "quest%20hunter%2Bco%3Fa%3D1%26b%3D%C3%A9", Url.EscapeURL( "quest hunter+co?a=1&b=é" ) );
+			Assert.Equal( "dark%20woods%2Bco%3Fa%3D1%26b%3D%C3%A9", Url.EscapeURL( "dark woods+co?a=1&b=é" ) );
 		}
 	}
 }
