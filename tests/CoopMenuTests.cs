@@ -270,6 +270,9 @@ namespace Tests.CoopMenu
 			Assert.Equal( GameDifficulty.Normal, App.game.difficulty );
 			Assert.Equal( 1, App.game.firstHero.level );
 			Assert.False( App.HasSave( 1 ) );
+			// The program's stats tracker (the log) got the event's start and the location entered.
+			Assert.Contains( "stat: QH_start_event {eventName=level_survival}", pellavel.LOG.GetLog() );
+			Assert.Contains( "stat: QH_location_enter {location=level_survival, heroLevel=1, gameMode=Single}", pellavel.LOG.GetLog() );
 		}
 
 		[Fact]

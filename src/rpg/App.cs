@@ -461,6 +461,7 @@ namespace rpg
             if (game != null)
             {
                 game.currentLocationID = sceneName;
+                STAT.OnLocationEntered();
             }
             yield return new WaitForSecondsRealtime(LOADING_MIN_TIME);
             DestroyLoading();
