@@ -296,7 +296,8 @@ namespace rpg.ui
 
             UnityUserReporting.CurrentClient.TakeScreenshot(SCREENSHOT_WIDTH, h, s =>
              {
-                 // Runs asynchronously; if the window closed first, m_report is null here.
+                 // Runs asynchronously; if the window closed first, m_report is null and the capture is dropped.
+                 if (m_report == null) return;
                  m_report.Screenshots.Add(s);
 
                  _MainObject.gameObject.SetActive(true);
