@@ -391,6 +391,7 @@ namespace rpg
 
         void OnApplicationQuit()
         {
+            StatSystem.OnApplicationQuit();
             SaveSocialState();
         }
 
