@@ -131,6 +131,12 @@ namespace Tests.CoopMenu
 			Assert.Equal( "Night raid", props["gn"] );
 			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
 			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
+
+			// The pause window's difficulty reaches the listed room at the next minute's republish.
+			App.game.SetDifficulty( GameDifficulty.Easy );
+			PlayerLoop.RunFrames( 3700 );
+			props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
+			Assert.Equal( (byte)GameDifficulty.Easy, props["gd"] );
 		}
 
 		[Fact]

@@ -63,6 +63,10 @@ namespace rpg.game
         public void SetDifficulty(GameDifficulty difficulty)
         {
             this.difficulty = difficulty;
+            if (App.isMaster)
+            {
+                App.server.UpdateCurrentGameParams(difficulty, heroes.ConvertAll(h => h.level).ToArray());
+            }
         }
 
         public bool CanGoTavern()
