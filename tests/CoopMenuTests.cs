@@ -131,6 +131,11 @@ namespace Tests.CoopMenu
 			Assert.Equal( "Night raid", props["gn"] );
 			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
 			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
+
+			// Job 13: the map's party panel names the co-op hero.
+			PlayerLoop.RunFrames( 3 );
+			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
+			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
 		}
 
 		[Fact]

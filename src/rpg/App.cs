@@ -517,6 +517,7 @@ namespace rpg
                 STAT.OnCreatedCoopGame();
             }
             StartGame(GameMode.Coop, saveIndex, difficulty, new[] { hero }, new[] { GameInput.singlePlayerInput });
+            coop.AddPlayer(new CoopPlayer { playerID = server.photonPlayerID, coopID = PhotonNetwork.playerList.Count(p => p.ID < server.photonPlayerID), name = server.playerName, hero = hero });
             return true;
         }
 
@@ -572,6 +573,10 @@ namespace rpg
             g.localHeroes.AddRange(heroes);
             g.saveIndex = save ? (saveIndex != -1 ? saveIndex : GetFreeSaveIndex()) : -1;
             game = g;
+            foreach (var p in coop.players.ToList())
+            {
+                coop.RemovePlayer(p.playerID);
+            }
             if (mode != GameMode.Coop)
             {
                 server.CreateGameOffline();
