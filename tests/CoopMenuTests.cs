@@ -132,6 +132,11 @@ namespace Tests.CoopMenu
 			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
 			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
 
+			// Job 13: the map's party panel names the co-op hero.
+			PlayerLoop.RunFrames( 3 );
+			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
+			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+
 			// The pause window's difficulty reaches the listed room at the next minute's republish.
 			App.game.SetDifficulty( GameDifficulty.Easy );
 			PlayerLoop.RunFrames( 3700 );
