@@ -125,6 +125,17 @@ namespace Tests.Social
 		}
 
 		[Fact]
+		public void AppSavesStateAtQuitAndHandsItBackAtNextStart()
+		{
+			Tests.MenuRun.Start();
+			rpg.App.social.social.SetLeaderboardScore( "Halloween", 321 );
+			Application.Quit();
+			typeof( PlayerLoop ).GetProperty( "quitRequested" ).SetValue( null, false );
+			Tests.MenuRun.Start( false );
+			Assert.Equal( 321, rpg.App.social.GetLeaderboard( "Halloween" ).value );
+		}
+
+		[Fact]
 		public void UnityProviderFiltersAchievementsAndLoadsScores()
 		{
 			UnitySocial.localUser.Authenticate( null );
