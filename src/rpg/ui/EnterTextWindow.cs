@@ -26,7 +26,7 @@ namespace rpg.ui {
       }
 
       public void UI_Submit() {
-         if ( onSumbit != null ) {
+         if ( onSumbit != null && !string.IsNullOrEmpty( _InputField.text ) ) {
             onSumbit( _InputField.text );
          }
       }
