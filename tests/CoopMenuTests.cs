@@ -134,6 +134,17 @@ namespace Tests.CoopMenu
 			Assert.Equal( "Night raid", props["gn"] );
 			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
 			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
+
+			// Job 13: the map's party panel names the co-op hero.
+			PlayerLoop.RunFrames( 3 );
+			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
+			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+
+			// The pause window's difficulty reaches the listed room at the next minute's republish.
+			App.game.SetDifficulty( GameDifficulty.Easy );
+			PlayerLoop.RunFrames( 3700 );
+			props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
+			Assert.Equal( (byte)GameDifficulty.Easy, props["gd"] );
 		}
 
 		[Fact]
@@ -273,6 +284,9 @@ namespace Tests.CoopMenu
 			Assert.Equal( GameDifficulty.Normal, App.game.difficulty );
 			Assert.Equal( 1, App.game.firstHero.level );
 			Assert.False( App.HasSave( 1 ) );
+			// The program's stats tracker (the log) got the event's start and the location entered.
+			Assert.Contains( "stat: QH_start_event {eventName=level_survival}", pellavel.LOG.GetLog() );
+			Assert.Contains( "stat: QH_location_enter {location=level_survival, heroLevel=1, gameMode=Single}", pellavel.LOG.GetLog() );
 		}
 
 		[Fact]

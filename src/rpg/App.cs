@@ -391,6 +391,7 @@ namespace rpg
 
         void OnApplicationQuit()
         {
+            StatSystem.OnApplicationQuit();
             SaveSocialState();
         }
 
@@ -461,6 +462,7 @@ namespace rpg
             if (game != null)
             {
                 game.currentLocationID = sceneName;
+                STAT.OnLocationEntered();
             }
             yield return new WaitForSecondsRealtime(LOADING_MIN_TIME);
             DestroyLoading();
@@ -516,6 +518,7 @@ namespace rpg
                 STAT.OnCreatedCoopGame();
             }
             StartGame(GameMode.Coop, saveIndex, difficulty, new[] { hero }, new[] { GameInput.singlePlayerInput });
+            coop.AddPlayer(new CoopPlayer { playerID = server.photonPlayerID, coopID = PhotonNetwork.playerList.Count(p => p.ID < server.photonPlayerID), name = server.playerName, hero = hero });
             return true;
         }
 
@@ -571,6 +574,10 @@ namespace rpg
             g.localHeroes.AddRange(heroes);
             g.saveIndex = save ? (saveIndex != -1 ? saveIndex : GetFreeSaveIndex()) : -1;
             game = g;
+            foreach (var p in coop.players.ToList())
+            {
+                coop.RemovePlayer(p.playerID);
+            }
             if (mode != GameMode.Coop)
             {
                 server.CreateGameOffline();
