@@ -524,6 +524,31 @@ namespace Tests.InGame
 			Assert.NotNull( touch.localTouchProvider );
 			Assert.Same( F<LocalTouchProvider>( touch, "_LocalTouchProvider" ), touch.localTouchProvider );
 			Assert.NotNull( ObjectCreator.CreateGamepadMap() );
+
+			// The password and text prompts enable submit only while their text is not empty.
+			var prompt = Make<EnterTextWindow>();
+			string submitted = null;
+			prompt.onSumbit = t => submitted = t;
+			prompt.OpenWindow();
+			Assert.False( F<Button>( prompt, "_ButtonSubmit" ).interactable );
+			prompt.SetText( "Alice" );
+			prompt.ManualUpdate( 0 );
+			Assert.True( F<Button>( prompt, "_ButtonSubmit" ).interactable );
+			prompt.UI_Submit();
+			Assert.Equal( "Alice", submitted );
+			var password = Make<EnterPasswordWindow>();
+			F<InputField>( password, "_Password" ).text = "old";
+			password.OpenWindow();
+			password.ManualUpdate( 0 );
+			Assert.False( F<Button>( password, "_ButtonSubmit" ).interactable );
+
+			var slot = Make<GameSlot>();
+			var portrait = new Texture2D( 8, 8 );
+			int clicks = 0;
+			slot.Init( "Lv.2", 3, null, portrait, () => clicks++ );
+			slot.UI_OnButton();
+			Assert.Equal( ( 1, 3, "Lv.2" ), ( clicks, slot.saveIndex, F<Text>( slot, "_Text" ).text ) );
+			Assert.Same( portrait, F<Image>( slot, "_Icon" ).sprite.texture );
 		}
 	}
 }

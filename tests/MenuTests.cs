@@ -302,6 +302,8 @@ namespace Tests
 			var texture = render.Render( new Hero.Customisation { hair = 2, body = 1 } );
 			Assert.Equal( 64, texture.width );
 			Assert.Equal( 64, texture.height );
+			Assert.Equal( new[] { "HeroCustom_hair3", "HeroCustom_glasses1", "HeroCustom_face1", "HeroCustom_body2" },
+				new[] { "_Hair", "_Glasses", "_Mask", "_Body" }.Select( n => MenuRun.F<Image>( render, n ).sprite.name ) );
 		}
 	}
 }
