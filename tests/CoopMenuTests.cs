@@ -136,6 +136,12 @@ namespace Tests.CoopMenu
 			PlayerLoop.RunFrames( 3 );
 			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
 			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+
+			// The pause window's difficulty reaches the listed room at the next minute's republish.
+			App.game.SetDifficulty( GameDifficulty.Easy );
+			PlayerLoop.RunFrames( 3700 );
+			props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
+			Assert.Equal( (byte)GameDifficulty.Easy, props["gd"] );
 		}
 
 		[Fact]
