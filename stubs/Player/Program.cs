@@ -26,7 +26,6 @@ namespace UnityPlayer
 		};
 
 		static readonly Assembly s_game = Assembly.Load( "Game" );
-		static readonly Assembly s_unity = typeof( GameObject ).Assembly;
 
 		public static int Main( string[] args )
 		{

@@ -41,6 +41,5 @@ namespace UnityEngine
 		public void SetBool( string name, bool value ) { m_bools[ StringToHash( name ) ] = value; }
 		public bool GetBool( string name ) { return m_bools.TryGetValue( StringToHash( name ), out bool b ) && b; }
 		public void SetTrigger( string name ) { m_triggers.Add( StringToHash( name ) ); }
-		public void ResetTrigger( string name ) { m_triggers.Remove( StringToHash( name ) ); }
 	}
 }

@@ -12,11 +12,5 @@ namespace UnityEngine.CrashReportHandler
 			lock ( s_metadata )
 				s_metadata[ key ] = value;
 		}
-
-		public static string GetUserMetadata( string key )
-		{
-			lock ( s_metadata )
-				return s_metadata.TryGetValue( key, out string v ) ? v : null;
-		}
 	}
 }

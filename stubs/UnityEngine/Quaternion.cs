@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Quaternion: rotations (Unity's left-handed axes, Euler order Z, X, Y).
+// Stand-in for UnityEngine.Quaternion: rotations (Unity's left-handed axes).
 using System;
 
 namespace UnityEngine
@@ -20,44 +20,6 @@ namespace UnityEngine
 		}
 
 		public static Quaternion identity => new Quaternion( 0f, 0f, 0f, 1f );
-
-		public static Quaternion AngleAxis( float angle, Vector3 axis )
-		{
-			Vector3 n = axis.normalized;
-			double h = angle * Mathf.Deg2Rad * 0.5;
-			float s = (float)Math.Sin( h );
-			return new Quaternion( n.x * s, n.y * s, n.z * s, (float)Math.Cos( h ) );
-		}
-
-		public static Quaternion Euler( float x, float y, float z )
-		{
-			return AngleAxis( y, Vector3.up ) * AngleAxis( x, Vector3.right ) * AngleAxis( z, Vector3.forward );
-		}
-
-		public static Quaternion Euler( Vector3 euler ) => Euler( euler.x, euler.y, euler.z );
-
-		public Vector3 eulerAngles
-		{
-			get
-			{
-				float m12 = 2f * ( y * z - w * x );
-				float m02 = 2f * ( x * z + w * y );
-				float m22 = 1f - 2f * ( x * x + y * y );
-				float m10 = 2f * ( x * y + w * z );
-				float m11 = 1f - 2f * ( x * x + z * z );
-				float ex = (float)Math.Asin( Mathf.Clamp( -m12, -1f, 1f ) );
-				float ey = (float)Math.Atan2( m02, m22 );
-				float ez = (float)Math.Atan2( m10, m11 );
-				return new Vector3( Wrap( ex * Mathf.Rad2Deg ), Wrap( ey * Mathf.Rad2Deg ), Wrap( ez * Mathf.Rad2Deg ) );
-			}
-			set { this = Euler( value ); }
-		}
-
-		private static float Wrap( float deg )
-		{
-			deg %= 360f;
-			return deg < 0f ? deg + 360f : deg + 0f;
-		}
 
 		public static Quaternion LookRotation( Vector3 forward ) => LookRotation( forward, Vector3.up );
 

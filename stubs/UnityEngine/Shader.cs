@@ -8,7 +8,6 @@ namespace UnityEngine
 		private static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
 		private static readonly Dictionary<int, Vector4> s_vectors = new Dictionary<int, Vector4>();
 		private static readonly Dictionary<int, Color> s_colors = new Dictionary<int, Color>();
-		private static readonly Dictionary<int, float> s_floats = new Dictionary<int, float>();
 
 		private Shader()
 		{
@@ -39,8 +38,5 @@ namespace UnityEngine
 		public static void SetGlobalVector( string name, Vector4 value ) { SetGlobalVector( PropertyToID( name ), value ); }
 		public static Vector4 GetGlobalVector( int nameID ) { return s_vectors.TryGetValue( nameID, out Vector4 v ) ? v : Vector4.zero; }
 		public static Vector4 GetGlobalVector( string name ) { return GetGlobalVector( PropertyToID( name ) ); }
-
-		public static void SetGlobalFloat( string name, float value ) { s_floats[ PropertyToID( name ) ] = value; }
-		public static float GetGlobalFloat( string name ) { return s_floats.TryGetValue( PropertyToID( name ), out float f ) ? f : 0f; }
 	}
 }

@@ -26,9 +26,7 @@ namespace UnityEngine
 		public static Vector3 up => new Vector3( 0f, 1f, 0f );
 		public static Vector3 down => new Vector3( 0f, -1f, 0f );
 		public static Vector3 forward => new Vector3( 0f, 0f, 1f );
-		public static Vector3 back => new Vector3( 0f, 0f, -1f );
 		public static Vector3 right => new Vector3( 1f, 0f, 0f );
-		public static Vector3 left => new Vector3( -1f, 0f, 0f );
 
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public float magnitude => (float)Math.Sqrt( sqrMagnitude );
@@ -50,11 +48,6 @@ namespace UnityEngine
 		public static Vector3 Cross( Vector3 a, Vector3 b )
 		{
 			return new Vector3( a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x );
-		}
-
-		public static float Distance( Vector3 a, Vector3 b )
-		{
-			return ( a - b ).magnitude;
 		}
 
 		/// <summary>The angle in degrees between two directions.</summary>

@@ -9,7 +9,6 @@ namespace UnityEngine
 		public float length { get; internal set; }
 		public int frequency { get; internal set; } = 44100;
 		public int channels { get; internal set; } = 2;
-		public int samples => (int)( length * frequency );
 
 		public static AudioClip Create( string name, int lengthSamples, int channels, int frequency, bool stream )
 		{

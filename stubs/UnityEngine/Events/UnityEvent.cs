@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 		private List<TAction> calls => m_calls ?? ( m_calls = new List<TAction>() );
 
 		public void AddListener( TAction call ) { calls.Add( call ); }
-		public void RemoveListener( TAction call ) { calls.Remove( call ); }
-		public void RemoveAllListeners() { calls.Clear(); }
 
 		protected TAction[] Listeners() { return calls.ToArray(); }
 	}
