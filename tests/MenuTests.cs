@@ -222,13 +222,26 @@ namespace Tests
 			var name = MenuRun.F<InputField>( options, "_PlayerName" );
 			name.text = "Ann";
 			name.onEndEdit.Invoke( "Ann" );
+			var slots = MenuRun.F<RectTransform>( options, "_ControlsParent" );
+			var up = slots.GetChild( 0 ).GetComponent<ControlSlot>();
+			up.UI_Listen( 2 );
+			Input.HoldKey( KeyCode.K );
+			MenuRun.Frames( 1 );
+			Assert.Same( up.transform, slots.GetChild( 0 ) );
 			options.CloseWindow();
 
-			MenuRun.Start( false );
+			menu = MenuRun.Start( false );
 			Assert.Equal( 0.5f, Sound.soundVolume, 3 );
 			Assert.False( App.settings.game.autoAttack );
 			Assert.False( App.settings.graphics.bloom );
 			Assert.Equal( "Ann", App.server.playerName );
+			Assert.Equal( KeyCode.K, GameInput.GetKeys( ControlType.Up )[2] );
+			options = MenuRun.F<OptionsWindow>( menu, "m_options" );
+			options.UI_SetControlsToDefault();
+			Assert.Equal( KeyCode.None, GameInput.GetKeys( ControlType.Up )[2] );
+			options.UI_SetLanguage( "de" );
+			Assert.Equal( "de", App.settings.language );
+			Assert.NotSame( menu, UnityEngine.Object.FindObjectOfType<MainMenu>() );
 		}
 
 		[Fact]

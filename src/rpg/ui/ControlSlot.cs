@@ -66,7 +66,7 @@ namespace rpg.ui {
             playButtonSound();
          }
          if ( onListening != null ) {
-            onListening( true, transform );
+            onListening( true, KeyButton().transform );
          }
       }
 
@@ -79,13 +79,19 @@ namespace rpg.ui {
                if ( key != KeyCode.Escape ) {
                   GameInput.SetKey( m_controlType, m_listenSlot, key );
                }
+               var button = KeyButton();
                m_listenSlot = -1;
                if ( onListening != null ) {
-                  onListening( false, transform );
+                  onListening( false, button.transform );
                }
                return;
             }
          }
+      }
+
+      // The key button listened on is what the options lift above their block panel, so the slots keep their order.
+      private Button KeyButton() {
+         return m_listenSlot == 0 ? _Control1 : m_listenSlot == 1 ? _Control2 : _Control3;
       }
 
       private static string KeyName( KeyCode key ) {
