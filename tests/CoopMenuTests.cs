@@ -255,6 +255,9 @@ namespace Tests.CoopMenu
 			var final = Object.FindObjectOfType<Final>();
 			Assert.Null( App.game );
 			Assert.True( F<GameObject>( final, "_Princess" ).activeSelf && !F<GameObject>( final, "_Ship" ).activeSelf );
+			var avatars = F<rpg.gameobject.HeroAvatar[]>( final, "_HeroAvatars" );
+			Assert.Equal( new[] { true, false, false, false }, avatars.Select( a => a.gameObject.activeSelf ) );
+			Assert.Equal( "HeroCustom_hair3", F<Image>( avatars[0], "_Hair" ).sprite.name );
 			Assert.Null( Final.overrideStoryData );
 		}
 
@@ -271,8 +274,11 @@ namespace Tests.CoopMenu
 			App.StartSingle( 0, GameDifficulty.None, null );
 			App.game.firstHero.level = 5;
 			App.SaveGame();
+			App.social.social.SetLeaderboardScore( "Halloween", 1234 );
+			App.SaveSettings();
 			menu = Start();
 			Assert.True( F<GameObject>( menu, "_GameEventOn" ).activeSelf && F<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
+			Assert.Equal( "1234", F<Text>( menu, "_GameEventScore" ).text );
 			menu.UI_OpenLeaderboard( "Halloween" );
 			Assert.Equal( "Stats", Steamworks.SteamFriends.overlay );
 
