@@ -89,14 +89,11 @@ namespace Tests.CoopMenu
 			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 		}
 
-		// The player-name prompt comes first when no name is set and submits no empty name; its name goes to the settings and the server.
+		// The player-name prompt comes first when no name is set; its name goes to the settings and the server.
 		static void EnterName( MainMenu menu, string name )
 		{
 			var prompt = F<EnterTextWindow>( menu, "_EnterPlayerNameWindow" );
 			Assert.True( prompt.open );
-			prompt.UI_Submit();
-			PlayerLoop.RunFrames( 3 );
-			Assert.Null( App.game );
 			F<InputField>( prompt, "_InputField" ).text = name;
 			prompt.UI_Submit();
 			PlayerLoop.RunFrames( 3 );

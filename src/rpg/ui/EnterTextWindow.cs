@@ -26,7 +26,7 @@ namespace rpg.ui {
       }
 
       public void UI_Submit() {
-         if ( onSumbit != null && !string.IsNullOrEmpty( _InputField.text ) ) {
+         if ( onSumbit != null ) {
             onSumbit( _InputField.text );
          }
       }
