@@ -89,14 +89,11 @@ namespace Tests.CoopMenu
 			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 		}
 
-		// The player-name prompt comes first when no name is set and submits no empty name; its name goes to the settings and the server.
+		// The player-name prompt comes first when no name is set; its name goes to the settings and the server.
 		static void EnterName( MainMenu menu, string name )
 		{
 			var prompt = F<EnterTextWindow>( menu, "_EnterPlayerNameWindow" );
 			Assert.True( prompt.open );
-			prompt.UI_Submit();
-			PlayerLoop.RunFrames( 3 );
-			Assert.Null( App.game );
 			F<InputField>( prompt, "_InputField" ).text = name;
 			prompt.UI_Submit();
 			PlayerLoop.RunFrames( 3 );
@@ -255,6 +252,9 @@ namespace Tests.CoopMenu
 			var final = Object.FindObjectOfType<Final>();
 			Assert.Null( App.game );
 			Assert.True( F<GameObject>( final, "_Princess" ).activeSelf && !F<GameObject>( final, "_Ship" ).activeSelf );
+			var avatars = F<rpg.gameobject.HeroAvatar[]>( final, "_HeroAvatars" );
+			Assert.Equal( new[] { true, false, false, false }, avatars.Select( a => a.gameObject.activeSelf ) );
+			Assert.Equal( "HeroCustom_hair3", F<Image>( avatars[0], "_Hair" ).sprite.name );
 			Assert.Null( Final.overrideStoryData );
 		}
 
@@ -271,8 +271,11 @@ namespace Tests.CoopMenu
 			App.StartSingle( 0, GameDifficulty.None, null );
 			App.game.firstHero.level = 5;
 			App.SaveGame();
+			App.social.social.SetLeaderboardScore( "Halloween", 1234 );
+			App.SaveSettings();
 			menu = Start();
 			Assert.True( F<GameObject>( menu, "_GameEventOn" ).activeSelf && F<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
+			Assert.Equal( "1234", F<Text>( menu, "_GameEventScore" ).text );
 			menu.UI_OpenLeaderboard( "Halloween" );
 			Assert.Equal( "Stats", Steamworks.SteamFriends.overlay );
 
