@@ -153,15 +153,6 @@ namespace rpg
             {
                 return m_passedEvents.Contains(eventID);
             }
-
-            public void SetGameEventPassed(string eventID)
-            {
-                if (!IsGameEventPassed(eventID))
-                {
-                    m_passedEvents.Add(eventID);
-                    SaveCustomData(GAME_DATA_KEY, this);
-                }
-            }
         }
 
         [DataContract]
