@@ -104,6 +104,10 @@ namespace Tests.CoopMenu
 		[Fact]
 		public void Coop_CreateListsRoomAndStartsAsMaster()
 		{
+			Start();
+			App.StartSingle( -1, GameDifficulty.Easy, null );
+			App.game.firstHero.level = 4;
+			App.SaveGame();
 			var menu = Start();
 			menu.UI_OnCoop();
 			PlayerLoop.RunFrames( 5 );
@@ -114,8 +118,7 @@ namespace Tests.CoopMenu
 			Assert.StartsWith( PUNServer.GetRegionName( App.server.GetAvailableRegions()[0] ) + " [", regions[1] );
 
 			menu.UI_CreateCoopGame();
-			NewHero( menu, F<SelectHeroWindow>( menu, "_CoopSelectSaveWindow" ) );
-			F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Hard();
+			F<SelectHeroWindow>( menu, "_CoopSelectSaveWindow" ).UI_SelectHero( 0 );
 			var create = F<CreateCoopWindow>( menu, "_CreateCoopWindow" );
 			Assert.True( create.open );
 			F<InputField>( create, "_GameName" ).text = "Night raid";
@@ -125,23 +128,23 @@ namespace Tests.CoopMenu
 			EnterName( menu, "Alice" );
 
 			Assert.True( App.isMaster && App.isCoop );
-			Assert.Equal( GameDifficulty.Hard, App.game.difficulty );
+			Assert.Equal( GameDifficulty.Easy, App.game.difficulty );
 			string file = Rooms().Single();
-			var props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
-			Assert.Equal( "Night raid", props["gn"] );
-			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
-			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
+			Hashtable Props() => Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
+			Assert.Equal( "Night raid", Props()["gn"] );
+			Assert.Equal( MD5.Compute_Base64( "secret" ), Props()["pw"] );
 
 			// Job 13: the map's party panel names the co-op hero.
 			PlayerLoop.RunFrames( 3 );
 			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
-			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+			Assert.Equal( ( "Alice", "4" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+			// The started game republishes the save's difficulty and hero level for the list.
+			Assert.Equal( ( (byte)GameDifficulty.Easy, 4 ), ( Props()["gd"], Props()["hl"] ) );
 
 			// The pause window's difficulty reaches the listed room at the next minute's republish.
-			App.game.SetDifficulty( GameDifficulty.Easy );
+			App.game.SetDifficulty( GameDifficulty.Hard );
 			PlayerLoop.RunFrames( 3700 );
-			props = Lobby.GetProperties( JsonSerializer.Deserialize<Lobby.RoomFile>( File.ReadAllText( file ) ), true );
-			Assert.Equal( (byte)GameDifficulty.Easy, props["gd"] );
+			Assert.Equal( (byte)GameDifficulty.Hard, Props()["gd"] );
 		}
 
 		[Fact]

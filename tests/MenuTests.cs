@@ -189,25 +189,31 @@ namespace Tests
 		[Fact]
 		public void CouchGameGathersPlayersAndStartsWithTheirHeroes()
 		{
-			var menu = MenuRun.Start();
-			menu.UI_OnCouch();
-			MenuRun.Click( MenuRun.Slots( menu, "_Couch" ), 0 );
-			MenuRun.F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Easy();
-			var couch = MenuRun.F<StartCouchWindow>( menu, "_StartCouchWindow" );
-			Assert.True( couch.open );
-			for ( int p = 0; p < 2; p++ )
+			// A new couch game at Easy, then its save continued with new heroes: it keeps the save's difficulty.
+			foreach ( bool continued in new[] { false, true } )
 			{
-				couch.UI_Join( p );
-				MenuRun.F<SelectHeroWindow>( menu, "_SelectHeroWindow" ).UI_SelectHero( -1 );
-				MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
-				MenuRun.Frames( 2 );
+				var menu = MenuRun.Start( !continued );
+				menu.UI_OnCouch();
+				MenuRun.Click( MenuRun.Slots( menu, "_Couch" ), 0 );
+				if ( !continued )
+					MenuRun.F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Easy();
+				var couch = MenuRun.F<StartCouchWindow>( menu, "_StartCouchWindow" );
+				Assert.True( couch.open );
+				for ( int p = 0; p < 2; p++ )
+				{
+					couch.UI_Join( p );
+					MenuRun.F<SelectHeroWindow>( menu, "_SelectHeroWindow" ).UI_SelectHero( -1 );
+					MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+					MenuRun.Frames( 2 );
+				}
+				couch.UI_Start();
+				MenuRun.Frames( 40 );
+				Assert.Equal( GameMode.Couch, App.game.gameMode );
+				Assert.Equal( ( GameDifficulty.Easy, 0 ), ( App.game.difficulty, App.game.saveIndex ) );
+				Assert.Equal( 2, App.game.localHeroes.Count );
+				Assert.Same( GameInput.keyboardInputs[1], GameInput.GetPlayerInput( 1 ) );
 			}
-			couch.UI_Start();
-			MenuRun.Frames( 40 );
-			Assert.Equal( GameMode.Couch, App.game.gameMode );
-			Assert.Equal( GameDifficulty.Easy, App.game.difficulty );
-			Assert.Equal( 2, App.game.localHeroes.Count );
-			Assert.Same( GameInput.keyboardInputs[1], GameInput.GetPlayerInput( 1 ) );
+			Assert.Contains( "\"difficulty\":1", File.ReadAllText( MenuRun.SavePath( 0 ) ) );
 		}
 
 		[Fact]

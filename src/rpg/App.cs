@@ -470,18 +470,15 @@ namespace rpg
 
         public static void StartCouch(int saveIndex, Tuple<int, IInputActions, Hero.Customisation?>[] players, GameDifficulty difficulty)
         {
+            var save = ReadSave(saveIndex);
+            if (save != null && difficulty == GameDifficulty.None)
+            {
+                difficulty = save.difficulty;
+            }
             var heroes = new Hero[players.Length];
             for (int i = 0; i < players.Length; i++)
             {
                 heroes[i] = GetHero(players[i].Item1, players[i].Item3, ref difficulty);
-            }
-            if (saveIndex != -1)
-            {
-                var save = ReadSave(saveIndex);
-                if (save != null && difficulty == GameDifficulty.None)
-                {
-                    difficulty = save.difficulty;
-                }
             }
             STAT.OnCouchGameStarted(players.Length);
             StartGame(GameMode.Couch, saveIndex, difficulty, heroes, players.Select(p => p.Item2).ToArray());
@@ -560,9 +557,9 @@ namespace rpg
         {
             var g = new Game();
             g.gameMode = mode;
-            g.difficulty = difficulty;
             g.heroes.AddRange(heroes);
             g.localHeroes.AddRange(heroes);
+            g.SetDifficulty(difficulty);
             g.saveIndex = save ? (saveIndex != -1 ? saveIndex : GetFreeSaveIndex()) : -1;
             game = g;
             foreach (var p in coop.players.ToList())

@@ -240,7 +240,7 @@ namespace rpg
 
         public void ForceUpdateRoomParams()
         {
-            m_lastRoomPingTime = 0;
+            m_lastRoomPingTime = -ROOM_PROPERTIES_UPDATE_INTERVAL;
         }
 
         public string GetCurrentRegionName()
