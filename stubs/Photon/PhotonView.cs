@@ -41,10 +41,7 @@ public class PhotonStream
 
 public class PhotonView : UnityEngine.MonoBehaviour
 {
-	public int ownerId;
-
 	public void TransferOwnership( PhotonPlayer newOwner )
 	{
-		ownerId = newOwner.ID;
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityPlayer
 {
 	public static class Program
 	{
-		/// <summary>Scene name → the game types of its root objects (types not written yet are skipped); the first scene starts.</summary>
+		/// <summary>Scene name → the game types of its root objects; the first scene starts.</summary>
 		static readonly (string scene, string[] roots)[] s_scenes =
 		{
 			( "app", new[] { "rpg.App" } ),
@@ -30,7 +30,7 @@ namespace UnityPlayer
 		public static int Main( string[] args )
 		{
 			foreach( var s in s_scenes )
-				SceneManager.AddScene( s.scene, s.roots.Select( n => s_game.GetType( n ) ).Where( t => t != null ).ToArray() );
+				SceneManager.AddScene( s.scene, s.roots.Select( n => s_game.GetType( n ) ).ToArray() );
 			SceneManager.LoadScene( s_scenes[0].scene );
 			PlayerLoop.RunFrame();
 			string line;
@@ -153,7 +153,7 @@ namespace UnityPlayer
 			if( go.GetComponent<Dropdown>() is Dropdown d ) sb.Append( " caption=\"" + ( d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "" ) + "\"" );
 			if( go.GetComponent<Button>() is Button b ) sb.Append( " interactable=" + b.interactable );
 			Type window = s_game.GetType( "rpg.ui.Window" );
-			if( window != null && go.GetComponent( window ) is Component wc ) sb.Append( " open=" + window.GetProperty( "open" ).GetValue( wc ) );
+			if( go.GetComponent( window ) is Component wc ) sb.Append( " open=" + window.GetProperty( "open" ).GetValue( wc ) );
 			Console.WriteLine( sb );
 			foreach( Transform ch in go.transform ) Dump( ch.gameObject, depth + 1 );
 		}

@@ -12,16 +12,6 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine( IEnumerator routine ) { return PlayerLoop.StartCoroutine( this, routine ); }
 
-		public Coroutine StartCoroutine( string methodName ) { return StartCoroutine( methodName, null ); }
-
-		public Coroutine StartCoroutine( string methodName, object value )
-		{
-			return StartCoroutine( (IEnumerator)PlayerLoop.Message( this, methodName, value ) );
-		}
-
-		public void StopCoroutine( Coroutine routine ) { PlayerLoop.StopCoroutines( this, c => c == routine ); }
-		public void StopCoroutine( IEnumerator routine ) { PlayerLoop.StopCoroutines( this, c => c.m_routine == routine ); }
-		public void StopCoroutine( string methodName ) { PlayerLoop.StopCoroutines( this, c => c.m_method == methodName ); }
 		public void StopAllCoroutines() { PlayerLoop.StopCoroutines( this, c => true ); }
 
 		public void Invoke( string methodName, float time ) { PlayerLoop.s_invokes.Add( ( this, methodName, Time.time + time ) ); }
@@ -35,7 +25,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_owner;
 		internal IEnumerator m_routine;
-		internal string m_method;
 		internal object m_wait;
 		internal float m_until;
 		internal int m_frame;

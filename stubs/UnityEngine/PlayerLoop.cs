@@ -30,15 +30,15 @@ namespace UnityEngine
 				if( !b.m_started && Runs( b ) )
 				{
 					b.m_started = true;
-					Message( b, "Start", null );
+					Message( b, "Start" );
 				}
 			foreach( MonoBehaviour b in s_behaviours.ToArray() )
-				if( b.m_started && Runs( b ) ) Message( b, "Update", null );
+				if( b.m_started && Runs( b ) ) Message( b, "Update" );
 			foreach( var i in s_invokes.ToArray() )
-				if( i.due <= Time.time && s_invokes.Remove( i ) && !i.owner.m_destroyed ) Message( i.owner, i.method, null );
+				if( i.due <= Time.time && s_invokes.Remove( i ) && !i.owner.m_destroyed ) Message( i.owner, i.method );
 			StepCoroutines( false );
 			foreach( MonoBehaviour b in s_behaviours.ToArray() )
-				if( b.m_started && Runs( b ) ) Message( b, "LateUpdate", null );
+				if( b.m_started && Runs( b ) ) Message( b, "LateUpdate" );
 			StepCoroutines( true );
 			foreach( var d in s_destroys.ToArray() )
 				if( d.due <= Time.time )
@@ -53,37 +53,35 @@ namespace UnityEngine
 		internal static void Broadcast( string message )
 		{
 			foreach( MonoBehaviour b in s_behaviours.ToArray() )
-				if( !b.m_destroyed ) Message( b, message, null );
+				if( !b.m_destroyed ) Message( b, message );
 		}
 
 		static bool Runs( MonoBehaviour b ) { return !b.m_destroyed && b.isActiveAndEnabled; }
 
 		internal static void ScheduleDestroy( Object obj, float t ) { s_destroys.Add( ( obj, Time.time + t ) ); }
 
-		internal static object Message( MonoBehaviour b, string name, object arg )
+		static void Message( MonoBehaviour b, string name )
 		{
-			MethodInfo m = arg == null ? null : FindMethod( b.GetType(), name, 1 );
-			if( m == null && ( m = FindMethod( b.GetType(), name, 0 ) ) == null ) return null;
+			MethodInfo m = FindMethod( b.GetType(), name );
+			if( m == null ) return;
 			try
 			{
-				object r = m.Invoke( b, m.GetParameters().Length == 0 ? null : new[] { arg } );
+				object r = m.Invoke( b, null );
 				if( r is IEnumerator e && name == "Start" ) b.StartCoroutine( e );
-				return r;
 			}
 			catch( TargetInvocationException ex )
 			{
 				Debug.LogException( ex.InnerException );
-				return null;
 			}
 		}
 
-		static MethodInfo FindMethod( Type type, string name, int args )
+		static MethodInfo FindMethod( Type type, string name )
 		{
-			if( s_methods.TryGetValue( ( type, name + args ), out MethodInfo m ) ) return m;
+			if( s_methods.TryGetValue( ( type, name ), out MethodInfo m ) ) return m;
 			for( Type t = type; m == null && t != null && t != typeof( MonoBehaviour ); t = t.BaseType )
 				foreach( MethodInfo mi in t.GetMethods( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
-					if( mi.Name == name && mi.GetParameters().Length == args && !mi.IsGenericMethod ) { m = mi; break; }
-			return s_methods[( type, name + args )] = m;
+					if( mi.Name == name && mi.GetParameters().Length == 0 && !mi.IsGenericMethod ) { m = mi; break; }
+			return s_methods[( type, name )] = m;
 		}
 
 		/// <summary>Awake (once) and OnEnable for a component whose object is active.</summary>
@@ -98,12 +96,12 @@ namespace UnityEngine
 					b.m_listed = true;
 					s_behaviours.Add( b );
 				}
-				Message( b, "Awake", null );
+				Message( b, "Awake" );
 			}
 			if( b.enabled && !b.m_onEnabled && !b.m_destroyed && b.gameObject.activeInHierarchy )
 			{
 				b.m_onEnabled = true;
-				Message( b, "OnEnable", null );
+				Message( b, "OnEnable" );
 			}
 		}
 
@@ -113,7 +111,7 @@ namespace UnityEngine
 			StopCoroutines( b, x => true );
 			if( !b.m_onEnabled ) return;
 			b.m_onEnabled = false;
-			Message( b, "OnDisable", null );
+			Message( b, "OnDisable" );
 		}
 
 		internal static void EnabledChanged( Behaviour c, bool value )
@@ -123,7 +121,7 @@ namespace UnityEngine
 			else if( b.m_onEnabled )
 			{
 				b.m_onEnabled = false;
-				Message( b, "OnDisable", null );
+				Message( b, "OnDisable" );
 			}
 		}
 
@@ -131,7 +129,7 @@ namespace UnityEngine
 		{
 			if( !( c is MonoBehaviour b ) ) return;
 			StopCoroutines( b, x => true );
-			if( b.m_awoken ) Message( b, "OnDestroy", null );
+			if( b.m_awoken ) Message( b, "OnDestroy" );
 		}
 
 		/// <summary>Sends the activation or deactivation messages through a hierarchy whose activeInHierarchy changed.</summary>
@@ -151,9 +149,7 @@ namespace UnityEngine
 		internal static Coroutine StartCoroutine( MonoBehaviour owner, IEnumerator routine )
 		{
 			if( routine == null ) return null;
-			var c = new Coroutine { m_owner = owner, m_routine = routine, m_method = routine.GetType().Name };
-			int lt = c.m_method.IndexOf( '<' ), gt = c.m_method.IndexOf( '>' );
-			if( lt >= 0 && gt > lt ) c.m_method = c.m_method.Substring( lt + 1, gt - lt - 1 );
+			var c = new Coroutine { m_owner = owner, m_routine = routine };
 			if( !owner.gameObject.activeInHierarchy )
 			{
 				Debug.LogError( "Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!" );

@@ -8,12 +8,11 @@ namespace UnityEngine
 		}
 
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
 		public Vector2 pivot { get; private set; }
 
 		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot )
 		{
-			return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture ? texture.name : "" };
+			return new Sprite { texture = texture, pivot = pivot, name = texture ? texture.name : "" };
 		}
 	}
 }

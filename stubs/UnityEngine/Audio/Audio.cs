@@ -7,12 +7,10 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public float length { get; internal set; }
-		public int frequency { get; internal set; } = 44100;
-		public int channels { get; internal set; } = 2;
 
 		public static AudioClip Create( string name, int lengthSamples, int channels, int frequency, bool stream )
 		{
-			return new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency };
+			return new AudioClip { name = name, length = (float)lengthSamples / frequency };
 		}
 	}
 
@@ -71,13 +69,12 @@ namespace UnityEngine.Audio
 		public AudioMixerGroup[] FindMatchingGroups( string subPath )
 		{
 			if( !m_groups.TryGetValue( subPath, out AudioMixerGroup g ) )
-				m_groups[subPath] = g = new AudioMixerGroup { name = subPath.Substring( subPath.LastIndexOf( '/' ) + 1 ), audioMixer = this };
+				m_groups[subPath] = g = new AudioMixerGroup { name = subPath.Substring( subPath.LastIndexOf( '/' ) + 1 ) };
 			return new[] { g };
 		}
 	}
 
 	public class AudioMixerGroup : Object
 	{
-		public AudioMixer audioMixer { get; internal set; }
 	}
 }
