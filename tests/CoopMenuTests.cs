@@ -132,7 +132,7 @@ namespace Tests.CoopMenu
 			Assert.Equal( MD5.Compute_Base64( "secret" ), props["pw"] );
 			Assert.Equal( (byte)GameDifficulty.Hard, props["gd"] );
 
-			// Job 13: the map's party panel names the co-op hero.
+			// The map's party panel names the co-op hero.
 			PlayerLoop.RunFrames( 3 );
 			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
 			Assert.Equal( ( "Alice", "1" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
@@ -373,6 +373,14 @@ namespace Tests.CoopMenu
 				PlayerLoop.RunFrames( 1 );
 				Assert.Equal( "Default", state.GetValue( screen ).ToString() );
 				Assert.Empty( Object.FindObjectsOfType<Tip>() );
+			}
+
+			// The silent and the interactive sign-in report to the screen too.
+			foreach( Action signIn in new Action[] { App.xboxUser.SignInSilent, App.xboxUser.SignIn } )
+			{
+				state.SetValue( screen, Enum.Parse( state.FieldType, "PickUser" ) );
+				signIn();
+				Assert.Equal( "Default", state.GetValue( screen ).ToString() );
 			}
 
 			Input.HoldKey( KeyCode.Return );

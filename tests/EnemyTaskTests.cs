@@ -90,7 +90,7 @@ namespace Tests.Bd
         }
 
         [Fact]
-        public void Job35_EnemyAttacksInRange_SpawnAmountScales()
+        public void EnemyAttacksInRange_SpawnAmountScales()
         {
             var rig = Rig(new Vector3(0f, 0f, 2f));
             PlayerLoop.RunFrame();
@@ -100,7 +100,8 @@ namespace Tests.Bd
             Assert.Equal(TaskStatus.Running, rig.behavior.ExecutionStatus);
             Assert.Equal(("enemy7", QHEventType.M2O_EnemyPlaySound, (object)(int)EnemySounds.SoundType.Attack), Assert.Single(m_sent));
 
-            Assert.Equal(6, SpawnAmount(4, 2));
+            // 5 x 1.5 for two heroes, truncated.
+            Assert.Equal(7, SpawnAmount(5, 2));
         }
 
         [Fact]
@@ -176,12 +177,6 @@ namespace Tests.Bd
             Assert.Equal(EnemyState.RangedAttack, inside.state.Value);
             Assert.True(inside.attacking);
             Assert.Equal(TaskStatus.Failure, tooClose.behavior.ExecutionStatus);
-        }
-
-        [Fact]
-        public void SpawnAmount_IsTruncated()
-        {
-            Assert.Equal(7, SpawnAmount(5, 2));
         }
 
         int SpawnAmount(int baseAmount, int heroes)

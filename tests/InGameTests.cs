@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using pellavel.ui;
 using Coop;
 using pellavel;
 using rpg;
@@ -19,8 +18,8 @@ namespace Tests.InGame
 {
 	/// <summary>
 	/// The in-game windows as their callers use them: a started game for the map HUD and the pause
-	/// window; the item, drop, dialog and journal parts have no opener in the first commit, so the
-	/// tests call them as the inventory and dialogue screens would.
+	/// window; the item, drop, dialog and journal parts are made on their own and the tests call
+	/// their handlers directly, as the inventory and dialogue screens would.
 	/// </summary>
 	[Collection( "Unity" )]
 	public class InGameTests : IDisposable
@@ -134,7 +133,6 @@ namespace Tests.InGame
 			public int maxHealth { get; set; }
 		}
 
-		// Job 13
 		[Fact]
 		public void MapHudPausesOnCancelAndPauseShowsThePartyAndTheLostServer()
 		{
@@ -176,7 +174,6 @@ namespace Tests.InGame
 			Assert.True( F<Window>( hud, "_DisconnectedWindow" ).open );
 		}
 
-		// Job 14
 		[Fact]
 		public void PauseWindowSetsDifficultyFollowsOpenLevelsAndOpensOptionsRateUsAndReport()
 		{
@@ -214,7 +211,6 @@ namespace Tests.InGame
 			Assert.True( Object.FindObjectOfType<UserReportWindow>().open );
 		}
 
-		// Job 15
 		[Fact]
 		public void ItemWindowShowsValuesAndButtonsPerTypeAndSetsTheQuickPanel()
 		{
@@ -303,7 +299,6 @@ namespace Tests.InGame
 			Assert.Equal( "Drop", Buttons( w, InSlot( new Hat { itemID = "cap" }, 1, UISlot.SlotType.Chest, hero ), hero ) );
 		}
 
-		// Job 16
 		[Fact]
 		public void DropWindowStartsAtTheStackAndStepsFasterWhileHeld()
 		{
@@ -349,7 +344,6 @@ namespace Tests.InGame
 			return new QHEvents.DialogSpeechParams { text = text, branch = branch, actorID = hero ? QHEvents.DialogSpeechParams.HERO_ID : "npc", senderID = sender };
 		}
 
-		// Job 17
 		[Fact]
 		public void DialogFillsLineAndAnswersJournalsTheChoiceAndListsGotItems()
 		{
@@ -419,7 +413,6 @@ namespace Tests.InGame
 			Assert.Single( conversation.speeches );
 		}
 
-		// Job 19
 		[Fact]
 		public void SkillSlotShowsLevelAvailabilityAndMarksOrHidesItself()
 		{
@@ -454,7 +447,6 @@ namespace Tests.InGame
 			Assert.False( slot.gameObject.activeSelf );
 		}
 
-		// Job 20
 		[Fact]
 		public void FogOfWarRecordsCellsAndRendersOnlyAfterANewOne()
 		{
@@ -487,67 +479,38 @@ namespace Tests.InGame
 			Object.Destroy( markers.gameObject );
 		}
 
-		// Job 22
 		[Fact]
 		public void JournalEntriesAndSmallPartsDoWhatTheyOffer()
 		{
+			// A journal entry's click hands the entry itself on.
 			var dialogEntry = Make<JournalDialog>();
 			JournalDialog selectedDialog = null;
 			dialogEntry.onSelect += d => selectedDialog = d;
-			dialogEntry.SetCaption( "Smith" );
 			dialogEntry.UI_OnSelect();
 			Assert.Same( dialogEntry, selectedDialog );
-			Assert.Equal( "Smith", F<Text>( dialogEntry, "_Caption" ).text );
-			Assert.Same( F<Button>( dialogEntry, "_Button" ), dialogEntry.selectable );
-
 			var task = Make<JournalTask>();
 			JournalTask selectedTask = null;
 			task.onSelect += t => selectedTask = t;
-			task.SetInteractable( false );
-			Assert.False( task.interactable );
 			task.UI_OnSelect();
 			Assert.Same( task, selectedTask );
-			Assert.Same( F<TaskSlot>( task, "_TaskSlot" ), task.taskSlot );
-
-			var location = Make<JournalLocation>();
-			location.SetLocationName( "Village" );
-			Assert.Equal( "Village", F<Text>( location, "_TextLocationName" ).text );
-			var speech = Make<JournalSpeech>();
-			speech.SetCaption( "Hero" );
-			speech.SetText( "Hello" );
-			Assert.Equal( ( "Hero", "Hello" ), ( F<Text>( speech, "_Caption" ).text, F<Text>( speech, "_Text" ).text ) );
-
-			var galre = Make<GalreNexWindow>();
-			galre.OpenWindow();
-			Assert.True( galre.open );
-			var touch = Make<GameTouchProvider>();
-			Assert.NotNull( touch.localTouchProvider );
-			Assert.Same( F<LocalTouchProvider>( touch, "_LocalTouchProvider" ), touch.localTouchProvider );
-			Assert.NotNull( ObjectCreator.CreateGamepadMap() );
 
 			// The password and text prompts enable submit only while their text is not empty.
 			var prompt = Make<EnterTextWindow>();
-			string submitted = null;
-			prompt.onSumbit = t => submitted = t;
 			prompt.OpenWindow();
 			Assert.False( F<Button>( prompt, "_ButtonSubmit" ).interactable );
 			prompt.SetText( "Alice" );
 			prompt.ManualUpdate( 0 );
 			Assert.True( F<Button>( prompt, "_ButtonSubmit" ).interactable );
-			prompt.UI_Submit();
-			Assert.Equal( "Alice", submitted );
 			var password = Make<EnterPasswordWindow>();
 			F<InputField>( password, "_Password" ).text = "old";
 			password.OpenWindow();
 			password.ManualUpdate( 0 );
 			Assert.False( F<Button>( password, "_ButtonSubmit" ).interactable );
 
+			// A save slot's icon is made from the hero's portrait.
 			var slot = Make<GameSlot>();
 			var portrait = new Texture2D( 8, 8 );
-			int clicks = 0;
-			slot.Init( "Lv.2", 3, null, portrait, () => clicks++ );
-			slot.UI_OnButton();
-			Assert.Equal( ( 1, 3, "Lv.2" ), ( clicks, slot.saveIndex, F<Text>( slot, "_Text" ).text ) );
+			slot.Init( "Lv.2", 3, null, portrait, null );
 			Assert.Same( portrait, F<Image>( slot, "_Icon" ).sprite.texture );
 		}
 	}

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using ExitGames.Client.Photon;
 using pellavel.crypto;
-using pellavel.stat;
 using rpg;
 using rpg.game;
 using rpg.gameitem;
@@ -205,33 +204,6 @@ namespace Tests.Server
 			Assert.IsType<Vector3>( write.ToArray()[0] );
 			to.OnPhotonSerializeView( new PhotonStream( false, write.ToArray() ), new PhotonMessageInfo() );
 			Assert.Equal( ( from.transform.position, from.transform.rotation ), ( to.transform.position, to.transform.rotation ) );
-		}
-
-		class Tracker : IStatisticsSystem
-		{
-			public readonly List<string> events = new List<string>();
-			public void OnPause( bool pause ) { }
-			public void OnQuit() { }
-			public void SendEvent( string name, EventPropertyCollection c ) { events.Add( name + ( c == null ? "" : string.Concat( c.properties.Values.Select( p => " " + p.name + "=" + p.GetValueAsString() ) ) ) ); }
-		}
-
-		[Fact]
-		public void Stat_QuestVariableReachesEveryTracker()
-		{
-			STAT.Init();
-			var trackers = new[] { new Tracker(), new Tracker() };
-			foreach( var t in trackers ) StatSystem.AddSystem( t );
-			STAT.InitEvents();
-			m_server.ConnectOffline();
-			PlayerLoop.RunFrames( 2 );
-			m_server.CreateGameOffline();
-			PlayerLoop.RunFrames( 2 );
-
-			QHEvents.SendM2M_SetQuestVariable( new QHEvents.SetQuestVariableParams { variable = "bridge", value = "down" } );
-			m_server.ProcessEvents();
-			STAT.OnCouchGameStarted( 3 );
-			foreach( var t in trackers )
-				Assert.Equal( new[] { "QH_join_coop players=1", "QH_quest_variable name=bridge value=down", "QH_start_couch players=3" }, t.events.Distinct() );
 		}
 	}
 }

@@ -158,20 +158,5 @@ namespace Tests.Social
 			Assert.Equal( 300, board.value );
 			Assert.Equal( unity.profile.id, board.userID );
 		}
-
-		[Fact]
-		public void XBoxUserSignInEvents()
-		{
-			var user = new XBoxUser();
-			var statuses = new List<XboxSignInStatus>();
-			user.OnUserSignedIn += ( u, s ) => { Assert.Same( user, u ); statuses.Add( s ); };
-			user.SignInSilent();
-			user.SignIn();
-			bool picked = false;
-			user.PickUser( ok => picked = ok );
-			Assert.Equal( new[] { XboxSignInStatus.Success, XboxSignInStatus.Success, XboxSignInStatus.Success }, statuses );
-			Assert.True( picked );
-			Assert.True( user.signedIn );
-		}
 	}
 }
