@@ -187,6 +187,7 @@ namespace Tests.CoopMenu
 			Assert.True( App.isCoop && !App.isMaster );
 			Assert.Equal( GameDifficulty.Hard, App.game.difficulty );
 			Assert.Equal( 2, Lobby.Load( "lan", "other|1" ).players.Count );
+			Assert.Contains( "stat: QH_join_coop {players=2}", pellavel.LOG.GetLog() );
 		}
 
 		[Fact]
@@ -293,6 +294,9 @@ namespace Tests.CoopMenu
 			// The program's stats tracker (the log) got the event's start and the location entered.
 			Assert.Contains( "stat: QH_start_event {eventName=level_survival}", pellavel.LOG.GetLog() );
 			Assert.Contains( "stat: QH_location_enter {location=level_survival, heroLevel=1, gameMode=Single}", pellavel.LOG.GetLog() );
+			QHEvents.SendM2M_SetQuestVariable( new QHEvents.SetQuestVariableParams { variable = "bridge", value = "down" } );
+			PlayerLoop.RunFrames( 1 );
+			Assert.Contains( "stat: QH_quest_variable {name=bridge, value=down}", pellavel.LOG.GetLog() );
 		}
 
 		[Fact]

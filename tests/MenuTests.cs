@@ -214,6 +214,7 @@ namespace Tests
 				Assert.Same( GameInput.keyboardInputs[1], GameInput.GetPlayerInput( 1 ) );
 			}
 			Assert.Contains( "\"difficulty\":1", File.ReadAllText( MenuRun.SavePath( 0 ) ) );
+			Assert.Contains( "stat: QH_start_couch {players=2}", pellavel.LOG.GetLog() );
 		}
 
 		[Fact]
