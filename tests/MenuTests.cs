@@ -125,6 +125,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SavedHeroKeepsItsEquipmentSkillsQuickPanelAndBackpacks()
+		{
+			MenuRun.Start();
+			App.StartSingle( -1, GameDifficulty.Normal, new Hero.Customisation { hair = 2 } );
+			Hero hero = App.game.firstHero;
+			hero.level = 6;
+			hero.weapon = new Weapon { itemID = "sword", instanceID = "w1" };
+			hero.weapon.weaponParams.damage = 12;
+			hero.hat = new Hat { itemID = "cap", instanceID = "h1", armor = 3 };
+			hero.shield = new Shield { itemID = "buckler", instanceID = "s1", block = 4 };
+			hero.skills.Add( new HeroSkill( (Hero.SkillType)1, 2, 5 ) { skillLevel = 1 } );
+			hero.quickSkills.Add( (Hero.SkillType)1 );
+			hero.quickPanel.SetItem( 2, "p1" );
+			hero.backpack.Put( new Item { itemID = "potion", instanceID = "p1", itemType = Item.ItemType.Heal, itemValue = 25 }, 3 );
+			hero.campChest.Put( new Weapon { itemID = "axe", instanceID = "w2" }, 1 );
+			App.SaveGame();
+
+			Hero back = App.LoadHeroFromSave( App.game.saveIndex );
+			Assert.Equal( ( 6, 2, 12, 3, 4 ), ( back.level, back.customisation.hair, back.weapon.weaponParams.damage, back.hat.armor, back.shield.block ) );
+			var skill = back.GetSkill( (Hero.SkillType)1 );
+			Assert.Equal( ( 1, 5 ), ( skill.skillLevel, skill.GetNextLevelParams().hero_level ) );
+			Assert.Equal( ( 0, "p1" ), ( back.GetQuickSkillIndex( (Hero.SkillType)1 ), back.quickPanel.GetItem( 2 ) ) );
+			var potion = back.backpack.Find( "p1" );
+			Assert.Equal( ( Item.ItemType.Heal, 25, 3 ), ( Assert.IsType<Item>( potion.gameItem ).itemType, ( (Item)potion.gameItem ).itemValue, potion.amount ) );
+			Assert.IsType<Weapon>( back.campChest.Find( "w2" ).gameItem );
+		}
+
+		[Fact]
 		public void SavesAreListedNewestFirstAndContinueWithTheSavedHero()
 		{
 			var menu = MenuRun.Start();

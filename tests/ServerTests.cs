@@ -135,6 +135,19 @@ namespace Tests.Server
 		}
 
 		[Fact]
+		public void ItemParameter_KeepsTheItemsValuesThroughTheEventBytes()
+		{
+			var sword = new Weapon { itemID = "sword", instanceID = "w1", needSave = true };
+			sword.weaponParams.damage = 12;
+			var sent = QHEvents.ItemBoughtParams.Create( sword );
+			var buf = new ByteStreamBuffer( 512 );
+			QHEvents.SerializeParameter( QHEvents.GetSerializationToken( sent ), sent, buf );
+			var got = (QHEvents.ItemBoughtParams)QHEvents.DeserializeParameter( new ByteStreamBuffer( buf.CloneData() ) );
+			var item = Assert.IsType<Weapon>( got.gameItem );
+			Assert.Equal( ( "sword", "w1", 12 ), ( item.itemID, item.instanceID, item.weaponParams.damage ) );
+		}
+
+		[Fact]
 		public void RoomList_GamesLevelsCanJoinPasswordAndFriendlyKick()
 		{
 			string version = App.gameVersion.ToString();

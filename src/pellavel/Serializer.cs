@@ -1,12 +1,13 @@
 using System;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 
 namespace pellavel
 {
 	public static class Serializer
 	{
-		static readonly JsonSerializerOptions m_options = new JsonSerializerOptions { IncludeFields = true };
+		static readonly JsonSerializerOptions m_options = new JsonSerializerOptions { IncludeFields = true, PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate };
 
 		public static string Serialize_WithTypeName( object value )
 		{

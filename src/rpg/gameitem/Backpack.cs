@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 namespace rpg.gameitem
 {
@@ -13,6 +14,7 @@ namespace rpg.gameitem
             public int amount;
         }
 
+        [JsonInclude]
         List<Slot> m_slots = new List<Slot>();
 
         public int size { get; private set; }

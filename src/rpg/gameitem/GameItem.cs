@@ -2,6 +2,11 @@ using System.Text.Json.Serialization;
 
 namespace rpg.gameitem
 {
+    [JsonDerivedType(typeof(Weapon), "Weapon")]
+    [JsonDerivedType(typeof(Hat), "Hat")]
+    [JsonDerivedType(typeof(Shield), "Shield")]
+    [JsonDerivedType(typeof(Item), "Item")]
+    [JsonDerivedType(typeof(Hero), "Hero")]
     public class GameItem
     {
         public string itemID { get; set; }

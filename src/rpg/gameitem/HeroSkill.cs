@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace rpg.gameitem
 {
     /// <summary>
@@ -10,7 +12,13 @@ namespace rpg.gameitem
             public int hero_level;
         }
 
+        [JsonInclude]
         LevelParams[] m_levels;
+
+        [JsonConstructor]
+        HeroSkill()
+        {
+        }
 
         public HeroSkill(Hero.SkillType skillType, params int[] heroLevels)
         {
@@ -22,6 +30,7 @@ namespace rpg.gameitem
             }
         }
 
+        [JsonInclude]
         public Hero.SkillType skillType { get; private set; }
 
         public int skillLevel { get; set; }
