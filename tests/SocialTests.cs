@@ -75,6 +75,19 @@ namespace Tests.Social
 			Assert.True( achieved );
 			Assert.Equal( new[] { "s1_boss" }, stored );
 			Assert.True( social.GetAchivement( "s1_boss" ).achieved );
+
+			// Each submission is answered once: an achievement's store does not answer the stat's again.
+			var steam = new Social_Steam();
+			steam.Init( new[] { Ach( "s5_kills", 10, "s5_killsStat" ), Ach( "s5_boss", 1 ) }, new ILeaderboardParams[0], null, null );
+			var answers = new List<string>();
+			for ( int i = 0; i < 4; ++i )
+			{
+				if ( i == 1 ) steam.SubmitAchievement( "s5_kills", 50, 5, e => answers.Add( "kills" + e ) );
+				if ( i == 2 ) steam.SubmitAchievement( "s5_boss", 100, 1, e => answers.Add( "boss" + e ) );
+				PlayerLoop.RunFrame();
+				steam.Update();
+			}
+			Assert.Equal( new[] { "kills", "boss" }, answers );
 		}
 
 		[Fact]
@@ -92,6 +105,11 @@ namespace Tests.Social
 			Assert.Equal( 100, kills.percentCompleted );
 			Assert.Equal( 210, kills.currentValue );
 			Assert.True( kills.achieved );
+
+			// No leaderboards given: Init still completes.
+			var noBoards = new pellavel.social.Social();
+			noBoards.Init( new[] { Ach( "s2_boss", 1 ) }, null, null, null );
+			Assert.NotNull( noBoards.GetAchivement( "s2_boss" ) );
 		}
 
 		[Fact]
@@ -148,14 +166,16 @@ namespace Tests.Social
 			IAchievement[] loaded = null;
 			unity.LoadAchievements( new[] { "u_a", "u_x" }, ( res, err ) => loaded = res );
 			ILeaderboard board = null;
+			string boardError = "none";
 			unity.SubmitLeaderboard( "u_best", 300, null );
-			unity.LoadLeaderboard( "u_best", ( lb, err ) => board = lb );
+			unity.LoadLeaderboard( "u_best", ( lb, err ) => { board = lb; boardError = err; } );
 			ThreadHelper.Update();
 
 			var a = Assert.Single( loaded );
 			Assert.Equal( "u_a", a.id );
 			Assert.Equal( 5, a.currentValue );
 			Assert.Equal( 300, board.value );
+			Assert.Null( boardError );
 			Assert.Equal( unity.profile.id, board.userID );
 		}
 	}

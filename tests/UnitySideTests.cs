@@ -166,7 +166,8 @@ namespace Tests.UnitySide
 			foreach ( float d in new[] { 0.5f, 1f } )
 			{
 				var go = new GameObject( "ps" + d );
-				go.transform.SetParent( root.transform );
+				// The longer system is nested under the shorter one, and still plays at its own pace.
+				go.transform.SetParent( shortOne ? shortOne.transform : root.transform );
 				var ps = go.AddComponent<ParticleSystem>();
 				var main = ps.main;
 				main.duration = d;

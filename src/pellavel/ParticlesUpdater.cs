@@ -47,8 +47,10 @@ namespace pellavel
 			m_time += deltaTime;
 
 			// Simulate is called with restart false, so each call advances from the current state.
+			// Every system in m_particles is advanced on its own, so children are not advanced again
+			// through their parent.
 			foreach ( var particle in m_particles )
-				particle.Simulate( deltaTime, true, false );
+				particle.Simulate( deltaTime, false, false );
 
 			// Looping effects never stop on their own.
 			if ( !m_looped && m_time >= m_duration )

@@ -116,6 +116,7 @@ namespace Steamworks
 	public struct LeaderboardScoreUploaded_t
 	{
 		public SteamLeaderboard_t m_hSteamLeaderboard;
+		public byte m_bSuccess;
 	}
 
 	public struct LeaderboardEntry_t

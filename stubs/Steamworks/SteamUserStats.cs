@@ -105,7 +105,7 @@ namespace Steamworks
 			int best;
 			if ( !scores.TryGetValue( user, out best ) || nScore > best )
 				scores[user] = nScore;
-			return SteamAPI.PostResult( new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard } );
+			return SteamAPI.PostResult( new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard, m_bSuccess = 1 } );
 		}
 
 		public static SteamAPICall_t DownloadLeaderboardEntriesForUsers( SteamLeaderboard_t hSteamLeaderboard, CSteamID[] prgUsers, int cUsers )

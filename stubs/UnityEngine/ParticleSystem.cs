@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ParticleSystem: keeps its main settings and play state; Simulate advances its clock, nothing is emitted.
+// Stand-in for UnityEngine.ParticleSystem: keeps its main settings and play state; Simulate advances its clock (and its children's, when asked), nothing is emitted.
 namespace UnityEngine
 {
 	public sealed class ParticleSystem : Component
@@ -50,6 +50,10 @@ namespace UnityEngine
 			time += t;
 			if ( !m_Looping && time >= m_Duration )
 				isPlaying = false;
+			if ( withChildren )
+				foreach ( var child in GetComponentsInChildren<ParticleSystem>() )
+					if ( child != this )
+						child.Simulate( t, false, restart );
 		}
 	}
 }

@@ -49,7 +49,7 @@ namespace pellavel.social
 
 		public void Init(IAchievementParams[] achievements, ILeaderboardParams[] leaderboards, object param, object state)
 		{
-			// Init runs once. If an exception stops it, m_initialized stays false and every public
+			// Init runs once. If an exception stops it before m_initialized is set, every public
 			// call stays a no-op. A retry skips ids already added.
 			if (m_initialized)
 			{
@@ -65,6 +65,11 @@ namespace pellavel.social
 			if (achievements == null)
 			{
 				achievements = new IAchievementParams[0];
+			}
+
+			if (leaderboards == null)
+			{
+				leaderboards = new ILeaderboardParams[0];
 			}
 
 			try
@@ -98,7 +103,24 @@ namespace pellavel.social
 					}
 				}
 
-				// Saved entries whose id is no longer configured are dropped.
+				if (m_provider != null)
+				{
+					object curProviderState = null;
+					if (m_state.providerStates != null)
+					{
+						// Provider state is kept per provider name, so saved states from other
+						// providers are kept as they are.
+						m_state.providerStates.TryGetValue(m_providerName, out curProviderState);
+					}
+
+					m_provider.Init(achievements, leaderboards, param, curProviderState);
+					m_providerInitialized = true;
+				}
+
+				m_initialized = true;
+
+				// Saved entries whose id is no longer configured are dropped. They are restored once
+				// m_initialized is set, so SetLeaderboardScore queues a saved score not yet uploaded.
 				if (state != null)
 				{
 					if (m_state.achievements != null)
@@ -131,22 +153,6 @@ namespace pellavel.social
 						}
 					}
 				}
-
-				if (m_provider != null)
-				{
-					object curProviderState = null;
-					if (m_state.providerStates != null)
-					{
-						// Provider state is kept per provider name, so saved states from other
-						// providers are kept as they are.
-						m_state.providerStates.TryGetValue(m_providerName, out curProviderState);
-					}
-
-					m_provider.Init(achievements, leaderboards, param, curProviderState);
-					m_providerInitialized = true;
-				}
-
-				m_initialized = true;
 			}
 			catch (Exception e)
 			{
@@ -455,6 +461,8 @@ namespace pellavel.social
 					if (!string.IsNullOrEmpty(err))
 					{
 						LOG.Error(err);
+						// As with leaderboards, a failed load still frees the queued submissions.
+						m_hasAchievements = true;
 						return;
 					}
 

@@ -419,9 +419,11 @@ namespace pellavel.social
             // Frees the queue for the next stat submission, whatever the result.
             m_onStatSubmission = false;
 
+            // The handler answers once; a later store (an achievement's) finds none.
             if (m_currentStatSubmissionHandler != null)
             {
                 m_currentStatSubmissionHandler(Steamworks.EResult.k_EResultOK == pCallback.m_eResult ? null : "error");
+                m_currentStatSubmissionHandler = null;
             }
 		}
 
@@ -574,9 +576,9 @@ namespace pellavel.social
 				return;
 			}
 
-			// Only I/O failure is reported as an error, and every handler waiting on this board
-			// gets the same result.
-			var res = bIOFailure ? "leaderboard " + leaderboardID + " upload failed" : null;
+			// An I/O failure or an upload Steam did not accept is reported as an error, and every
+			// handler waiting on this board gets the same result.
+			var res = bIOFailure || pCallback.m_bSuccess == 0 ? "leaderboard " + leaderboardID + " upload failed" : null;
             leaderboard.uploadHandlers.ForEach(h => h.Invoke(res));
 			leaderboard.uploadHandlers.Clear();
 		}

@@ -166,9 +166,7 @@ namespace pellavel.social
                             }
                         }
                     }
-                    // Success is given as an empty string, not null, so callers testing for null
-                    // see an error here.
-                    handler(res, res == null ? "no score" : "");
+                    handler(res, res == null ? "no score" : null);
                 });
             });
         }
