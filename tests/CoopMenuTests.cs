@@ -319,6 +319,10 @@ namespace Tests.CoopMenu
 			F<Toggle>( window, "_TypePerfomance" ).isOn = true;
 			F<Toggle>( window, "_TypeBug" ).isOn = true;
 			F<Toggle>( window, "_AttachLog" ).isOn = true;
+			// A screenshot taken, then unticked, is not sent.
+			F<Toggle>( window, "_AttachScreenshot" ).isOn = true;
+			PlayerLoop.RunFrames( 1 );
+			F<Toggle>( window, "_AttachScreenshot" ).isOn = false;
 			window.UI_Submit();
 			PlayerLoop.RunFrames( 70 );
 			Assert.False( Object.FindObjectOfType<UserReportWindow>() );
@@ -328,6 +332,7 @@ namespace Tests.CoopMenu
 			Assert.Equal( "bug", Field( "Category" ) );
 			Assert.Equal( "player@example.com", Field( "Email" ) );
 			Assert.Single( report.GetProperty( "Attachments" ).EnumerateArray() );
+			Assert.Empty( report.GetProperty( "Screenshots" ).EnumerateArray() );
 		}
 
 		[Fact]

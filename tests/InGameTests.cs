@@ -166,6 +166,11 @@ namespace Tests.InGame
 			Assert.Same( F<Sprite[]>( hud, "_CoopIndicators" )[1], F<Image>( p1, "_CoopIndicator" ).sprite );
 			Assert.NotNull( F<Image>( p1, "_Icon" ).sprite );
 			Assert.Equal( new[] { true, true, false, false }, Enumerable.Range( 0, 4 ).Select( i => F<GameObject>( slots.GetValue( i ), "_Object" ).activeSelf ) );
+			// The local hero's slot shows the name and indicator once it has a co-op player.
+			App.coop.AddPlayer( player );
+			App.coop.AddPlayer( new RemotePlayer { playerID = 1, coopID = 0, name = "Ann", hero = local, health = 50, maxHealth = 90 } );
+			Frames( 1 );
+			Assert.True( F<Text>( p0, "_Name" ).gameObject.activeSelf && F<Image>( p0, "_CoopIndicator" ).gameObject.activeSelf );
 			App.game.gameMode = GameMode.Single;
 
 			Assert.False( F<Window>( hud, "_DisconnectedWindow" ).open );
@@ -208,7 +213,16 @@ namespace Tests.InGame
 			pause.UI_RateUs();
 			Assert.EndsWith( "stat: QH_rate_us {place=map_pause}\n", LOG.GetLog() );
 			pause.UI_Report();
-			Assert.True( Object.FindObjectOfType<UserReportWindow>().open );
+			var report = Object.FindObjectOfType<UserReportWindow>();
+			Assert.True( report.open );
+			// Closed while its screenshot is pending: the capture, answered later, still gives the pause window back.
+			Frames( 1 );
+			F<Toggle>( report, "_AttachScreenshot" ).isOn = true;
+			Assert.False( pause.gameObject.activeSelf );
+			report.UI_Cancel();
+			pause.UI_Report();
+			Frames( 2 );
+			Assert.True( pause.gameObject.activeSelf );
 		}
 
 		[Fact]
@@ -445,6 +459,8 @@ namespace Tests.InGame
 
 			slot.UpdateSlot( NewHero( "h2" ) );
 			Assert.False( slot.gameObject.activeSelf );
+			slot.UpdateSlot( hero );
+			Assert.True( slot.gameObject.activeSelf );
 		}
 
 		[Fact]

@@ -80,8 +80,11 @@ namespace Tests.Server
 			QHEvents.SendA2O_ItemEquipped( "h1", "sword" );
 			QHEvents.SendA2A_BuyItem( "h1", "potion" );
 			QHEvents.SendLocalServerEvent( new PUNServer.Event( 9, null, 0 ) );
+			m_server.SendEvent( 8, "own", PUNServer.ReceiverGroup.All );
 			Assert.Empty( m_got );
 			m_server.ProcessEvents();
+			var own = m_server.PopEvent();
+			Assert.Equal( ( (byte)8, "own" ), ( own.eventCode, own.obj ) );
 
 			Assert.Equal( new[] { QHEventType.A2A_Dig, QHEventType.S2S_SetTarget, QHEventType.M2M_QuestEvent, QHEventType.S2S_BuyItem, QHEventType.LocalServerEvent },
 				m_got.Select( e => e.eventType ) );
@@ -101,6 +104,7 @@ namespace Tests.Server
 
 			var hero = new Hero { itemID = "hero", instanceID = "h2", needSave = true, level = 7 };
 			QHEvents.SendA2A_Hit( "h2", new QHEvents.HitParams { target = "orc", damage = 12.5f, pushBackImpulse = new Position( 0, 1, 0 ) } );
+			m_server.SendEvent( 8, "own", PUNServer.ReceiverGroup.Self );
 			QHEvents.SendA2O_ItemDropped( "h2", new QHEvents.ItemDroppedParams { gameItem = hero, amount = 2, position = new Position( 4, 5, 6 ) } );
 			m_server.SendEvent( 7, new[] { 1, 2, 3 }, PUNServer.ReceiverGroup.Others );
 			QHEvents.SendA2M_PickItem( "h2", "drop7" );
@@ -109,8 +113,10 @@ namespace Tests.Server
 			m_server.ProcessEvents();
 			m_server.SendEvents();
 
-			// The hit to All reached this client at once; the rest went out in one batch per receiver group.
+			// The hit to All and the custom event to Self reached this client at once; the rest went out in one batch per receiver group.
 			Assert.Equal( QHEventType.A2A_Hit, m_server.PopEvent().As<GameEvents.Event>().eventType );
+			var own = m_server.PopEvent();
+			Assert.Equal( ( (byte)8, "own" ), ( own.eventCode, own.obj ) );
 			Assert.Null( m_server.PopEvent() );
 			var raised = PhotonNetwork.raisedEvents.ToArray();
 			Assert.Equal( new byte[] { (byte)PUNServer.Events.EventArray_Compressed, (byte)PUNServer.Events.EventArray }, raised.Select( r => r.eventCode ) );

@@ -691,9 +691,9 @@ namespace rpg
                     onPlayerConnected(newPlayer.ID);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LOG.ExceptionF(ex, "{0}.OnPhotonPlayerConnected: player={1}", GetType().Name, newPlayer.ID);
             }
         }
 
@@ -706,9 +706,9 @@ namespace rpg
                     onPlayerDisconnected(otherPlayer.ID);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LOG.ExceptionF(ex, "{0}.OnPhotonPlayerDisconnected: player={1}", GetType().Name, otherPlayer.ID);
             }
 
             m_otherPlayers.Remove(otherPlayer.ID);
@@ -1068,7 +1068,7 @@ namespace rpg
                             case ReceiverGroup.All:
                             case ReceiverGroup.Self:
                             case ReceiverGroup.MasterClient:
-                                OnEvent(e.eventType, e.eventContent, 0);
+                                OnEvent(e.eventType, e.eventContent, 0, e.gameEventCode);
                                 break;
                             default:
                                 LOG.ErrorF("{0}.ProcessEvents: invalid receiver group '{1}'", GetType().Name, (ReceiverGroup)e.options.Receivers);
@@ -1096,16 +1096,16 @@ namespace rpg
                                 case ReceiverGroup.Others:
                                     break;
                                 case ReceiverGroup.All:
-                                    OnEvent(e.eventType, e.eventContent, 0);
+                                    OnEvent(e.eventType, e.eventContent, 0, e.gameEventCode);
                                     e.options.Receivers = global::ReceiverGroup.Others;
                                     break;
                                 case ReceiverGroup.Self:
-                                    OnEvent(e.eventType, e.eventContent, 0);
+                                    OnEvent(e.eventType, e.eventContent, 0, e.gameEventCode);
                                     continue;
                                 case ReceiverGroup.MasterClient:
                                     if (isMaster)
                                     {
-                                        OnEvent(e.eventType, e.eventContent, 0);
+                                        OnEvent(e.eventType, e.eventContent, 0, e.gameEventCode);
                                         continue;
                                     }
                                     break;
@@ -1225,11 +1225,11 @@ namespace rpg
             PhotonNetwork.RaiseEvent((byte)mergedEvent.eventType, mergedEvent.eventContent, mergedEvent.sendReliable, mergedEvent.options);
         }
 
-        void OnEvent(Events eventType, object content, int senderid)
+        void OnEvent(Events eventType, object content, int senderid, byte gameEventCode = 0)
         {
-            if (!offlineMode)
+            if (!offlineMode || eventType == Events.CustomEvent)
             {
-                PushReceivedEvent(eventType, content, senderid);
+                PushReceivedEvent(eventType, content, senderid, gameEventCode);
             }
             else if (eventType == Events.GameEvent)
             {
@@ -1237,7 +1237,7 @@ namespace rpg
             }
         }
 
-        void PushReceivedEvent(Events eventType, object content, int senderID = -1)
+        void PushReceivedEvent(Events eventType, object content, int senderID = -1, byte gameEventCode = 0)
         {
             try
             {
@@ -1259,6 +1259,10 @@ namespace rpg
                         break;
                     case Events.GameEvent:
                         m_receivedEvents.Enqueue(new Event((byte)eventType, content, senderID));
+                        break;
+                    // Received as other players get it from the event array: under its own code.
+                    case Events.CustomEvent:
+                        m_receivedEvents.Enqueue(new Event(gameEventCode, content, senderID));
                         break;
                 }
             }

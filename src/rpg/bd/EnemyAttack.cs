@@ -348,8 +348,8 @@ namespace rpg.bd
                 case State.Attack:
                     {
                         // Gap between the two edges; a centre distance of 5 with radii 1 and 0.5
-                        // gives 3.5.
-                        var dist = Mathf.Abs(Helpers.GetDist2(transform.position, target.GetPosition()) - target.target.radius - m_radius);
+                        // gives 3.5, and overlapping edges give 0.
+                        var dist = Mathf.Max(0f, Helpers.GetDist2(transform.position, target.GetPosition()) - target.target.radius - m_radius);
                         if (dist < m_minDistance || dist > m_maxDistance)
                         {
                             // Out of range fails the whole task, so the tree can move the enemy.

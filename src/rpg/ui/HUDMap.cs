@@ -316,6 +316,8 @@ namespace rpg.ui
             }
             else
             {
+                coopPlayer._Name.gameObject.SetActive(true);
+                coopPlayer._CoopIndicator.gameObject.SetActive(true);
                 coopPlayer._Name.text = player.name;
                 coopPlayer._CoopIndicator.sprite = _CoopIndicators[player.coopID];
             }

@@ -69,6 +69,7 @@ namespace rpg.ui
 				gameObject.SetActive(false);
 				return;
 			}
+			gameObject.SetActive(true);
 
 			var nextLevelParams = m_skill.GetNextLevelParams();
 			bool skill_up = m_skill.hasSkill;

@@ -281,6 +281,7 @@ namespace rpg.ui
                 _ScreenshotIcon.sprite = null;
                 _ScreenshotIcon.color = Color.clear;
                 UnityUserReporting.CurrentClient.ClearScreenshots();
+                m_report.Screenshots.Clear();
                 return;
             }
 
@@ -296,8 +297,13 @@ namespace rpg.ui
 
             UnityUserReporting.CurrentClient.TakeScreenshot(SCREENSHOT_WIDTH, h, s =>
              {
-                 // Runs asynchronously; if the window closed first, m_report is null and the capture is dropped.
-                 if (m_report == null) return;
+                 // Runs asynchronously; if the window closed first, m_report is null and the capture is
+                 // dropped, but the caller still gets its UI back.
+                 if (m_report == null)
+                 {
+                     m_afterScreenshotTakenCallback?.Invoke();
+                     return;
+                 }
                  m_report.Screenshots.Add(s);
 
                  _MainObject.gameObject.SetActive(true);
