@@ -80,13 +80,13 @@ namespace Tests.Social
 			var steam = new Social_Steam();
 			steam.Init( new[] { Ach( "s5_kills", 10, "s5_killsStat" ), Ach( "s5_boss", 1 ) }, new ILeaderboardParams[0], null, null );
 			var answers = new List<string>();
-			for ( int i = 0; i < 4; ++i )
-			{
-				if ( i == 1 ) steam.SubmitAchievement( "s5_kills", 50, 5, e => answers.Add( "kills" + e ) );
-				if ( i == 2 ) steam.SubmitAchievement( "s5_boss", 100, 1, e => answers.Add( "boss" + e ) );
-				PlayerLoop.RunFrame();
-				steam.Update();
-			}
+			void Frame() { PlayerLoop.RunFrame(); steam.Update(); }
+			Frame();
+			steam.SubmitAchievement( "s5_kills", 50, 5, e => answers.Add( "kills" + e ) );
+			Frame();
+			steam.SubmitAchievement( "s5_boss", 100, 1, e => answers.Add( "boss" + e ) );
+			Frame();
+			Frame();
 			Assert.Equal( new[] { "kills", "boss" }, answers );
 		}
 
