@@ -354,11 +354,11 @@ namespace Tests.CoopMenu
 				var skip = F<Button>( shown, "_SkipButton" );
 				skip.gameObject.SetActive( false );
 				PlayerLoop.RunFrames( 1 );
-				Assert.Equal( showSkip.gameObject, UI.selectedOrDealyedGameObject );
+				Assert.Equal( showSkip.gameObject, UI.selectedOrDelayedGameObject );
 				showSkip.gameObject.SetActive( false );
 				skip.gameObject.SetActive( true );
 				PlayerLoop.RunFrames( 1 );
-				Assert.Equal( skip.gameObject, UI.selectedOrDealyedGameObject );
+				Assert.Equal( skip.gameObject, UI.selectedOrDelayedGameObject );
 			}
 		}
 

@@ -42,7 +42,7 @@ namespace rpg
             GameVersion gameVersion { get; }
         }
 
-        public enum AntiAlliazingMode
+        public enum AntiAliasingMode
         {
             Off,
             FXAA,
@@ -56,12 +56,12 @@ namespace rpg
             bool colorGrading { get; set; }
             bool fullscreen { get; set; }
             bool vsynk { get; set; }
-            AntiAlliazingMode antiAliasingMode { get; set; }
-            AntiAlliazingMode maxPlatformSupportedAntialiazing { get; }
+            AntiAliasingMode antiAliasingMode { get; set; }
+            AntiAliasingMode maxPlatformSupportedAntialiasing { get; }
             bool resolutionChangesSupported { get; }
             Resolution[] availableResolutions { get; }
             int resolutionIndex { get; }
-            AntiAlliazingMode ClampMaxAntialiazing(AntiAlliazingMode mode);
+            AntiAliasingMode ClampMaxAntialiasing(AntiAliasingMode mode);
         }
 
         [DataContract]
@@ -97,12 +97,12 @@ namespace rpg
             [DataMember] public bool colorGrading { get; set; } = true;
             [DataMember] public bool fullscreen { get; set; } = true;
             [DataMember] public bool vsynk { get; set; } = true;
-            [DataMember] public AntiAlliazingMode antiAliasingMode { get; set; } = AntiAlliazingMode.FXAA;
+            [DataMember] public AntiAliasingMode antiAliasingMode { get; set; } = AntiAliasingMode.FXAA;
             [DataMember] public int resolutionIndex { get; set; } = -1;
 
-            public AntiAlliazingMode maxPlatformSupportedAntialiazing
+            public AntiAliasingMode maxPlatformSupportedAntialiasing
             {
-                get { return Platform.console ? AntiAlliazingMode.SMAA : AntiAlliazingMode.TAA; }
+                get { return Platform.console ? AntiAliasingMode.SMAA : AntiAliasingMode.TAA; }
             }
 
             public bool resolutionChangesSupported
@@ -115,9 +115,9 @@ namespace rpg
                 get { return Screen.resolutions; }
             }
 
-            public AntiAlliazingMode ClampMaxAntialiazing(AntiAlliazingMode mode)
+            public AntiAliasingMode ClampMaxAntialiasing(AntiAliasingMode mode)
             {
-                return mode > maxPlatformSupportedAntialiazing ? maxPlatformSupportedAntialiazing : mode;
+                return mode > maxPlatformSupportedAntialiasing ? maxPlatformSupportedAntialiasing : mode;
             }
         }
 
@@ -742,17 +742,17 @@ namespace rpg
                 Screen.fullScreen = g.fullscreen;
             }
             QualitySettings.vSyncCount = g.vsynk ? 1 : 0;
-            QualitySettings.antiAliasing = AntiAliasingSamples(g.ClampMaxAntialiazing(g.antiAliasingMode));
+            QualitySettings.antiAliasing = AntiAliasingSamples(g.ClampMaxAntialiasing(g.antiAliasingMode));
             Shaders.SetShaderParams();
         }
 
-        static int AntiAliasingSamples(AntiAlliazingMode mode)
+        static int AntiAliasingSamples(AntiAliasingMode mode)
         {
             switch (mode)
             {
-                case AntiAlliazingMode.FXAA: return 2;
-                case AntiAlliazingMode.SMAA: return 4;
-                case AntiAlliazingMode.TAA: return 8;
+                case AntiAliasingMode.FXAA: return 2;
+                case AntiAliasingMode.SMAA: return 4;
+                case AntiAliasingMode.TAA: return 8;
             }
             return 0;
         }

@@ -66,7 +66,7 @@ namespace rpg.bd
         private float m_maxAttackAngle;
 
         private bool m_checkInLineOfSight;
-        private Vector3 m_lineOfShighUpShift;
+        private Vector3 m_lineOfSightUpShift;
 
         private bool m_registered;
         private bool m_initialized;
@@ -160,7 +160,7 @@ namespace rpg.bd
             {
                 // A sight height of zero or less turns the line-of-sight check off entirely.
                 m_checkInLineOfSight = _SightHeight.Value > 0f;
-                m_lineOfShighUpShift = new Vector3(0f, _SightHeight.Value, 0f);
+                m_lineOfSightUpShift = new Vector3(0f, _SightHeight.Value, 0f);
                 m_rotationSpeed = _FaceToTargetRotationSpeed.Value;
                 m_initialized = true;
             }
@@ -356,7 +356,7 @@ namespace rpg.bd
                             return false;
                         }
 
-                        if (m_checkInLineOfSight && !IsTargetInLineOfSight.IsInLineOfSight(target, transform.position + m_lineOfShighUpShift))
+                        if (m_checkInLineOfSight && !IsTargetInLineOfSight.IsInLineOfSight(target, transform.position + m_lineOfSightUpShift))
                         {
                             return false;
                         }

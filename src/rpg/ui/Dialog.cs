@@ -52,7 +52,7 @@ namespace rpg.ui {
       private int m_speechIndex;
       private bool m_dialogOwner;
 
-      private game.Journal.Conversation m_converastion;
+      private game.Journal.Conversation m_conversation;
       private IInputActions m_input;
       private GameObject m_prevSelection;
 
@@ -160,15 +160,15 @@ namespace rpg.ui {
          if ( m_dialogOwner && m_input != null ) {
             if ( m_input.dialogAnswer1.down ) {
                if ( _AnswerText1 && _AnswerText1.gameObject.activeSelf ) {
-                  _AnswerText1.SelelectAnswer();
+                  _AnswerText1.SelectAnswer();
                }
             } else if ( m_input.dialogAnswer2.down ) {
                if ( _AnswerText2 && _AnswerText2.gameObject.activeSelf ) {
-                  _AnswerText2.SelelectAnswer();
+                  _AnswerText2.SelectAnswer();
                }
             } else if ( m_input.dialogAnswer3.down ) {
                if ( _AnswerText3 && _AnswerText3.gameObject.activeSelf ) {
-                  _AnswerText3.SelelectAnswer();
+                  _AnswerText3.SelectAnswer();
                }
             }
          }
@@ -186,10 +186,10 @@ namespace rpg.ui {
          }
          m_toDestroy.Clear();
 
-         m_converastion = null;
+         m_conversation = null;
       }
 
-      public void ReinitDialog( game.QHEvents.StartDialogParams data, game.Journal.Conversation converastion, Action<string> next ) {
+      public void ReinitDialog( game.QHEvents.StartDialogParams data, game.Journal.Conversation conversation, Action<string> next ) {
          if ( data == null ) {
             return;
          }
@@ -198,7 +198,7 @@ namespace rpg.ui {
          // and the new conversation is kept.
          Clear();
 
-         m_converastion = converastion;
+         m_conversation = conversation;
          m_next = next;
          m_speechIndex = 0;
          // Other players see the dialog read-only: buttons and answers are made non-interactive
@@ -329,7 +329,7 @@ namespace rpg.ui {
          if ( _ExperienceDialog ) {
             return;
          }
-         if ( m_converastion == null ) {
+         if ( m_conversation == null ) {
             return;
          }
 
@@ -341,7 +341,7 @@ namespace rpg.ui {
             return;
          }
 
-         m_converastion.AddSpeech( new game.Journal.Speech( hero, speech ) );
+         m_conversation.AddSpeech( new game.Journal.Speech( hero, speech ) );
       }
 
    }

@@ -14,7 +14,7 @@ namespace rpg.ui {
       [SerializeField] private InputField _Password;
       [SerializeField] private Button _ButtonSubmit;
 
-      public Action< string > onSumbit;
+      public Action< string > onSubmit;
 
       public void SetGameName( string gameName ) {
          _GameName.text = gameName;
@@ -27,8 +27,8 @@ namespace rpg.ui {
       }
 
       public void UI_Submit() {
-         if ( onSumbit != null ) {
-            onSumbit( _Password.text );
+         if ( onSubmit != null ) {
+            onSubmit( _Password.text );
          }
       }
 

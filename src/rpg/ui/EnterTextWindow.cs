@@ -14,7 +14,7 @@ namespace rpg.ui {
       [SerializeField] private Button _ButtonSubmit;
 
 
-      public Action< string > onSumbit;
+      public Action< string > onSubmit;
 
       public void SetText( string name ) {
          _InputField.text = name;
@@ -26,8 +26,8 @@ namespace rpg.ui {
       }
 
       public void UI_Submit() {
-         if ( onSumbit != null ) {
-            onSumbit( _InputField.text );
+         if ( onSubmit != null ) {
+            onSubmit( _InputField.text );
          }
       }
 

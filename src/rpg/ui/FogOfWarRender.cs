@@ -72,7 +72,7 @@ namespace rpg.ui {
          if ( !m_initialized ) {
             return;
          }
-         if ( m_texutreActual ) {
+         if ( m_textureUpToDate ) {
             return;
          }
          DoUpdateTexture();
@@ -93,7 +93,7 @@ namespace rpg.ui {
 
          m_fogOfWarData.AddPosition( position );
 
-         m_texutreActual = false;
+         m_textureUpToDate = false;
       }
 
       private void DoUpdateTexture() {
@@ -115,7 +115,7 @@ namespace rpg.ui {
          m_camera.targetTexture = null;
          RenderTexture.ReleaseTemporary( rt );
 
-         m_texutreActual = true;
+         m_textureUpToDate = true;
       }
 
       private void Render() {
@@ -126,7 +126,7 @@ namespace rpg.ui {
          m_camera.Render();
          m_camera.clearFlags = CameraClearFlags.Depth;
 
-         BegingRenderPoints();
+         BeginRenderPoints();
 
          Position pos = new Position();
          
@@ -145,7 +145,7 @@ namespace rpg.ui {
       }
 
 
-      private void BegingRenderPoints() {
+      private void BeginRenderPoints() {
          m_curPoint = 0;
       }
 
@@ -212,7 +212,7 @@ namespace rpg.ui {
       private Bounds m_bounds;
       private FogOfWarData m_fogOfWarData;
       private bool m_initialized;
-      private bool m_texutreActual;
+      private bool m_textureUpToDate;
       #endregion
    }
 }

@@ -208,10 +208,10 @@ namespace rpg.ui
             bool isInventory = item.slot.slotType == UISlot.SlotType.Inventory;
             bool isChest = item.slot.slotType == UISlot.SlotType.Chest;
 
-            bool isEquiped = item.slot.slotType == UISlot.SlotType.Weapon || item.slot.slotType == UISlot.SlotType.Hat || item.slot.slotType == UISlot.SlotType.Shield;
+            bool isEquipped = item.slot.slotType == UISlot.SlotType.Weapon || item.slot.slotType == UISlot.SlotType.Hat || item.slot.slotType == UISlot.SlotType.Shield;
 
             // The hero's default weapon can be neither dropped nor unequipped.
-            bool isDefaultWeapon = isEquiped && item.gameItem && item.gameItem == hero.defaultWeapon;
+            bool isDefaultWeapon = isEquipped && item.gameItem && item.gameItem == hero.defaultWeapon;
 
             _ItemIcon.sprite = item.icon;
 
@@ -250,15 +250,15 @@ namespace rpg.ui
                     _DamageValue.gameObject.SetActive(true);
                     _DamageValue.text = item.gameItem.asWeapon.weaponParams.damage.ToString();
 
-                    if(isEquiped)
+                    if(isEquipped)
                     {
                         _UnequipButton.gameObject.SetActive(!isDefaultWeapon);
                     }
                     else if(isInventory && chest == false)
                     {
-                        bool equiped = m_hero.weapon == item.gameItem;
-                        _EquipButton.gameObject.SetActive(!equiped);
-                        _UnequipButton.gameObject.SetActive(equiped);
+                        bool equipped = m_hero.weapon == item.gameItem;
+                        _EquipButton.gameObject.SetActive(!equipped);
+                        _UnequipButton.gameObject.SetActive(equipped);
                     }
                     break;
                 case GameItem.Type.Hat:
@@ -266,15 +266,15 @@ namespace rpg.ui
                     _ArmorValue.gameObject.SetActive(true);
                     _ArmorValue.text = item.gameItem.asHat.armor.ToString();
 
-                    if(isEquiped)
+                    if(isEquipped)
                     {
                         _UnequipButton.gameObject.SetActive(!isDefaultWeapon);
                     }
                     else if(isInventory && chest == false)
                     {
-                        bool equiped = m_hero.hat == item.gameItem;
-                        _EquipButton.gameObject.SetActive(!equiped);
-                        _UnequipButton.gameObject.SetActive(equiped);
+                        bool equipped = m_hero.hat == item.gameItem;
+                        _EquipButton.gameObject.SetActive(!equipped);
+                        _UnequipButton.gameObject.SetActive(equipped);
                     }
                     break;
                 case GameItem.Type.Shield:
@@ -283,15 +283,15 @@ namespace rpg.ui
                     _ArmorValue.text = item.gameItem.asShield.block.ToString();
 
                     // Unlike weapon and hat, an equipped shield can always be unequipped.
-                    if(isEquiped)
+                    if(isEquipped)
                     {
                         _UnequipButton.gameObject.SetActive(true);
                     }
                     else if(isInventory && chest == false)
                     {
-                        bool equiped = m_hero.shield == item.gameItem;
-                        _EquipButton.gameObject.SetActive(!equiped);
-                        _UnequipButton.gameObject.SetActive(equiped);
+                        bool equipped = m_hero.shield == item.gameItem;
+                        _EquipButton.gameObject.SetActive(!equipped);
+                        _UnequipButton.gameObject.SetActive(equipped);
                     }
                     break;
                 case GameItem.Type.Item:

@@ -922,7 +922,7 @@ namespace rpg.ui
 				{
 					_CreateCoopWindow.CloseWindow();
 					_EnterPlayerNameWindow.SetText("");
-					_EnterPlayerNameWindow.onSumbit = (string playerName) =>
+					_EnterPlayerNameWindow.onSubmit = (string playerName) =>
 					{
 						App.settings.SetPlayerName(playerName);
 						App.server.SetPlayerName(playerName);
@@ -980,7 +980,7 @@ namespace rpg.ui
 						else
 						{
 							_EnterPlayerNameWindow.SetText("");
-							_EnterPlayerNameWindow.onSumbit = (string playerName) =>
+							_EnterPlayerNameWindow.onSubmit = (string playerName) =>
 							{
 								App.settings.SetPlayerName(playerName);
 								App.server.SetPlayerName(playerName);
@@ -1153,7 +1153,7 @@ namespace rpg.ui
 			else if (window == _DeleteGameSaveWindow)
 			{
 				// After deletion the first slot is selected only if nothing is currently selected.
-				BuildNavigationForGameSlots(_Single._GameSlots, _ButtonCouch, UI.selectedOrDealyedGameObject == false);
+				BuildNavigationForGameSlots(_Single._GameSlots, _ButtonCouch, UI.selectedOrDelayedGameObject == false);
 				SetGameEventNavigation(_Single._GameSlots);
 				SetTrophiesNavigation(_Single._GameSlots);
 			}
@@ -1234,7 +1234,7 @@ namespace rpg.ui
 					{
 						slot.Init(game, delegate
 						{
-							_EnterPasswordWindow.onSumbit = (string password) =>
+							_EnterPasswordWindow.onSubmit = (string password) =>
 							{
 								_EnterPasswordWindow.CloseWindow();
 								if (App.server.CheckPassword(coopGame.gameID, password))

@@ -219,9 +219,9 @@ namespace rpg.ui
 
 			// The loop bound is inclusive: with a maximum mode of 2, three entries (modes 0, 1 and
 			// 2) are listed, so list index equals enum value.
-			for(int i = 0; i <= (int) App.settings.graphics.maxPlatformSupportedAntialiazing; i++)
+			for(int i = 0; i <= (int) App.settings.graphics.maxPlatformSupportedAntialiasing; i++)
 			{
-				values.Add(Localization.GetUIText(((App.AntiAlliazingMode) i).ToString().ToLower()));
+				values.Add(Localization.GetUIText(((App.AntiAliasingMode) i).ToString().ToLower()));
 			}
 
 			_Antialiasing.SetValues(values.ToArray());
@@ -275,7 +275,7 @@ namespace rpg.ui
 
 			_Antialiasing.onSelectedIndexChanged = (index) =>
 			{
-				App.settings.graphics.antiAliasingMode = (App.AntiAlliazingMode) index;
+				App.settings.graphics.antiAliasingMode = (App.AntiAliasingMode) index;
 				App.ApplyGraphicsSettings();
 			};
 
@@ -548,7 +548,7 @@ namespace rpg.ui
 			_ColorGrading.isOn = g.colorGrading;
 			_Fullscreen.isOn = g.fullscreen;
 			_VSync.isOn = g.vsynk;
-			_Antialiasing.selectedIndex = (int) g.ClampMaxAntialiazing(g.antiAliasingMode);
+			_Antialiasing.selectedIndex = (int) g.ClampMaxAntialiasing(g.antiAliasingMode);
 
 			if(App.settings.graphics.resolutionChangesSupported)
 			{

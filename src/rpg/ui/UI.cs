@@ -40,7 +40,7 @@ namespace rpg.ui
 			get { return EventSystem.current.currentSelectedGameObject; }
 		}
 
-		public static GameObject selectedOrDealyedGameObject
+		public static GameObject selectedOrDelayedGameObject
 		{
 			get { return EventSystem.current.currentSelectedGameObject ?? m_objectToDelayedSelect; }
 		}
@@ -90,7 +90,7 @@ namespace rpg.ui
 			m_objectToDelayedSelect = null;
 			if (EventSystem.current == null)
 			{
-				LOG.Error("NavigationBuilded.Select: current event system is null");
+				LOG.Error("UI.Select: current event system is null");
 				return;
 			}
 

@@ -102,7 +102,7 @@ namespace rpg.ui
 
             // Captured before _SelectOnOpen takes focus, so closing can hand focus back to
             // whatever had it before.
-            m_prevSelection = UI.selectedOrDealyedGameObject;
+            m_prevSelection = UI.selectedOrDelayedGameObject;
             if (_SelectOnOpen)
             {
                 UI.Select(_SelectOnOpen);
