@@ -225,7 +225,7 @@ namespace rpg.ui
 				heroRender.Init(256);
 				// Save indices are scanned over the fixed range 0–99; gaps are allowed and missing
 				// indices are simply absent from the dictionary.
-				for (int i = 0; i < 100; i++)
+				for (int i = 0; i < App.MAX_SAVES; i++)
 				{
 					if (App.HasSave(i))
 					{
@@ -344,7 +344,7 @@ namespace rpg.ui
 			m_couchAutoScroll.Init(_Couch._GamesScrollRect, 0.2f, 0.75f, true);
 			m_coopAutoScroll.Init(_Coop._GamesScrollRect, 0.2f, 0.75f, true);
 
-			for (int i = 0; i < 100; i++)
+			for (int i = 0; i < App.MAX_SAVES; i++)
 			{
 				CreateSaveSlot(i, _Single._GameSlots, PlaySave_Single);
 				// survivalOpen is persisted in menu data, so once any save reaches hero level 5
@@ -431,7 +431,7 @@ namespace rpg.ui
 			SetGameEventNavigation(_Single._GameSlots);
 			SetTrophiesNavigation(_Single._GameSlots);
 
-			for (int i = 0; i < 100; i++)
+			for (int i = 0; i < App.MAX_SAVES; i++)
 			{
 				CreateSaveSlot(i, _Couch._GameSlots, PlaySave_Couch);
 			}
@@ -851,7 +851,7 @@ namespace rpg.ui
 			Final.overrideStoryData = App.GetStoryCompleteData();
 			if (Final.overrideStoryData != null)
 			{
-                App.LoadNonGameScene("final1");
+                App.LoadNonGameScene(App.FINAL_SCENE);
 			}
 		}
 

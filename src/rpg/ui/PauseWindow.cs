@@ -69,7 +69,7 @@ namespace rpg.ui
 		//------------------------------------------------------
 		public void UI_RateUs()
 		{
-			GameHelpers.OpenRateUs(App.game.currentLocationID == "level_map" ? "map_pause" : "game_pause");
+			GameHelpers.OpenRateUs(App.game.currentLocationID == App.MAP_SCENE ? "map_pause" : "game_pause");
 		}
 
 		//------------------------------------------------------

@@ -32,7 +32,7 @@ namespace rpg.ui {
          for ( int i = _Slots.childCount - 1; i >= 0; i-- ) {
             ObjectHelper.DestroyImmediate( _Slots.GetChild( i ) );
          }
-         for ( int i = 0; i < 100; i++ ) {
+         for ( int i = 0; i < App.MAX_SAVES; i++ ) {
             var save = m_saves.GetSave( i );
             if ( save == null || ( excludeHeroes != null && Array.IndexOf( excludeHeroes, i ) >= 0 ) ) {
                continue;
