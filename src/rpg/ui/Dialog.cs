@@ -240,7 +240,7 @@ namespace rpg.ui {
       /// A branch speech, or a dialog with no answer widgets, is NPC text and is journaled right
       /// away; otherwise each call fills the next answer slot, in order 1, 2, 3.
       /// </summary>
-      public void SetSpeech( rpg.game.QHEvents.DialogSpeechParams speech, string senderID ) {
+      public void SetSpeech( game.QHEvents.DialogSpeechParams speech, string senderID ) {
          if ( speech == null ) {
             return;
          }

@@ -8,7 +8,7 @@ namespace rpg.ui {
    /// Generic text prompt; SetText fills the starting value, and submit is disabled while the text
    /// is empty.
    /// </summary>
-   public class EnterTextWindow : rpg.ui.Window {
+   public class EnterTextWindow : Window {
 
       [SerializeField] private InputField _InputField;
       [SerializeField] private Button _ButtonSubmit;
@@ -16,8 +16,8 @@ namespace rpg.ui {
 
       public Action< string > onSubmit;
 
-      public void SetText( string name ) {
-         _InputField.text = name;
+      public void SetText( string text ) {
+         _InputField.text = text;
       }
 
       protected override void OnOpenWindow() {

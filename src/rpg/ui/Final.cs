@@ -63,8 +63,7 @@ namespace rpg.ui {
             princessSaved = game.gameVariables.GetGlobalQuestVariable_Bool( "princess_protected" );
             heroesCount = game.heroes.Count;
             for ( int i = 0; i < heroesCount && i < _HeroAvatars.Length; ++i ) {
-               gameitem.Hero h = game.heroes[i];
-               _HeroAvatars[i].Setup( h );
+               _HeroAvatars[i].Setup( game.heroes[i] );
             }
          }
          // Avatars with no hero are hidden.

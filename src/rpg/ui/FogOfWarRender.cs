@@ -185,7 +185,7 @@ namespace rpg.ui {
             return;
          }
          pos.y = HEIGHT + 1;
-         m_zoneObjects[pointIndex].transform.position = pos;
+         m_zoneObjects[pointIndex].position = pos;
       }
 
       private void HideZoneObject( Transform zobj ) {

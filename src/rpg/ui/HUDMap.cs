@@ -149,7 +149,7 @@ namespace rpg.ui
                 _DisconnectedWindow.OpenWindow();
             }
 
-            bool cleared = false;
+            bool pauseOpenedByClick = false;
 
             float deltaTime = GameTime.gameDeltaTime;
 
@@ -182,13 +182,13 @@ namespace rpg.ui
                         _PauseWindow.OpenWindow();
                         // Stops the cancel/pause handling below from acting on the same frame the
                         // window was opened by click.
-                        cleared = true;
+                        pauseOpenedByClick = true;
                         break;
                     }
                 }
             }
 
-            if((cleared == false) && (UI.input != null))
+            if(!pauseOpenedByClick && (UI.input != null))
             {
                 if(UI.input.cancel.down)
                 {
@@ -322,8 +322,7 @@ namespace rpg.ui
                 coopPlayer._CoopIndicator.sprite = _CoopIndicators[player.coopID];
             }
 
-            int health;
-            health = player != null ? player.health : hero.uiHealth;
+            int health = player != null ? player.health : hero.uiHealth;
             coopPlayer._Health.gameObject.SetActive(true);
             coopPlayer._Health.text = health.ToString();
 

@@ -66,7 +66,7 @@ namespace rpg.ui
             // to the skip button.
             if(m_current._ShowSkipButton && m_current._ShowSkipButton.gameObject.activeInHierarchy)
             {
-                if(UI.selected != m_current._ShowSkipButton && m_current._SkipButton.gameObject.activeSelf == false)
+                if(UI.selected != m_current._ShowSkipButton && !m_current._SkipButton.gameObject.activeSelf)
                 {
                     UI.Select(m_current._ShowSkipButton);
                 }

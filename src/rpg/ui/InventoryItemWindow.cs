@@ -114,12 +114,12 @@ namespace rpg.ui
             get; set;
         }
 
-        public System.Action drop;
-        public System.Action use;
-        public System.Action toChest;
-        public System.Action toInventory;
-        public System.Action equip;
-        public System.Action unequip;
+        public Action drop;
+        public Action use;
+        public Action toChest;
+        public Action toInventory;
+        public Action equip;
+        public Action unequip;
 
         protected override void Awake()
         {
@@ -254,7 +254,7 @@ namespace rpg.ui
                     {
                         _UnequipButton.gameObject.SetActive(!isDefaultWeapon);
                     }
-                    else if(isInventory && chest == false)
+                    else if(isInventory && !chest)
                     {
                         bool equipped = m_hero.weapon == item.gameItem;
                         _EquipButton.gameObject.SetActive(!equipped);
@@ -270,7 +270,7 @@ namespace rpg.ui
                     {
                         _UnequipButton.gameObject.SetActive(!isDefaultWeapon);
                     }
-                    else if(isInventory && chest == false)
+                    else if(isInventory && !chest)
                     {
                         bool equipped = m_hero.hat == item.gameItem;
                         _EquipButton.gameObject.SetActive(!equipped);
@@ -287,7 +287,7 @@ namespace rpg.ui
                     {
                         _UnequipButton.gameObject.SetActive(true);
                     }
-                    else if(isInventory && chest == false)
+                    else if(isInventory && !chest)
                     {
                         bool equipped = m_hero.shield == item.gameItem;
                         _EquipButton.gameObject.SetActive(!equipped);
@@ -467,11 +467,11 @@ namespace rpg.ui
             bool poison = healValue < 0;
             // The number is shown only for magnitudes below 1000; e.g. 250 is shown and 5000 is
             // not.
-            bool onlyHealth = Mathf.Abs(healValue) < 1000;
+            bool showUseValue = Mathf.Abs(healValue) < 1000;
 
             _UseButton.gameObject.SetActive(true);
             _UseValue.text = healValue.ToString();
-            _UseValue.gameObject.SetActive(onlyHealth);
+            _UseValue.gameObject.SetActive(showUseValue);
             
             // The heal preview is hidden for poison items.
             _Heal.SetActive(!poison);

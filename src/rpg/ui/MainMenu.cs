@@ -308,9 +308,7 @@ namespace rpg.ui
 			m_changeLog = ObjectCreator.CreateChangelog();
 			m_changeLog.transform.SetParent(_ChangelogParent, false);
 			Localization.LocalizeUI(gameObject);
-			string versionText = "v" + Application.version;
-			versionText += "s";
-			_GameVersion.text = versionText;
+			_GameVersion.text = "v" + Application.version + "s";
 			InitWindow(m_options);
 			InitWindow(m_changeLog);
 			InitWindow(_News);
@@ -376,14 +374,11 @@ namespace rpg.ui
 			_TrophySurvival._Object.SetActive(survivalComplete);
 			_TrophyHalloween._Object.SetActive(halloweenPassed);
 
-			bool storyUnlocked = storyComplete;
-			bool survivalUnlocked = survivalComplete;
-			bool halloweenUnlocked = halloweenPassed;
-			UpdateTrophyEffect(ref storyUnlocked, ref m_menuData.storyComplete, _TrophyStory);
+			UpdateTrophyEffect(storyComplete, ref m_menuData.storyComplete, _TrophyStory);
 
-			UpdateTrophyEffect(ref survivalUnlocked, ref m_menuData.survivalComplete, _TrophySurvival);
+			UpdateTrophyEffect(survivalComplete, ref m_menuData.survivalComplete, _TrophySurvival);
 
-			UpdateTrophyEffect(ref halloweenUnlocked, ref m_menuData.halloweenComplete, _TrophyHalloween);
+			UpdateTrophyEffect(halloweenPassed, ref m_menuData.halloweenComplete, _TrophyHalloween);
 
 			//Fix save slots order
 			List<Transform> singleBuffer = new List<Transform>(_Single._GameSlots.childCount);
@@ -393,12 +388,12 @@ namespace rpg.ui
 			});
 			singleBuffer.Sort((Transform t1, Transform t2) =>
 			{
-				var slot1 = t1.GetComponent<GameSlot>().saveInfo;
-				var slot2 = t2.GetComponent<GameSlot>().saveInfo;
+				var info1 = t1.GetComponent<GameSlot>().saveInfo;
+				var info2 = t2.GetComponent<GameSlot>().saveInfo;
 				// Sorts newest save first; multiplying by -1 reverses CompareTo. This runs before
 				// the "new game" and "delete" slots are added, so those two always stay at the
 				// end.
-				return slot1.saveTime.CompareTo(slot2.saveTime) * -1;
+				return info1.saveTime.CompareTo(info2.saveTime) * -1;
 			});
 			for (int i = 0; i < singleBuffer.Count; i++)
 			{
@@ -457,7 +452,7 @@ namespace rpg.ui
 			}
 			
 
-			_NoInternet.gameObject.SetActive(false);
+			_NoInternet.SetActive(false);
 
 			App.server.onGameListUpdated += OnCoopGameListUpdated;
 			m_coopMode = CoopMode.Online;
@@ -470,7 +465,7 @@ namespace rpg.ui
 				// This flag is set while the code itself changes the dropdown value after
 				// connecting. Without it, that change would trigger a disconnect and reconnect
 				// loop.
-				if (m_onUpdateRegion)
+				if (m_updatingRegion)
 					return;
 				
 				m_connectionStarted = false;
@@ -624,7 +619,7 @@ namespace rpg.ui
 			}
 		}
 
-		bool m_onUpdateRegion = false;
+		bool m_updatingRegion = false;
 
 		void ConnectCoop()
 		{
@@ -644,7 +639,7 @@ namespace rpg.ui
                     RebuildCoopGameList();
                     _ConnectingWindow.CloseWindow();
                     ShowCoopUI(true);
-                    CloudRegionCode[] res = App.server.GetAvailableRegions();
+                    CloudRegionCode[] availableRegions = App.server.GetAvailableRegions();
                     _DropdownCoopRegions.ClearOptions();
                     var regions = new List<CloudRegionCode>();
                     var options = new List<string>();
@@ -652,7 +647,7 @@ namespace rpg.ui
                     // The region list and the option list are built in parallel, so the dropdown
                     // index maps directly into m_coopRegions.
                     options.Insert(0, "Auto");
-                    foreach (var regionCode in res)
+                    foreach (var regionCode in availableRegions)
                     {
                         Region region = PhotonNetwork.networkingPeer.AvailableRegions.FirstOrDefault((Region r) =>
                         {
@@ -669,9 +664,9 @@ namespace rpg.ui
                     int currentRegionIndex = regions.IndexOf(App.server.region);
                     if (currentRegionIndex != -1)
                     {
-                        m_onUpdateRegion = true;
+                        m_updatingRegion = true;
                         _DropdownCoopRegions.value = currentRegionIndex;
-                        m_onUpdateRegion = false;
+                        m_updatingRegion = false;
                     }
                     RequestCoopGameList();
                 }, () =>
@@ -679,7 +674,7 @@ namespace rpg.ui
                     SteamHelper.CancelAuthSessionTicket();
                     _ConnectingWindow.CloseWindow();
                     ShowCoopUI(false);
-                    _NoInternet.gameObject.SetActive(true);
+                    _NoInternet.SetActive(true);
                 });
             };
 
@@ -711,7 +706,7 @@ namespace rpg.ui
 				{
 					_ConnectingWindow.CloseWindow();
 					ShowCoopUI(false);
-					_NoInternet.gameObject.SetActive(true);
+					_NoInternet.SetActive(true);
 				}
 			});
 		}
@@ -784,7 +779,7 @@ namespace rpg.ui
 			{
 				CustomiseIfNeeded(
 					saveIndex, 
-					(bool nc) =>
+					(bool needCustomisation) =>
 					{
 						_CoopSelectSaveWindow.CloseWindow();
 	                	
@@ -942,7 +937,7 @@ namespace rpg.ui
 			{
 				CustomiseIfNeeded(
 					saveIndex,
-					(bool nc) => 
+					(bool needCustomisation) => 
 					{ 
 						_SelectHeroWindow.CloseWindow(); 
 					},
@@ -1153,7 +1148,7 @@ namespace rpg.ui
 			else if (window == _DeleteGameSaveWindow)
 			{
 				// After deletion the first slot is selected only if nothing is currently selected.
-				BuildNavigationForGameSlots(_Single._GameSlots, _ButtonCouch, UI.selectedOrDelayedGameObject == false);
+				BuildNavigationForGameSlots(_Single._GameSlots, _ButtonCouch, !UI.selectedOrDelayedGameObject);
 				SetGameEventNavigation(_Single._GameSlots);
 				SetTrophiesNavigation(_Single._GameSlots);
 			}
@@ -1215,19 +1210,18 @@ namespace rpg.ui
 			_Coop._GameSlots.DetachChildren();
 			foreach(var game in games)
 			{
-				var coopGame = game;
 				if(m_coopGames.FirstOrDefault((cg) =>
 				{
-					return cg.game.gameID == coopGame.gameID;
+					return cg.game.gameID == game.gameID;
 				}) == null)
 				{
 					var slot = Instantiate(_NetGameSlotPrefab, _Coop._GameSlots);
 					slot.gameObject.SetActive(true);
-					if (!coopGame.needPassword)
+					if (!game.needPassword)
 					{
 						slot.Init(game, delegate
 						{
-							JoinGame(coopGame.gameID, "");
+							JoinGame(game.gameID, "");
 						});
 					}
 					else
@@ -1237,9 +1231,9 @@ namespace rpg.ui
 							_EnterPasswordWindow.onSubmit = (string password) =>
 							{
 								_EnterPasswordWindow.CloseWindow();
-								if (App.server.CheckPassword(coopGame.gameID, password))
+								if (App.server.CheckPassword(game.gameID, password))
 								{
-									JoinGame(coopGame.gameID, password);
+									JoinGame(game.gameID, password);
 								}
 								else
 								{
@@ -1252,7 +1246,7 @@ namespace rpg.ui
 						});
 					}
 					CoopGame cg = new CoopGame();
-					cg.game = coopGame;
+					cg.game = game;
 					cg.slot = slot;
 					m_coopGames.Add(cg);
 				}
@@ -1260,9 +1254,9 @@ namespace rpg.ui
 			for(int i = m_coopGames.Count - 1; i >= 0; i--)
 			{
 				var cg = m_coopGames[i];
-				var game = games.FirstOrDefault((PUNServer.IGame cg_) =>
+				var game = games.FirstOrDefault((PUNServer.IGame listed) =>
 				{
-					return cg_.gameID == cg.game.gameID;
+					return listed.gameID == cg.game.gameID;
 				});
 				if(game == null)
 				{
@@ -1393,7 +1387,7 @@ namespace rpg.ui
 			// replayed.
 			if (mode == m_gameMode)
 				return;
-			_NoInternet.gameObject.SetActive(false);
+			_NoInternet.SetActive(false);
 			m_connectionStarted = false;
 			// The previous mode's panel is animated off before m_gameMode is updated, which is why
 			// the old value is read here.
@@ -1495,7 +1489,7 @@ namespace rpg.ui
 			window.SetControlInfoPanel(m_controlInfoPanel);
 		}
 
-		void ShowCustomisationWindow(System.Action<Hero.Customisation> customisationComplete, Action onClose = null)
+		void ShowCustomisationWindow(Action<Hero.Customisation> customisationComplete, Action onClose = null)
 		{
 			_CustomisationWindow.onCloseWindow = onClose;
 			_CustomisationWindow.Reset();
@@ -1507,7 +1501,7 @@ namespace rpg.ui
 			_CustomisationWindow.OpenWindow();
 		}
 
-		void CustomiseIfNeeded(int saveIndex, Action<bool> needCustomisation, System.Action<Hero.Customisation?> completeAction, System.Action onClose = null)
+		void CustomiseIfNeeded(int saveIndex, Action<bool> needCustomisation, Action<Hero.Customisation?> completeAction, Action onClose = null)
 		{
 			var save = m_gameSaves.GetSave(saveIndex);
 			// A new game (no save) always goes through customisation, as do saves older than
@@ -1528,7 +1522,7 @@ namespace rpg.ui
 			}
 		}
 
-		void ShowCouchWindow(System.Action<Tuple<int, IInputActions, Hero.Customisation?>[]> startGame, bool survivalMode = false)
+		void ShowCouchWindow(Action<Tuple<int, IInputActions, Hero.Customisation?>[]> startGame, bool survivalMode = false)
 		{
 			_StartCouchWindow.SetSurvivalMode(survivalMode);
 			_StartCouchWindow.selectHero = delegate(int[] excludeHeroes)
@@ -1589,28 +1583,28 @@ namespace rpg.ui
 
 		void SetGameEventNavigation(Transform slots)
 		{
-			// When survival is closed, pge and ges are null, which clears the up and right links
+			// When survival is closed, the event buttons are null, which clears the up and right links
 			// from the slots.
-			Selectable s0 = GetGameSlotSelectable(0, slots);
-			var pge = m_menuData.survivalOpen ? _ButtonPlayGameEvent : null;
-			var ges = m_menuData.survivalOpen ? _ButtonGameEventScores : null;
-			NavigationBuilder.SetUp(s0, pge);
-			NavigationBuilder.SetLeft(pge, s0);
-			NavigationBuilder.SetDown(pge, ges);
-			NavigationBuilder.SetLeft(ges, s0);
-			NavigationBuilder.SetDown(ges, s0);
+			Selectable firstSlot = GetGameSlotSelectable(0, slots);
+			var playEventButton = m_menuData.survivalOpen ? _ButtonPlayGameEvent : null;
+			var eventScoresButton = m_menuData.survivalOpen ? _ButtonGameEventScores : null;
+			NavigationBuilder.SetUp(firstSlot, playEventButton);
+			NavigationBuilder.SetLeft(playEventButton, firstSlot);
+			NavigationBuilder.SetDown(playEventButton, eventScoresButton);
+			NavigationBuilder.SetLeft(eventScoresButton, firstSlot);
+			NavigationBuilder.SetDown(eventScoresButton, firstSlot);
 			for (int i = 0; i < slots.childCount; i++)
 			{
-				NavigationBuilder.SetRight(GetGameSlotSelectable(i, slots), pge);
+				NavigationBuilder.SetRight(GetGameSlotSelectable(i, slots), playEventButton);
 			}
 		}
 
 		void SetTrophiesNavigation(Transform slots)
 		{
-			Selectable s0 = GetGameSlotSelectable(0, slots);
+			Selectable firstSlot = GetGameSlotSelectable(0, slots);
 			var trophy = _TrophyStory._Button;
-			NavigationBuilder.SetRight(trophy, s0);
-			NavigationBuilder.SetDown(trophy, s0);
+			NavigationBuilder.SetRight(trophy, firstSlot);
+			NavigationBuilder.SetDown(trophy, firstSlot);
 			for (int i = 0; i < slots.childCount; i++)
 			{
 				NavigationBuilder.SetLeft(GetGameSlotSelectable(i, slots), trophy);
@@ -1631,24 +1625,24 @@ namespace rpg.ui
 			// game" or "delete" entry.
 			Selectable top = saveSlots.GetChild(saveSlots.childCount - 1).GetComponent<Selectable>();
 			Selectable prev = null;
-			foreach (Transform bt in _BottomButtons)
+			foreach (Transform child in _BottomButtons)
 			{
-				var bc = bt.gameObject.GetComponent<Selectable>();
-				if (bc && bc.gameObject.activeSelf)
+				var button = child.gameObject.GetComponent<Selectable>();
+				if (button && button.gameObject.activeSelf)
 				{
 					if (prev == null)
 					{
 						// The first active button has no left neighbour and the last has no right,
 						// so navigation does not wrap.
-						NavigationBuilder.SetLeft(bc, null);
+						NavigationBuilder.SetLeft(button, null);
 					}
 					else
 					{
-						NavigationBuilder.SetRight(prev, bc);
-						NavigationBuilder.SetLeft(bc, prev);
+						NavigationBuilder.SetRight(prev, button);
+						NavigationBuilder.SetLeft(button, prev);
 					}
-					NavigationBuilder.SetUp(bc, top);
-					prev = bc;
+					NavigationBuilder.SetUp(button, top);
+					prev = button;
 				}
 			}
 			NavigationBuilder.SetRight(prev, null);
@@ -1682,7 +1676,7 @@ namespace rpg.ui
 		/// The effect plays only the first time an unlock is seen. menuComplete is the persisted
 		/// flag, so later launches show the trophy without the effect.
 		/// </summary>
-		static void UpdateTrophyEffect(ref bool complete, ref bool menuComplete, Trophy trophy)
+		static void UpdateTrophyEffect(bool complete, ref bool menuComplete, Trophy trophy)
 		{
 			if (!menuComplete && complete)
 			{

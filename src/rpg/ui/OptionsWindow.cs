@@ -232,8 +232,7 @@ namespace rpg.ui
 
 				foreach(Resolution resolution in App.settings.graphics.availableResolutions)
 				{
-					string res = resolution.width.ToString() + "x" + resolution.height;
-					resolutions.Add(res);
+					resolutions.Add(resolution.width.ToString() + "x" + resolution.height);
 				}
 
 				_Resolution.SetValues(resolutions.ToArray());

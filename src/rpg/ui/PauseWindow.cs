@@ -179,12 +179,12 @@ namespace rpg.ui
 			}
 
 			// Travel is only for the host, and never from this encounter level.
-			bool singleOrSlave = (!App.isMaster || App.game.currentLocationID == "level_c2_road_encounter_first_warrior");
+			bool travelBlocked = (!App.isMaster || App.game.currentLocationID == "level_c2_road_encounter_first_warrior");
 			// Args are visible, then interactable. Camp is always shown but only usable when open;
 			// the others are shown once their level is open.
-			UpdateButtonState(true, !singleOrSlave && App.game.gameVariables.IsLevelOpen("level_camp"), _GoCamp);
-			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c2_tavern_out"), !singleOrSlave && App.game.CanGoTavern(), _GoTavern);
-			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c3_bandits_camp"), !singleOrSlave && App.game.CanGoSwamp(), _GoSwamp);
+			UpdateButtonState(true, !travelBlocked && App.game.gameVariables.IsLevelOpen("level_camp"), _GoCamp);
+			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c2_tavern_out"), !travelBlocked && App.game.CanGoTavern(), _GoTavern);
+			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c3_bandits_camp"), !travelBlocked && App.game.CanGoSwamp(), _GoSwamp);
 
 			RebuildNavigation(true);
 		}
@@ -196,14 +196,14 @@ namespace rpg.ui
 		}
 
 		//------------------------------------------------------
-		void UpdateButtonState(bool enabled, bool interactable, Button button)
+		void UpdateButtonState(bool visible, bool interactable, Button button)
 		{
 			if(!button)
 			{
 				return;
 			}
 
-			button.gameObject.SetActive(enabled);
+			button.gameObject.SetActive(visible);
 			button.interactable = interactable;
 			// The animator is triggered explicitly so the look matches the state at once.
 			button.animator.SetTrigger(interactable ? "Normal" : "Disabled");

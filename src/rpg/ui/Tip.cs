@@ -59,9 +59,8 @@ namespace rpg.ui
 
 		private string GetTip(int tipNumber)
 		{
-			string tipKey = "tip_" + tipNumber;
 			string tip = null;
-			if (!Localization.GetUIText(tipKey, out tip))
+			if (!Localization.GetUIText("tip_" + tipNumber, out tip))
 				return null;
 
 			return tip;

@@ -72,23 +72,23 @@ namespace rpg.ui
 			gameObject.SetActive(true);
 
 			var nextLevelParams = m_skill.GetNextLevelParams();
-			bool skill_up = m_skill.hasSkill;
+			bool hasSkill = m_skill.hasSkill;
 			bool available = hero.IsSkillAvailable(m_skill.skillType);
-			bool ready_to_upgrade = hero.CanUpgradeSkill(m_skill.skillType);
+			bool readyToUpgrade = hero.CanUpgradeSkill(m_skill.skillType);
 			
 			if (_AvailableSkillLineObject)
 				_AvailableSkillLineObject.SetActive(available);
 			// Greyed unless the skill is both available and learned.
-			_SkillIcon.color = available && skill_up ? Color.white : _NotAvailableSkillColor;
+			_SkillIcon.color = available && hasSkill ? Color.white : _NotAvailableSkillColor;
 			_NeededHeroLevel.gameObject.SetActive(!available);
 			// The level text is left as it was when there is no next level.
 			if (nextLevelParams != null)
 				_NeededHeroLevel.text = Localization.GetUIText("Lv.") + nextLevelParams.hero_level;
 			_SkillLevel.text = m_skill.skillLevel.ToString();
-			_SkillLevelObject.SetActive(skill_up);
+			_SkillLevelObject.SetActive(hasSkill);
 			// -1 means the skill is not on the quick bar.
 			_InQuickPanelObject.SetActive(hero.GetQuickSkillIndex(m_skill.skillType) != -1);
-			_ReadyToUpgradeObject.SetActive(ready_to_upgrade);
+			_ReadyToUpgradeObject.SetActive(readyToUpgrade);
 		}
 	}
 }

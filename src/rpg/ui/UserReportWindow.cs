@@ -33,7 +33,7 @@ namespace rpg.ui
         [SerializeField] private GameObject _ErrorObject;
 
         private bool m_onCreateReport;
-        private bool m_onSubmit;
+        private bool m_submitted;
         private UserReport m_report;
         private UnityUserReportingUpdater m_userReportingUpdater;
         private Action m_prepareToTakeScreenshotCallback;
@@ -57,16 +57,16 @@ namespace rpg.ui
         /// </summary>
         public static void ShowReportWindow(IInputActions input, Action prepareToTakeScreenshot, Action afterScreenshotTaken, Action finished = null)
         {
-            var errorWindow = ObjectCreator.CreateUserReportWindow();
-            if (!errorWindow)
+            var window = ObjectCreator.CreateUserReportWindow();
+            if (!window)
             {
                 return;
             }
-            errorWindow.m_input = input;
-            errorWindow.m_prepareToTakeScreenshotCallback = prepareToTakeScreenshot;
-            errorWindow.m_afterScreenshotTakenCallback = afterScreenshotTaken;
-            errorWindow.m_finishedCallback = finished;
-            errorWindow.OpenWindow();
+            window.m_input = input;
+            window.m_prepareToTakeScreenshotCallback = prepareToTakeScreenshot;
+            window.m_afterScreenshotTakenCallback = afterScreenshotTaken;
+            window.m_finishedCallback = finished;
+            window.OpenWindow();
         }
 
         protected override void Awake()
@@ -177,17 +177,17 @@ namespace rpg.ui
         {
             // Guards against double submit and against submitting before CreateUserReport has
             // delivered a report.
-            if (m_onSubmit || report == null)
+            if (m_submitted || report == null)
             {
                 return;
             }
             // Never cleared; after one submit the window can only be closed, through the countdown
             // or destruction.
-            m_onSubmit = true;
+            m_submitted = true;
 
             if (_AttachLog.isOn)
             {
-                report.Attachments.Add(new UserReportAttachment("quest_hunger_log.txt", "quest_hunger_log.txt", "text/plain", pellavel.utils.String.AsciiStringToBytes(pellavel.LOG.GetLog())));
+                report.Attachments.Add(new UserReportAttachment("quest_hunger_log.txt", "quest_hunger_log.txt", "text/plain", pellavel.utils.String.AsciiStringToBytes(LOG.GetLog())));
             }
             if (_AttachSave.isOn)
             {
@@ -291,11 +291,11 @@ namespace rpg.ui
 
             // Keeps the screen aspect at a fixed width; a 1920x1080 screen gives 1024 * 0.5625 =
             // 576 pixels high.
-            var height = (float)Screen.height / Screen.width;
-            var h = (int)(SCREENSHOT_WIDTH * height);
-            _MainObject.gameObject.SetActive(false);
+            var aspect = (float)Screen.height / Screen.width;
+            var height = (int)(SCREENSHOT_WIDTH * aspect);
+            _MainObject.SetActive(false);
 
-            UnityUserReporting.CurrentClient.TakeScreenshot(SCREENSHOT_WIDTH, h, s =>
+            UnityUserReporting.CurrentClient.TakeScreenshot(SCREENSHOT_WIDTH, height, s =>
              {
                  // Runs asynchronously; if the window closed first, m_report is null and the capture is
                  // dropped, but the caller still gets its UI back.
@@ -306,7 +306,7 @@ namespace rpg.ui
                  }
                  m_report.Screenshots.Add(s);
 
-                 _MainObject.gameObject.SetActive(true);
+                 _MainObject.SetActive(true);
                  m_afterScreenshotTakenCallback?.Invoke();
 
                  var bytes = Convert.FromBase64String(s.DataBase64);
