@@ -276,7 +276,7 @@ namespace Tests.InGame
 			panel.slots[2].button.onClick.Invoke();
 			var set = (QHEvents.SetQuickPanelItemParams)sent.Single().p;
 			Assert.Equal( ( "h1", QHEventType.S2S_SetQuickPanelItem ), ( sent[0].id, sent[0].type ) );
-			Assert.Equal( ( 2, heal.gameItem.instanceID ), ( set.slot, set.enityID ) );
+			Assert.Equal( ( 2, heal.gameItem.instanceID ), ( set.slot, set.entityID ) );
 
 			hero.quickPanel.SetItem( 2, heal.gameItem.instanceID );
 			w.SetItem( heal, hero );
@@ -286,7 +286,7 @@ namespace Tests.InGame
 			UI.SetInput( GameInput.singlePlayerInput );
 			Frames( 1 );
 			w.ManualUpdate();
-			Assert.Null( ( (QHEvents.SetQuickPanelItemParams)sent[1].p ).enityID );
+			Assert.Null( ( (QHEvents.SetQuickPanelItemParams)sent[1].p ).entityID );
 			Assert.Equal( 2, ( (QHEvents.SetQuickPanelItemParams)sent[1].p ).slot );
 		}
 

@@ -131,8 +131,7 @@ namespace rpg.bd
 
         public override void OnAwake()
         {
-            var goil = GetComponent<GameItemObject>();
-            m_loid = goil.loid;
+            m_loid = GetComponent<GameItemObject>().loid;
 
             var ranged = _AttackAnimation.Value == EnemyAnimationType.RangedAttack ||
                          _AttackAnimation.Value == EnemyAnimationType.RangedAttack2 ||

@@ -195,19 +195,19 @@ namespace rpg.game
         /// GameItem, while any other item travels only by its itemID. If gi is null or the
         /// Unity-null check fails, both outputs stay null.
         /// </summary>
-        public static void SetGameItemParameter ( GameItem gi, out GameItem pgi, out string pitemID )
+        public static void SetGameItemParameter ( GameItem gi, out GameItem gameItem, out string itemID )
         {
-            pgi = null;
-            pitemID = null;
+            gameItem = null;
+            itemID = null;
             
             // This uses the implicit bool conversion on GameItem, which also treats destroyed
             // Unity objects as absent, not just null references.
             if(!gi) return;
             
             if(gi.needSave)
-                pgi = gi;
+                gameItem = gi;
             else 
-                pitemID = gi.itemID;
+                itemID = gi.itemID;
         }
 
         private class SerializationData
@@ -456,7 +456,7 @@ namespace rpg.game
             sendEvent(attacker, QHEventType.A2A_Freeze, p);
         }
 
-        public static void S2S_SendFrozen(string loid, float duration)
+        public static void SendS2S_Frozen(string loid, float duration)
         {
             sendEvent(loid, QHEventType.S2S_Frozen, duration);
         }
@@ -688,7 +688,7 @@ namespace rpg.game
         public class SetQuickPanelItemParams
         {
             public int slot;
-            public string enityID;
+            public string entityID;
         }
         
         public static void SendS2S_SetQuickPanelItem(string heroID, SetQuickPanelItemParams p)
@@ -748,14 +748,14 @@ namespace rpg.game
             sendEvent(loid, QHEventType.M2M_Drop, p);
         }
         
-        public class DromFromBackpackParams
+        public class DropFromBackpackParams
         {
             public Hero.BackpackType type;
             public int slot;
             public int amount;
         }
 
-        public static void SendS2S_DropFromBackpack (string heroID, DromFromBackpackParams p)
+        public static void SendS2S_DropFromBackpack (string heroID, DropFromBackpackParams p)
         {
             sendEvent(heroID, QHEventType.S2S_DropFromBackpack, p);
         }

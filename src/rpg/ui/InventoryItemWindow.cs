@@ -503,7 +503,7 @@ namespace rpg.ui
                 id = null;
             }
 
-            QHEvents.SendS2S_SetQuickPanelItem(m_hero.instanceID, new QHEvents.SetQuickPanelItemParams { slot = index, enityID = id });
+            QHEvents.SendS2S_SetQuickPanelItem(m_hero.instanceID, new QHEvents.SetQuickPanelItemParams { slot = index, entityID = id });
         }
     }
 }

@@ -183,8 +183,8 @@ namespace rpg.ui
 			// Args are visible, then interactable. Camp is always shown but only usable when open;
 			// the others are shown once their level is open.
 			UpdateButtonState(true, !travelBlocked && App.game.gameVariables.IsLevelOpen("level_camp"), _GoCamp);
-			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c2_tavern_out"), !travelBlocked && App.game.CanGoTavern(), _GoTavern);
-			UpdateButtonState(App.game.gameVariables.IsLevelOpen("level_c3_bandits_camp"), !travelBlocked && App.game.CanGoSwamp(), _GoSwamp);
+			UpdateButtonState(App.game.gameVariables.IsLevelOpen(Game.TAVERN_LEVEL), !travelBlocked && App.game.CanGoTavern(), _GoTavern);
+			UpdateButtonState(App.game.gameVariables.IsLevelOpen(Game.SWAMP_LEVEL), !travelBlocked && App.game.CanGoSwamp(), _GoSwamp);
 
 			RebuildNavigation(true);
 		}
