@@ -278,7 +278,7 @@ namespace rpg
             gameObject.AddComponent<SteamManager>();
             if (SteamManager.Initialized)
             {
-                QHLogger.OnSteamInitialided();
+                QHLogger.OnSteamInitialized();
             }
 
             social = new Achievements();
@@ -760,8 +760,8 @@ namespace rpg
         static void LoadServerData()
         {
             serverConfigData = LoadData<ServerConfigData>(Path.Combine(dataPath, SERVER_CONFIG_FILE));
-            string changelog = Path.Combine(dataPath, SERVER_CHANGELOG_FILE);
-            serverChangelog = File.Exists(changelog) ? File.ReadAllText(changelog) : null;
+            string changelogFile = Path.Combine(dataPath, SERVER_CHANGELOG_FILE);
+            serverChangelog = File.Exists(changelogFile) ? File.ReadAllText(changelogFile) : null;
         }
 
         /// <summary>

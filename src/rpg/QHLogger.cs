@@ -49,7 +49,7 @@ namespace rpg
             LOG.Log( on ? "start cleanup" : "cleanup done" );
         }
 
-        public static void OnSteamInitialided()
+        public static void OnSteamInitialized()
         {
             LOG.Log( "Steam initialization done" );
             SetMetadata( STEAM_INITIALIZED, true );

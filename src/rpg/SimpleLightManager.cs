@@ -121,8 +121,7 @@ namespace rpg
             int toShow = Mathf.Min( m_rangedLights.Count, LIGHT_COUNT-1 );
             for( int i=0; i<toShow; i++ )
             {
-                SLData d = m_rangedLights[i];
-                SetLight( d, i + 1 );
+                SetLight( m_rangedLights[i], i + 1 );
             }
 
             // Starts after the last ranged slot; slot 0 is not cleared here, so after the
@@ -134,18 +133,18 @@ namespace rpg
         }
 
 
-        private void SetLight( SLData l, int index )
+        private void SetLight( SLData d, int index )
         {
-            if (!l.light.on)
+            if (!d.light.on)
             {
                 SwitchOffLight( index );
                 return;
             }
 
-            Vector4 lpos = l.transform.position;
-            if (l.ranged)
+            Vector4 lpos = d.transform.position;
+            if (d.ranged)
             {
-                float range = l.lightRanged._Range;
+                float range = d.lightRanged._Range;
                 float rangeSqr = range * range;
                 // The w component carries 1/range squared for the shader; a range of 4 gives
                 // 0.0625. A zero range would give infinity.
@@ -153,7 +152,7 @@ namespace rpg
             }
             
             Shader.SetGlobalVector( m_lightPosIDs[index], lpos );
-            Color c = l.light.color * l.light.intensity;
+            Color c = d.light.color * d.light.intensity;
             Shader.SetGlobalColor( m_lightColorIDs[index], c );
         }
 

@@ -9,7 +9,7 @@ namespace rpg
 
         private static AudioListener m_listener = null;
         private static AudioMixer m_mixer = null;
-        private static AudioSource m_defaulAudioSource = null;
+        private static AudioSource m_defaultAudioSource = null;
 
         private static AudioSource m_2DSoundSource = null;
         
@@ -46,13 +46,13 @@ namespace rpg
             GameObject go = new GameObject( "@sound_listener" );
             GameObject.DontDestroyOnLoad( go );
             m_listener = go.AddComponent<AudioListener>();
-            // The prefab copy is used only as a template for CreateDefaulAudioSource; its
+            // The prefab copy is used only as a template for CreateDefaultAudioSource; its
             // AutoSound component is destroyed so it never plays or removes itself.
             AutoSound s = GameObject.Instantiate<AutoSound>( GlobalParams.game.default3DAudioSource );
-            m_defaulAudioSource = s.GetComponent<AudioSource>();
-            m_defaulAudioSource.gameObject.name = "@Sound.Default3DAudioSource";
-            m_defaulAudioSource.playOnAwake = false;
-            GameObject.DontDestroyOnLoad( m_defaulAudioSource.gameObject );
+            m_defaultAudioSource = s.GetComponent<AudioSource>();
+            m_defaultAudioSource.gameObject.name = "@Sound.Default3DAudioSource";
+            m_defaultAudioSource.playOnAwake = false;
+            GameObject.DontDestroyOnLoad( m_defaultAudioSource.gameObject );
             GameObject.Destroy( s );
 
             GameObject go2d = new GameObject( "@Sound.2D" );
@@ -87,9 +87,9 @@ namespace rpg
             return s;
         }
 
-        public static AudioSource CreateDefaulAudioSource()
+        public static AudioSource CreateDefaultAudioSource()
         {
-            return GameObject.Instantiate<AudioSource>( m_defaulAudioSource );
+            return GameObject.Instantiate<AudioSource>( m_defaultAudioSource );
         }
 
         public static void Play2DSound( AudioClip clip )
@@ -99,10 +99,10 @@ namespace rpg
         
         private static float GetVolume( string paramName )
         {
-            // If the mixer parameter is missing GetFloat returns false and volume stays 0, which
+            // If the mixer parameter is missing GetFloat returns false and db stays 0, which
             // reads back as 1.
-            m_mixer.GetFloat( paramName, out float volume );
-            return FromDb( volume );
+            m_mixer.GetFloat( paramName, out float db );
+            return FromDb( db );
         }
 
         private static void SetVolume( string paramName, float volume )
@@ -122,9 +122,9 @@ namespace rpg
         /// <summary>
         /// Exact inverse of ToDb, so a volume set and read back returns the same value.
         /// </summary>
-        private static float FromDb( float volume )
+        private static float FromDb( float db )
         {
-            return (Mathf.Pow( 10f, volume / 80f ) - 0.1f) / 0.9f;
+            return (Mathf.Pow( 10f, db / 80f ) - 0.1f) / 0.9f;
         }
 
         private static AutoSound GetAudioSource( Sound3DRange range )
