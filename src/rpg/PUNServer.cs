@@ -229,8 +229,7 @@ namespace rpg
 
         public void SetPlayerID(string playerID)
         {
-            playerID = "steam" + playerID;
-            this.playerID = playerID;
+            this.playerID = "steam" + playerID;
         }
 
         public void SetPlayerName(string playerName)
@@ -381,7 +380,7 @@ namespace rpg
             var roomId = playerID + "|" + Guid.NewGuid().ToString().Substring(24);
             var roomOptions = new RoomOptions
                 {
-                    MaxPlayers = (byte)4,
+                    MaxPlayers = 4,
                     PublishUserId = false,
                     IsVisible = true,
                     CustomRoomProperties = new Hashtable()
@@ -470,8 +469,7 @@ namespace rpg
 
         public IGame[] GetGameList()
         {
-            var result = m_currentGames.ToArray();
-            return result;
+            return m_currentGames.ToArray();
         }
 
         public void UpdateCurrentGames(string[] friendList)
@@ -525,12 +523,12 @@ namespace rpg
                 if (m_lastRoomPingTime + ROOM_PROPERTIES_UPDATE_INTERVAL <= realTime)
                 {
                     m_lastRoomPingTime = realTime;
-                    int herolevels = 0;
+                    int packedHeroLevels = 0;
                     if (heroLevels != null)
                     {
                         for (int i = 0; i < heroLevels.Length; ++i)
                         {
-                            herolevels |= heroLevels[i] << (i * 8);
+                            packedHeroLevels |= heroLevels[i] << (i * 8);
                         }
                     }
                     var room = PhotonNetwork.room;
@@ -538,7 +536,7 @@ namespace rpg
                     {
                         {pingPropertyName, ping},
                         {difficultyPropertyName, (byte)gameDifficulty},
-                        {heroLevelsPropertyName, herolevels},
+                        {heroLevelsPropertyName, packedHeroLevels},
                     };
                     room.SetCustomProperties(roomProps);
                 }
@@ -895,14 +893,14 @@ namespace rpg
                     }
                     if (game.CustomProperties.TryGetValue(heroLevelsPropertyName, out obj) && obj is int)
                     {
-                        var herolevels = (int)obj;
+                        var packedHeroLevels = (int)obj;
                         levelList.Clear();
                         for (int i = 0; i < 4; ++i)
                         {
-                            var hl = (herolevels >> (i * 8)) & 0xff;
-                            if (hl > 0)
+                            var level = (packedHeroLevels >> (i * 8)) & 0xff;
+                            if (level > 0)
                             {
-                                levelList.Add(hl);
+                                levelList.Add(level);
                             }
                         }
                         if (levelList.Count > 0)
@@ -1225,11 +1223,11 @@ namespace rpg
             PhotonNetwork.RaiseEvent((byte)mergedEvent.eventType, mergedEvent.eventContent, mergedEvent.sendReliable, mergedEvent.options);
         }
 
-        void OnEvent(Events eventType, object content, int senderid, byte gameEventCode = 0)
+        void OnEvent(Events eventType, object content, int senderID, byte gameEventCode = 0)
         {
             if (!offlineMode || eventType == Events.CustomEvent)
             {
-                PushReceivedEvent(eventType, content, senderid, gameEventCode);
+                PushReceivedEvent(eventType, content, senderID, gameEventCode);
             }
             else if (eventType == Events.GameEvent)
             {
@@ -1244,18 +1242,16 @@ namespace rpg
                 switch (eventType)
                 {
                     case Events.EventArray:
-                        var buf = new ByteStreamBuffer((byte[])content);
-                        ParseEventArray(buf, senderID);
+                        ParseEventArray(new ByteStreamBuffer((byte[])content), senderID);
                         break;
 
                     case Events.EventArray_Compressed:
-                        int eventcount;
-                        if (!Zip.DecompressInplace((byte[])content, m_buffer, out eventcount))
+                        int decompressedSize;
+                        if (!Zip.DecompressInplace((byte[])content, m_buffer, out decompressedSize))
                         {
                             return;
                         }
-                        var buf2 = new ByteStreamBuffer(m_buffer, 0, eventcount);
-                        ParseEventArray(buf2, senderID);
+                        ParseEventArray(new ByteStreamBuffer(m_buffer, 0, decompressedSize), senderID);
                         break;
                     case Events.GameEvent:
                         m_receivedEvents.Enqueue(new Event((byte)eventType, content, senderID));
@@ -1290,8 +1286,7 @@ namespace rpg
                             break;
                         default:
                             {
-                                var obj = buf.ReadObject();
-                                m_receivedEvents.Enqueue(new Event(eventCode, obj, senderID));
+                                m_receivedEvents.Enqueue(new Event(eventCode, buf.ReadObject(), senderID));
                                 break;
                             }
                     }
@@ -1323,7 +1318,7 @@ namespace rpg
 
         GameEvents.Event DeserializeGameEvent(ByteStreamBuffer buf, bool complex)
         {
-            var evtype = (QHEventType)buf.ReadByte();
+            var eventType = (QHEventType)buf.ReadByte();
             var receiver = buf.ReadString();
             object data;
             if (complex)
@@ -1334,7 +1329,7 @@ namespace rpg
             {
                 data = buf.ReadObject();
             }
-            return new GameEvents.Event(receiver, evtype, data);
+            return new GameEvents.Event(receiver, eventType, data);
         }
 
         public void SendGameEvent(string receiver, QHEventType eventType, object data)
@@ -1632,9 +1627,9 @@ namespace rpg
             public object obj;
             public byte[] bytes;
 
-            public Event(byte eventType, object obj, int senderID)
+            public Event(byte eventCode, object obj, int senderID)
             {
-                eventCode = eventType;
+                this.eventCode = eventCode;
                 this.obj = obj;
                 this.senderID = senderID;
                 if (obj is byte[])
