@@ -18,7 +18,7 @@ namespace pellavel
 
 		public void BeginObject()
 		{
-			if ( !SetState( StateType.Object ) )
+			if ( !PushState( StateType.Object ) )
 				return;
 
 			m_json += "{";
@@ -28,7 +28,7 @@ namespace pellavel
 									  string     value )
 		{
 			// Pair writers do nothing unless the innermost open container is an object.
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
@@ -48,7 +48,7 @@ namespace pellavel
 		public void WritePair_Bool( string name,
 									bool   value )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
@@ -65,7 +65,7 @@ namespace pellavel
 		public void WritePair_Int( string name,
 								   int    value )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
@@ -82,7 +82,7 @@ namespace pellavel
 		public void WritePair_Long( string name,
 									long   value )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
@@ -98,14 +98,14 @@ namespace pellavel
 
 		public void WritePair_Object( string name )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
 
 			// The new state is pushed before the comma check, but the parent state was captured
 			// above, so the comma and the count apply to the parent.
-			if ( !SetState( StateType.Object ) )
+			if ( !PushState( StateType.Object ) )
 				return;
 
 			if ( state.count > 0 )
@@ -120,7 +120,7 @@ namespace pellavel
 		public void WritePair_Object( string name,
 									  string obj )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
@@ -137,12 +137,12 @@ namespace pellavel
 
 		public void WritePair_Array( string name )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Object )
 				return;
 
-			if ( !SetState( StateType.Array ) )
+			if ( !PushState( StateType.Array ) )
 				return;
 
 			if ( state.count > 0 )
@@ -158,7 +158,7 @@ namespace pellavel
 		{
 			// A mismatched end call is ignored, leaving the stack open and making GetJSON return
 			// an empty string.
-			if ( currrentState.type != StateType.Object )
+			if ( currentState.type != StateType.Object )
 				return;
 
 			m_json += "}";
@@ -167,7 +167,7 @@ namespace pellavel
 
 		public void BeginArray()
 		{
-			if ( !SetState( StateType.Array ) )
+			if ( !PushState( StateType.Array ) )
 				return;
 
 			m_json += "[";
@@ -175,12 +175,12 @@ namespace pellavel
 
 		public void WriteElement_Object()
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Array )
 				return;
 
-			if ( !SetState( StateType.Object ) )
+			if ( !PushState( StateType.Object ) )
 				return;
 
 			if ( state.count > 0 )
@@ -193,7 +193,7 @@ namespace pellavel
 
 		public void WriteElement_Int( int value )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Array )
 				return;
@@ -208,7 +208,7 @@ namespace pellavel
 
 		public void WriteElement_String( string     value )
 		{
-			var state = currrentState;
+			var state = currentState;
 
 			if ( state.type != StateType.Array )
 				return;
@@ -223,7 +223,7 @@ namespace pellavel
 
 		public void EndArray()
 		{
-			if ( currrentState.type != StateType.Array )
+			if ( currentState.type != StateType.Array )
 				return;
 
 			m_json += "]";
@@ -253,7 +253,7 @@ namespace pellavel
 		/// Returns a shared None state when the stack is empty, so top-level pair or element writes
 		/// are ignored.
 		/// </summary>
-		private State currrentState
+		private State currentState
 		{
 			get
 			{
@@ -264,7 +264,7 @@ namespace pellavel
 		/// <summary>
 		/// Always succeeds; callers test the result anyway.
 		/// </summary>
-		private bool SetState( StateType type )
+		private bool PushState( StateType type )
 		{
 			m_stateStack.Push( new State( type, 0 ) );
 

@@ -42,8 +42,7 @@ namespace pellavel.social
 			get
 			{
 				// Returns a copy, so callers cannot change the stored list.
-				IUserProfile[] res = m_savedFriends.ToArray();
-				return res;
+				return m_savedFriends.ToArray();
 			}
 		}
 
@@ -737,8 +736,7 @@ namespace pellavel.social
 			public Dictionary<string, long> GetScores()
 			{
 				// Returns a copy, so changes by the caller do not reach the profile.
-				Dictionary<string, long> ref_scores = new Dictionary<string, long>(this.scores);
-				return ref_scores;
+				return new Dictionary<string, long>(scores);
 			}
 
 			public void SetScore(string id, long value)

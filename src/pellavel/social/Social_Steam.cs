@@ -207,7 +207,7 @@ namespace pellavel.social
             ach.currentValue = currentValue;
             ach.percentCompleted = percent;
 
-            // shoul will report progress of it's an stat
+            // an achievement backed by a stat reports its progress through that stat
             if (!string.IsNullOrEmpty(ach.statID))
             {
                 // Stat submissions run one at a time. Update dequeues the next one only after

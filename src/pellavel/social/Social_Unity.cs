@@ -95,14 +95,14 @@ namespace pellavel.social
                         return;
                     }
 
-                    var i_ids = new List<string>(ids);
+                    var requestedIds = new List<string>(ids);
                     var res = new List<Achievement>(achievements.Length);
                     foreach (var ia in achievements)
                     {
                         // Only achievements that are both configured and requested are returned.
                         // Platform achievements with no params are dropped.
                         var p = m_achievementParams.FirstOrDefault((app) => app.id == ia.id);
-                        if ((p != null) && i_ids.Contains(ia.id))
+                        if ((p != null) && requestedIds.Contains(ia.id))
                         {
                             res.Add(new Achievement(ia.id, (float)ia.percentCompleted, p));
                         }
@@ -145,10 +145,10 @@ namespace pellavel.social
                             if (score.userID == userid)
                             {
                                 // retrieve metadata from score
-                                var m_score = m_leaderboardParams.FirstOrDefault((lpp)=>lpp.id == score.leaderboardID);
-                                if (m_score != null)
+                                var leaderboardParams = m_leaderboardParams.FirstOrDefault((lpp)=>lpp.id == score.leaderboardID);
+                                if (leaderboardParams != null)
                                 {
-                                    res = new Leaderboard(score.userID, score.value, m_score);
+                                    res = new Leaderboard(score.userID, score.value, leaderboardParams);
                                 }
                             }
                             else

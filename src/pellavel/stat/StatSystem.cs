@@ -14,30 +14,30 @@ namespace pellavel.stat
             Bool = 4
         }
 
-        public EventProperty(string eventName, string value)
+        public EventProperty(string name, string value)
         {
-            m_name = eventName;
+            m_name = name;
             m_stringValue = value;
             m_valueType = ValueType.String;
         }
 
-        public EventProperty(string eventName, float value)
+        public EventProperty(string name, float value)
         {
-            m_name = eventName;
+            m_name = name;
             m_floatValue = value;
             m_valueType = ValueType.Float;
         }
 
-        public EventProperty(string eventName, int value)
+        public EventProperty(string name, int value)
         {
-            m_name = eventName;
+            m_name = name;
             m_intValue = value;
             m_valueType = ValueType.Int;
         }
 
-        public EventProperty(string eventName, bool value)
+        public EventProperty(string name, bool value)
         {
-            m_name = eventName;
+            m_name = name;
             m_boolValue = value;
             m_valueType = ValueType.Bool;
         }

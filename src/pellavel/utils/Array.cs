@@ -153,41 +153,41 @@ namespace pellavel.utils
 
 		public static T[] AddToBegin<T>( T[] array, params T[] elements )
 		{
-			int from = elements != null ? elements.Length : 0;
+			int elementCount = elements != null ? elements.Length : 0;
 
 			// Returns the same array instance, which may be null, when there is nothing to add.
-			if ( from == 0 )
+			if ( elementCount == 0 )
 				return array;
 
-			int to = array != null ? array.Length : 0;
+			int arrayLength = array != null ? array.Length : 0;
 
-			T[] ext = new T[ to + from ];
+			T[] ext = new T[ arrayLength + elementCount ];
 
-			for ( int i = 0; i < from; i++ )
+			for ( int i = 0; i < elementCount; i++ )
 				ext[ i ] = elements[ i ];
 
-			for ( int i = 0; i < to; i++ )
-				ext[ from + i ] = array[ i ];
+			for ( int i = 0; i < arrayLength; i++ )
+				ext[ elementCount + i ] = array[ i ];
 
 			return ext;
 		}
 
 		public static T[] AddToEnd<T>( T[] array, params T[] elements )
 		{
-			int from = elements != null ? elements.Length : 0;
+			int elementCount = elements != null ? elements.Length : 0;
 
-			if ( from == 0 )
+			if ( elementCount == 0 )
 				return array;
 
-			int to = array != null ? array.Length : 0;
+			int arrayLength = array != null ? array.Length : 0;
 
-			T[] ext = new T[ to + from ];
+			T[] ext = new T[ arrayLength + elementCount ];
 
-			for ( int i = 0; i < to; i++ )
+			for ( int i = 0; i < arrayLength; i++ )
 				ext[ i ] = array[ i ];
 
-			for ( int i = 0; i < from; i++ )
-				ext[ to + i ] = elements[ i ];
+			for ( int i = 0; i < elementCount; i++ )
+				ext[ arrayLength + i ] = elements[ i ];
 
 			return ext;
 		}
@@ -251,20 +251,20 @@ namespace pellavel.utils
 		}
 
 		/// <summary>
-		/// Treats only the first realLenght slots as live; returns the new length and clears the
+		/// Treats only the first realLength slots as live; returns the new length and clears the
 		/// vacated slot so no reference is kept.
 		/// </summary>
 		public static int UnstableRemoveAt<T>( T[] array,
 											   int index,
-											   int realLenght )
+											   int realLength )
 		{
-			if ( array == null || realLenght <= 0 || index < 0 || index >= realLenght )
-				return realLenght;
+			if ( array == null || realLength <= 0 || index < 0 || index >= realLength )
+				return realLength;
 
-			--realLenght;
-			array[ index ] = array[ realLenght ];
-			array[ realLenght ] = default(T);
-			return realLenght;
+			--realLength;
+			array[ index ] = array[ realLength ];
+			array[ realLength ] = default(T);
+			return realLength;
 		}
 
 		public static byte[] Clone( byte[] src, int srcOffset, int count )
@@ -291,7 +291,7 @@ namespace pellavel.utils
 			// element otherwise.
 			int byteCount = src.Length * 4; // number of bytes
 
-			if ( System.BitConverter.IsLittleEndian == false )
+			if ( !System.BitConverter.IsLittleEndian )
 			{
 				System.Buffer.BlockCopy( src, 0, dst, dstOffset, byteCount );
 				 return byteCount;
@@ -311,7 +311,7 @@ namespace pellavel.utils
 									  int[] dst, int dstOffset, 
 									  int count )
 		{
-			if ( System.BitConverter.IsLittleEndian == false )
+			if ( !System.BitConverter.IsLittleEndian )
 			{
 				// dstOffset counts elements, so it is scaled to bytes for BlockCopy.
 				System.Buffer.BlockCopy( src, srcOffset, dst, dstOffset * 4, count * 4 );
@@ -334,7 +334,7 @@ namespace pellavel.utils
 		{
 			int byteCount = src.Length * 4; // number of bytes
 
-			if ( System.BitConverter.IsLittleEndian == false )
+			if ( !System.BitConverter.IsLittleEndian )
 			{
 				System.Buffer.BlockCopy( src, 0, dst, dstOffset, byteCount );
 				return byteCount;
@@ -354,7 +354,7 @@ namespace pellavel.utils
 									  float[] dst, int dstOffset, 
 									  int count )
 		{
-			if ( System.BitConverter.IsLittleEndian == false )
+			if ( !System.BitConverter.IsLittleEndian )
 			{
 				System.Buffer.BlockCopy( src, srcOffset, dst, dstOffset * 4, count * 4 );
 				return;
@@ -385,9 +385,7 @@ namespace pellavel.utils
 		{
 			// The bytes are promoted to int before shifting, so the top byte sets the sign bit
 			// correctly.
-			int result = src[ srcOffset ] << 24 | src[ srcOffset + 1 ] << 16 | src[ srcOffset + 2 ] << 8 | src[ srcOffset + 3 ];
-			
-			return result;
+			return src[ srcOffset ] << 24 | src[ srcOffset + 1 ] << 16 | src[ srcOffset + 2 ] << 8 | src[ srcOffset + 3 ];
 		}
 		
 		//=========================================================
