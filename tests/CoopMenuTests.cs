@@ -45,11 +45,11 @@ namespace Tests.CoopMenu
 			PlayerLoop.RunFrames( 40 );
 			Application.persistentDataPath = m_dir;
 			SceneManager.AddScene( "app", typeof( App ) );
-			SceneManager.AddScene( "main_menu", typeof( MainMenu ) );
-			SceneManager.AddScene( "level_map", typeof( HUDMap ) );
+			SceneManager.AddScene( App.MAIN_MENU_SCENE, typeof( MainMenu ) );
+			SceneManager.AddScene( App.MAP_SCENE, typeof( HUDMap ) );
 			SceneManager.AddScene( "level_survival", typeof( HUDMap ) );
-			SceneManager.AddScene( "final1", typeof( Final ) );
-			SceneManager.AddScene( "xbox_choose_user", typeof( XboxChooseUserScreen ) );
+			SceneManager.AddScene( App.FINAL_SCENE, typeof( Final ) );
+			SceneManager.AddScene( App.CHOOSE_USER_SCENE, typeof( XboxChooseUserScreen ) );
 			StopApp();
 			SceneManager.LoadScene( "app" );
 			PlayerLoop.RunFrames( 3 );
@@ -69,7 +69,7 @@ namespace Tests.CoopMenu
 			return Directory.Exists( Lobby.directory ) ? Directory.GetFiles( Lobby.directory, "*.json", SearchOption.AllDirectories ) : new string[0];
 		}
 
-		static T F<T>( object o, string name )
+		static T FieldValue<T>( object o, string name )
 		{
 			return (T)o.GetType().GetField( name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance ).GetValue( o );
 		}
@@ -80,21 +80,21 @@ namespace Tests.CoopMenu
 		static void SaveSettings( MainMenu menu )
 		{
 			menu.UI_OpenOptions();
-			F<OptionsWindow>( menu, "m_options" ).CloseWindow();
+			FieldValue<OptionsWindow>( menu, "m_options" ).CloseWindow();
 		}
 
 		static void NewHero( MainMenu menu, SelectHeroWindow select )
 		{
 			select.UI_SelectHero( -1 );
-			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+			FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 		}
 
 		// The player-name prompt comes first when no name is set; its name goes to the settings and the server.
 		static void EnterName( MainMenu menu, string name )
 		{
-			var prompt = F<EnterTextWindow>( menu, "_EnterPlayerNameWindow" );
+			var prompt = FieldValue<EnterTextWindow>( menu, "_EnterPlayerNameWindow" );
 			Assert.True( prompt.open );
-			F<InputField>( prompt, "_InputField" ).text = name;
+			FieldValue<InputField>( prompt, "_InputField" ).text = name;
 			prompt.UI_Submit();
 			PlayerLoop.RunFrames( 3 );
 			Assert.Equal( name, App.settings.playerName );
@@ -112,17 +112,17 @@ namespace Tests.CoopMenu
 			menu.UI_OnCoop();
 			PlayerLoop.RunFrames( 5 );
 			Assert.True( App.server.connected && App.server.onlineMode );
-			var regions = F<Dropdown>( menu, "_DropdownCoopRegions" ).options.Select( o => o.text ).ToArray();
+			var regions = FieldValue<Dropdown>( menu, "_DropdownCoopRegions" ).options.Select( o => o.text ).ToArray();
 			Assert.Equal( "Auto", regions[0] );
 			Assert.Equal( App.server.GetAvailableRegions().Length + 1, regions.Length );
 			Assert.StartsWith( PUNServer.GetRegionName( App.server.GetAvailableRegions()[0] ) + " [", regions[1] );
 
 			menu.UI_CreateCoopGame();
-			F<SelectHeroWindow>( menu, "_CoopSelectSaveWindow" ).UI_SelectHero( 0 );
-			var create = F<CreateCoopWindow>( menu, "_CreateCoopWindow" );
+			FieldValue<SelectHeroWindow>( menu, "_CoopSelectSaveWindow" ).UI_SelectHero( 0 );
+			var create = FieldValue<CreateCoopWindow>( menu, "_CreateCoopWindow" );
 			Assert.True( create.open );
-			F<InputField>( create, "_GameName" ).text = "Night raid";
-			F<InputField>( create, "_Password" ).text = "secret";
+			FieldValue<InputField>( create, "_GameName" ).text = "Night raid";
+			FieldValue<InputField>( create, "_Password" ).text = "secret";
 			create.UI_Create();
 			Assert.Empty( Rooms() );
 			EnterName( menu, "Alice" );
@@ -136,8 +136,8 @@ namespace Tests.CoopMenu
 
 			// The map's party panel names the co-op hero.
 			PlayerLoop.RunFrames( 3 );
-			object party = F<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
-			Assert.Equal( ( "Alice", "4" ), ( F<Text>( party, "_Name" ).text, F<Text>( party, "_HeroLevel" ).text ) );
+			object party = FieldValue<Array>( Object.FindObjectOfType<HUDMap>(), "_CoopPlayers" ).GetValue( 0 );
+			Assert.Equal( ( "Alice", "4" ), ( FieldValue<Text>( party, "_Name" ).text, FieldValue<Text>( party, "_HeroLevel" ).text ) );
 			// The started game republishes the save's difficulty and hero level for the list.
 			Assert.Equal( ( (byte)GameDifficulty.Easy, 4 ), ( Props()["gd"], Props()["hl"] ) );
 
@@ -162,24 +162,24 @@ namespace Tests.CoopMenu
 			menu.UI_OnCoopMode( 1 );
 			PlayerLoop.RunFrames( 5 );
 			Assert.True( App.server.lanMode );
-			var slot = F<RectTransform>( F<object>( menu, "_Coop" ), "_GameSlots" ).GetChild( 0 ).GetComponent<NetGameSlot>();
+			var slot = FieldValue<RectTransform>( FieldValue<object>( menu, "_Coop" ), "_GameSlots" ).GetChild( 0 ).GetComponent<NetGameSlot>();
 			Assert.Equal( "Cave", Text( slot, "_Name" ) );
 			Assert.Equal( "1/4", Text( slot, "_Players" ) );
 			Assert.Equal( "Hard", Text( slot, "_Difficulty" ) );
 			Assert.Equal( "Lv.7", Text( slot, "_HeroLevels" ) );
-			Assert.True( F<GameObject>( slot, "_Lock" ).activeSelf && slot.button.interactable );
+			Assert.True( FieldValue<GameObject>( slot, "_Lock" ).activeSelf && slot.button.interactable );
 
-			var password = F<EnterPasswordWindow>( menu, "_EnterPasswordWindow" );
-			var error = F<MessageWindow>( menu, "_ErrorWindow" );
+			var password = FieldValue<EnterPasswordWindow>( menu, "_EnterPasswordWindow" );
+			var error = FieldValue<MessageWindow>( menu, "_ErrorWindow" );
 			foreach( string pw in new[] { "wrong", "secret" } )
 			{
 				slot.UI_OnButton();
 				Assert.True( password.open );
-				F<InputField>( password, "_Password" ).text = pw;
+				FieldValue<InputField>( password, "_Password" ).text = pw;
 				password.UI_Submit();
 			}
 			Assert.Equal( Localization.GetUIText( "invalid_password" ), error.text );
-			var select = F<SelectHeroWindow>( menu, "_SelectHeroWindow" );
+			var select = FieldValue<SelectHeroWindow>( menu, "_SelectHeroWindow" );
 			Assert.True( select.open );
 			NewHero( menu, select );
 			EnterName( menu, "Carol" );
@@ -196,9 +196,9 @@ namespace Tests.CoopMenu
 			File.WriteAllText( Path.Combine( m_dir, "server_config.json" ), "{\"news\":{\"newsNumber\":3,\"autoOpen\":false,\"text\":\"Event week\"}}" );
 			File.WriteAllText( Path.Combine( m_dir, "changelog.txt" ), "v1.0.7: fixes" );
 			var menu = Start();
-			var news = F<NewsWindow>( menu, "_News" );
-			var sign = F<GameObject>( menu, "_HasNewsSign" );
-			var changelog = F<ChangelogWindow>( menu, "m_changeLog" );
+			var news = FieldValue<NewsWindow>( menu, "_News" );
+			var sign = FieldValue<GameObject>( menu, "_HasNewsSign" );
+			var changelog = FieldValue<ChangelogWindow>( menu, "m_changeLog" );
 			PlayerLoop.RunFrames( 2 );
 			// A first start takes the running version as seen.
 			Assert.True( sign.activeSelf && !news.open && !changelog.open );
@@ -209,14 +209,14 @@ namespace Tests.CoopMenu
 			SaveSettings( menu );
 
 			menu = Start();
-			Assert.False( F<GameObject>( menu, "_HasNewsSign" ).activeSelf );
+			Assert.False( FieldValue<GameObject>( menu, "_HasNewsSign" ).activeSelf );
 
 			File.WriteAllText( Path.Combine( m_dir, "server_config.json" ), "{\"news\":{\"newsNumber\":4,\"autoOpen\":true,\"text\":\"Patch\"}}" );
 			string menuData = Path.Combine( m_dir, "main_menu.json" );
 			File.WriteAllText( menuData, File.ReadAllText( menuData ).Replace( "\"" + App.gameVersion + "\"", "\"1.0.6\"" ) );
 			menu = Start();
-			news = F<NewsWindow>( menu, "_News" );
-			changelog = F<ChangelogWindow>( menu, "m_changeLog" );
+			news = FieldValue<NewsWindow>( menu, "_News" );
+			changelog = FieldValue<ChangelogWindow>( menu, "m_changeLog" );
 			Assert.True( news.open );
 			PlayerLoop.RunFrames( 2 );
 			Assert.False( changelog.open );
@@ -229,7 +229,7 @@ namespace Tests.CoopMenu
 
 			menu = Start();
 			PlayerLoop.RunFrames( 2 );
-			Assert.False( F<ChangelogWindow>( menu, "m_changeLog" ).open || F<NewsWindow>( menu, "_News" ).open );
+			Assert.False( FieldValue<ChangelogWindow>( menu, "m_changeLog" ).open || FieldValue<NewsWindow>( menu, "_News" ).open );
 		}
 
 		[Fact]
@@ -247,18 +247,18 @@ namespace Tests.CoopMenu
 
 			Object.FindObjectOfType<Final>().UI_LoadMainMenu();
 			var menu = Object.FindObjectOfType<MainMenu>();
-			var trophy = F<MainMenu.Trophy>( menu, "_TrophyStory" );
-			Assert.True( F<GameObject>( menu, "_TrophiesObject" ).activeSelf && trophy._Object.activeSelf && trophy._Effect.activeSelf );
+			var trophy = FieldValue<MainMenu.Trophy>( menu, "_TrophyStory" );
+			Assert.True( FieldValue<GameObject>( menu, "_TrophiesObject" ).activeSelf && trophy._Object.activeSelf && trophy._Effect.activeSelf );
 			Assert.True( App.social.IsAchievementComplete( "questSavePrincessFinal" ) );
 
 			menu.UI_StoryCompleteTrophy();
 			PlayerLoop.RunFrames( 40 );
 			var final = Object.FindObjectOfType<Final>();
 			Assert.Null( App.game );
-			Assert.True( F<GameObject>( final, "_Princess" ).activeSelf && !F<GameObject>( final, "_Ship" ).activeSelf );
-			var avatars = F<rpg.gameobject.HeroAvatar[]>( final, "_HeroAvatars" );
+			Assert.True( FieldValue<GameObject>( final, "_Princess" ).activeSelf && !FieldValue<GameObject>( final, "_Ship" ).activeSelf );
+			var avatars = FieldValue<rpg.gameobject.HeroAvatar[]>( final, "_HeroAvatars" );
 			Assert.Equal( new[] { true, false, false, false }, avatars.Select( a => a.gameObject.activeSelf ) );
-			Assert.Equal( "HeroCustom_hair3", F<Image>( avatars[0], "_Hair" ).sprite.name );
+			Assert.Equal( "HeroCustom_hair3", FieldValue<Image>( avatars[0], "_Hair" ).sprite.name );
 			Assert.Null( Final.overrideStoryData );
 		}
 
@@ -270,7 +270,7 @@ namespace Tests.CoopMenu
 			App.game.firstHero.level = 4;
 			App.SaveGame();
 			var menu = Start();
-			Assert.False( F<GameObject>( menu, "_GameEventOn" ).activeSelf );
+			Assert.False( FieldValue<GameObject>( menu, "_GameEventOn" ).activeSelf );
 
 			App.StartSingle( 0, GameDifficulty.None, null );
 			App.game.firstHero.level = 5;
@@ -278,13 +278,13 @@ namespace Tests.CoopMenu
 			App.social.social.SetLeaderboardScore( "Halloween", 1234 );
 			App.SaveSettings();
 			menu = Start();
-			Assert.True( F<GameObject>( menu, "_GameEventOn" ).activeSelf && F<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
-			Assert.Equal( "1234", F<Text>( menu, "_GameEventScore" ).text );
+			Assert.True( FieldValue<GameObject>( menu, "_GameEventOn" ).activeSelf && FieldValue<GameObject>( menu, "_GameEventOpenEffect" ).activeSelf );
+			Assert.Equal( "1234", FieldValue<Text>( menu, "_GameEventScore" ).text );
 			menu.UI_OpenLeaderboard( "Halloween" );
 			Assert.Equal( "Stats", Steamworks.SteamFriends.overlay );
 
 			menu.UI_PlaySurvival( "level_survival" );
-			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+			FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 			PlayerLoop.RunFrames( 40 );
 			Assert.Equal( "level_survival", SceneManager.GetActiveScene().name );
 			Assert.Equal( -1, App.game.saveIndex );
@@ -306,23 +306,23 @@ namespace Tests.CoopMenu
 			menu.UI_ReportFrom2Z();
 			PlayerLoop.RunFrames( 2 );
 			var window = Object.FindObjectOfType<UserReportWindow>();
-			F<InputField>( window, "_Subject" ).text = "Stuck";
-			F<InputField>( window, "_Description" ).text = "The bridge does not open.";
+			FieldValue<InputField>( window, "_Subject" ).text = "Stuck";
+			FieldValue<InputField>( window, "_Description" ).text = "The bridge does not open.";
 			window.UI_Submit();
 			PlayerLoop.RunFrames( 2 );
-			Assert.Equal( Color.red, F<InputField>( window, "_Email" ).image.color );
-			Assert.Equal( Color.white, F<InputField>( window, "_Subject" ).image.color );
+			Assert.Equal( Color.red, FieldValue<InputField>( window, "_Email" ).image.color );
+			Assert.Equal( Color.white, FieldValue<InputField>( window, "_Subject" ).image.color );
 			string reports = Path.Combine( m_dir, "UserReports" );
 			Assert.False( Directory.Exists( reports ) );
 
-			F<InputField>( window, "_Email" ).text = "player@example.com";
-			F<Toggle>( window, "_TypePerfomance" ).isOn = true;
-			F<Toggle>( window, "_TypeBug" ).isOn = true;
-			F<Toggle>( window, "_AttachLog" ).isOn = true;
+			FieldValue<InputField>( window, "_Email" ).text = "player@example.com";
+			FieldValue<Toggle>( window, "_TypePerfomance" ).isOn = true;
+			FieldValue<Toggle>( window, "_TypeBug" ).isOn = true;
+			FieldValue<Toggle>( window, "_AttachLog" ).isOn = true;
 			// A screenshot taken, then unticked, is not sent.
-			F<Toggle>( window, "_AttachScreenshot" ).isOn = true;
+			FieldValue<Toggle>( window, "_AttachScreenshot" ).isOn = true;
 			PlayerLoop.RunFrames( 1 );
-			F<Toggle>( window, "_AttachScreenshot" ).isOn = false;
+			FieldValue<Toggle>( window, "_AttachScreenshot" ).isOn = false;
 			window.UI_Submit();
 			PlayerLoop.RunFrames( 70 );
 			Assert.False( Object.FindObjectOfType<UserReportWindow>() );
@@ -345,13 +345,13 @@ namespace Tests.CoopMenu
 				SceneManager.LoadScene( "intro" );
 				PlayerLoop.RunFrames( 1 );
 				var intro = Object.FindObjectOfType<Intro>();
-				object shown = F<object>( intro, platform == null ? "_Default" : "_Xbox" );
-				object hidden = F<object>( intro, platform == null ? "_Xbox" : "_Default" );
-				Assert.True( F<Text>( shown, "_StartText" ).gameObject.activeSelf );
-				Assert.False( F<Button>( hidden, "_SkipButton" ).gameObject.activeSelf );
+				object shown = FieldValue<object>( intro, platform == null ? "_Default" : "_Xbox" );
+				object hidden = FieldValue<object>( intro, platform == null ? "_Xbox" : "_Default" );
+				Assert.True( FieldValue<Text>( shown, "_StartText" ).gameObject.activeSelf );
+				Assert.False( FieldValue<Button>( hidden, "_SkipButton" ).gameObject.activeSelf );
 
-				var showSkip = F<Button>( shown, "_ShowSkipButton" );
-				var skip = F<Button>( shown, "_SkipButton" );
+				var showSkip = FieldValue<Button>( shown, "_ShowSkipButton" );
+				var skip = FieldValue<Button>( shown, "_SkipButton" );
 				skip.gameObject.SetActive( false );
 				PlayerLoop.RunFrames( 1 );
 				Assert.Equal( showSkip.gameObject, UI.selectedOrDelayedGameObject );
@@ -368,7 +368,7 @@ namespace Tests.CoopMenu
 			Environment.SetEnvironmentVariable( "UNITY_PLATFORM", "XboxOne" );
 			Assert.Null( Start() );
 			var screen = Object.FindObjectOfType<XboxChooseUserScreen>();
-			Assert.Equal( App.xboxUser.gameTag, F<Text>( screen, "_CurrentUserName" ).text );
+			Assert.Equal( App.xboxUser.gameTag, FieldValue<Text>( screen, "_CurrentUserName" ).text );
 			FieldInfo state = typeof( XboxChooseUserScreen ).GetField( "m_state", BindingFlags.NonPublic | BindingFlags.Instance );
 
 			screen.ShowUserPicker();

@@ -41,7 +41,7 @@ namespace Tests.InGame
 			return Object.Instantiate( Resources.Load<T>( "InGameTests/" + typeof( T ).Name ) );
 		}
 
-		static T F<T>( object o, string name )
+		static T FieldValue<T>( object o, string name )
 		{
 			for ( Type t = o.GetType(); t != null; t = t.BaseType )
 			{
@@ -54,7 +54,7 @@ namespace Tests.InGame
 
 		static bool On( object o, string name )
 		{
-			return F<Component>( o, name ).gameObject.activeSelf;
+			return FieldValue<Component>( o, name ).gameObject.activeSelf;
 		}
 
 		static void Frames( int n )
@@ -137,7 +137,7 @@ namespace Tests.InGame
 		public void MapHudPausesOnCancelAndPauseShowsThePartyAndTheLostServer()
 		{
 			HUDMap hud = StartGame( GameDifficulty.Normal );
-			var pause = F<PauseWindow>( hud, "_PauseWindow" );
+			var pause = FieldValue<PauseWindow>( hud, "_PauseWindow" );
 			Press( KeyCode.Escape );
 			Assert.True( pause.open && hud.paused );
 			Press( KeyCode.Escape );
@@ -146,7 +146,7 @@ namespace Tests.InGame
 			Assert.True( pause.open );
 			Press( KeyCode.P );
 			Assert.False( pause.open || hud.paused );
-			Assert.False( F<GameObject>( hud, "_CoopObject" ).activeSelf );
+			Assert.False( FieldValue<GameObject>( hud, "_CoopObject" ).activeSelf );
 
 			App.game.gameMode = GameMode.Coop;
 			Hero local = App.game.firstHero;
@@ -158,48 +158,48 @@ namespace Tests.InGame
 			App.coop.AddPlayer( player );
 			Frames( 1 );
 			App.coop.RemovePlayer( 2 );
-			Array slots = F<Array>( hud, "_CoopPlayers" );
+			Array slots = FieldValue<Array>( hud, "_CoopPlayers" );
 			object p0 = slots.GetValue( 0 ), p1 = slots.GetValue( 1 );
-			Assert.Equal( ( "50", "1", 90f ), ( F<Text>( p0, "_Health" ).text, F<Text>( p0, "_HeroLevel" ).text, F<Slider>( p0, "_HealthBar" ).maxValue ) );
-			Assert.False( F<Text>( p0, "_Name" ).gameObject.activeSelf );
-			Assert.Equal( ( "Bob", "30", "7", 80f, 30f ), ( F<Text>( p1, "_Name" ).text, F<Text>( p1, "_Health" ).text, F<Text>( p1, "_HeroLevel" ).text, F<Slider>( p1, "_HealthBar" ).maxValue, F<Slider>( p1, "_HealthBar" ).value ) );
-			Assert.Same( F<Sprite[]>( hud, "_CoopIndicators" )[1], F<Image>( p1, "_CoopIndicator" ).sprite );
-			Assert.NotNull( F<Image>( p1, "_Icon" ).sprite );
-			Assert.Equal( new[] { true, true, false, false }, Enumerable.Range( 0, 4 ).Select( i => F<GameObject>( slots.GetValue( i ), "_Object" ).activeSelf ) );
+			Assert.Equal( ( "50", "1", 90f ), ( FieldValue<Text>( p0, "_Health" ).text, FieldValue<Text>( p0, "_HeroLevel" ).text, FieldValue<Slider>( p0, "_HealthBar" ).maxValue ) );
+			Assert.False( FieldValue<Text>( p0, "_Name" ).gameObject.activeSelf );
+			Assert.Equal( ( "Bob", "30", "7", 80f, 30f ), ( FieldValue<Text>( p1, "_Name" ).text, FieldValue<Text>( p1, "_Health" ).text, FieldValue<Text>( p1, "_HeroLevel" ).text, FieldValue<Slider>( p1, "_HealthBar" ).maxValue, FieldValue<Slider>( p1, "_HealthBar" ).value ) );
+			Assert.Same( FieldValue<Sprite[]>( hud, "_CoopIndicators" )[1], FieldValue<Image>( p1, "_CoopIndicator" ).sprite );
+			Assert.NotNull( FieldValue<Image>( p1, "_Icon" ).sprite );
+			Assert.Equal( new[] { true, true, false, false }, Enumerable.Range( 0, 4 ).Select( i => FieldValue<GameObject>( slots.GetValue( i ), "_Object" ).activeSelf ) );
 			// The local hero's slot shows the name and indicator once it has a co-op player.
 			App.coop.AddPlayer( player );
 			App.coop.AddPlayer( new RemotePlayer { playerID = 1, coopID = 0, name = "Ann", hero = local, health = 50, maxHealth = 90 } );
 			Frames( 1 );
-			Assert.True( F<Text>( p0, "_Name" ).gameObject.activeSelf && F<Image>( p0, "_CoopIndicator" ).gameObject.activeSelf );
+			Assert.True( FieldValue<Text>( p0, "_Name" ).gameObject.activeSelf && FieldValue<Image>( p0, "_CoopIndicator" ).gameObject.activeSelf );
 			App.game.gameMode = GameMode.Single;
 
-			Assert.False( F<Window>( hud, "_DisconnectedWindow" ).open );
+			Assert.False( FieldValue<Window>( hud, "_DisconnectedWindow" ).open );
 			App.server.Disconnect( null );
 			Frames( 3 );
-			Assert.True( F<Window>( hud, "_DisconnectedWindow" ).open );
+			Assert.True( FieldValue<Window>( hud, "_DisconnectedWindow" ).open );
 		}
 
 		[Fact]
 		public void PauseWindowSetsDifficultyFollowsOpenLevelsAndOpensOptionsRateUsAndReport()
 		{
 			HUDMap hud = StartGame( GameDifficulty.Hard );
-			var pause = F<PauseWindow>( hud, "_PauseWindow" );
-			var difficulty = F<ListControl>( pause, "_Difficulty" );
+			var pause = FieldValue<PauseWindow>( hud, "_PauseWindow" );
+			var difficulty = FieldValue<ListControl>( pause, "_Difficulty" );
 			pause.OpenWindow();
-			Assert.Equal( "Hard", F<Text>( difficulty, "_Value" ).text );
+			Assert.Equal( "Hard", FieldValue<Text>( difficulty, "_Value" ).text );
 			difficulty.UI_Prev();
 			Assert.Equal( GameDifficulty.Normal, App.game.difficulty );
-			Assert.True( F<Button>( difficulty, "_Prev" ).interactable );
+			Assert.True( FieldValue<Button>( difficulty, "_Prev" ).interactable );
 			Assert.True( On( pause, "_GoCamp" ) );
-			Assert.False( F<Button>( pause, "_GoCamp" ).interactable || On( pause, "_GoTavern" ) || On( pause, "_GoSwamp" ) );
+			Assert.False( FieldValue<Button>( pause, "_GoCamp" ).interactable || On( pause, "_GoTavern" ) || On( pause, "_GoSwamp" ) );
 			pause.CloseWindow();
 
 			App.game.gameVariables.OpenLevel( "level_camp" );
 			App.game.gameVariables.OpenLevel( Game.TAVERN_LEVEL );
 			App.game.currentLocationID = "level_survival_graveyard";
 			pause.OpenWindow();
-			Assert.False( F<Button>( difficulty, "_Prev" ).interactable );
-			Assert.True( F<Button>( pause, "_GoCamp" ).interactable && On( pause, "_GoTavern" ) && F<Button>( pause, "_GoTavern" ).interactable );
+			Assert.False( FieldValue<Button>( difficulty, "_Prev" ).interactable );
+			Assert.True( FieldValue<Button>( pause, "_GoCamp" ).interactable && On( pause, "_GoTavern" ) && FieldValue<Button>( pause, "_GoTavern" ).interactable );
 			Assert.False( On( pause, "_GoSwamp" ) );
 			App.game.currentLocationID = App.MAP_SCENE;
 
@@ -217,7 +217,7 @@ namespace Tests.InGame
 			Assert.True( report.open );
 			// Closed while its screenshot is pending: the capture, answered later, still gives the pause window back.
 			Frames( 1 );
-			F<Toggle>( report, "_AttachScreenshot" ).isOn = true;
+			FieldValue<Toggle>( report, "_AttachScreenshot" ).isOn = true;
 			Assert.False( pause.gameObject.activeSelf );
 			report.UI_Cancel();
 			pause.UI_Report();
@@ -236,27 +236,27 @@ namespace Tests.InGame
 			var sword = new Weapon { itemID = "sword", instanceID = "sword1" };
 			sword.weaponParams.damage = 12;
 			Assert.Equal( "Equip Drop", Buttons( w, InSlot( sword, 1, inv, hero ), hero ) );
-			Assert.Equal( "12", F<Text>( w, "_DamageValue" ).text );
+			Assert.Equal( "12", FieldValue<Text>( w, "_DamageValue" ).text );
 			Assert.True( On( w, "_DamageValue" ) );
 			Assert.False( On( w, "_ArmorValue" ) );
 			Assert.Equal( "Unequip Drop", Buttons( w, InSlot( sword, 1, UISlot.SlotType.Weapon, hero ), hero ) );
 
 			Assert.Equal( "Equip Drop", Buttons( w, InSlot( new Hat { itemID = "cap", armor = 3 }, 1, inv, hero ), hero ) );
-			Assert.Equal( "3", F<Text>( w, "_ArmorValue" ).text );
+			Assert.Equal( "3", FieldValue<Text>( w, "_ArmorValue" ).text );
 			Assert.Equal( "Unequip Drop", Buttons( w, InSlot( new Shield { itemID = "buckler", block = 4 }, 1, UISlot.SlotType.Shield, hero ), hero ) );
-			Assert.Equal( "4", F<Text>( w, "_ArmorValue" ).text );
+			Assert.Equal( "4", FieldValue<Text>( w, "_ArmorValue" ).text );
 
 			UIItem heal = InSlot( NewItem( Item.ItemType.Heal, 25 ), 3, inv, hero );
 			Assert.Equal( "Use Drop", Buttons( w, heal, hero ) );
 			Assert.Equal( InventoryItemWindow.UseType.Heal, w.useType );
-			Assert.Equal( "25", F<Text>( w, "_UseValue" ).text );
-			Assert.Equal( "42", F<Text>( w, "_HealthValue" ).text );
-			Assert.Equal( "3", F<Text>( w, "_ItemAmount" ).text );
-			Assert.True( On( w, "_ItemAmount" ) && On( w, "_QuickPanel" ) && F<GameObject>( w, "_Heal" ).activeSelf );
+			Assert.Equal( "25", FieldValue<Text>( w, "_UseValue" ).text );
+			Assert.Equal( "42", FieldValue<Text>( w, "_HealthValue" ).text );
+			Assert.Equal( "3", FieldValue<Text>( w, "_ItemAmount" ).text );
+			Assert.True( On( w, "_ItemAmount" ) && On( w, "_QuickPanel" ) && FieldValue<GameObject>( w, "_Heal" ).activeSelf );
 
 			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Heal, -10 ), 1, inv, hero ), hero ) );
 			Assert.Equal( InventoryItemWindow.UseType.Poison, w.useType );
-			Assert.False( F<GameObject>( w, "_Heal" ).activeSelf || On( w, "_ItemAmount" ) );
+			Assert.False( FieldValue<GameObject>( w, "_Heal" ).activeSelf || On( w, "_ItemAmount" ) );
 			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Explosion, 50 ), 1, inv, hero ), hero ) );
 			Assert.Equal( InventoryItemWindow.UseType.Explosion, w.useType );
 			Assert.Equal( "Use Drop", Buttons( w, InSlot( NewItem( Item.ItemType.Trap, 50 ), 1, inv, hero ), hero ) );
@@ -272,7 +272,7 @@ namespace Tests.InGame
 			QHEvents.sendEvent = ( id, type, p ) => sent.Add( ( id, type, p ) );
 			hero.backpack.Put( heal.gameItem, 3 );
 			w.SetItem( heal, hero );
-			QuickPanel panel = F<QuickPanel>( w, "_QuickPanel" );
+			QuickPanel panel = FieldValue<QuickPanel>( w, "_QuickPanel" );
 			panel.slots[2].button.onClick.Invoke();
 			var set = (QHEvents.SetQuickPanelItemParams)sent.Single().p;
 			Assert.Equal( ( "h1", QHEventType.S2S_SetQuickPanelItem ), ( sent[0].id, sent[0].type ) );
@@ -281,7 +281,7 @@ namespace Tests.InGame
 			hero.quickPanel.SetItem( 2, heal.gameItem.instanceID );
 			w.SetItem( heal, hero );
 			Assert.Equal( 3, panel.slots[2].item.amount );
-			F<Animator>( w, "_Animator" ).Play( "On" );
+			FieldValue<Animator>( w, "_Animator" ).Play( "On" );
 			Input.HoldKey( KeyCode.Alpha3 );
 			UI.SetInput( GameInput.singlePlayerInput );
 			Frames( 1 );
@@ -321,13 +321,13 @@ namespace Tests.InGame
 			w.drop = n => dropped = n;
 			Sprite icon = Sprite.Create( new Texture2D( 4, 4 ), new Rect( 0, 0, 4, 4 ), Vector2.zero );
 			w.Reset( icon, 7 );
-			Assert.Equal( "7", F<Text>( w, "_Amount" ).text );
-			Assert.Same( icon, F<Image>( w, "_ItemIcon" ).sprite );
+			Assert.Equal( "7", FieldValue<Text>( w, "_Amount" ).text );
+			Assert.Same( icon, FieldValue<Image>( w, "_ItemIcon" ).sprite );
 			w.UI_Drop();
 			Assert.Equal( 7, dropped );
 
 			w.Reset( icon, 1000 );
-			F<Slider>( w, "_AmountSlider" ).value = 1;
+			FieldValue<Slider>( w, "_AmountSlider" ).value = 1;
 			w.OpenWindow();
 			UI.SetInput( GameInput.singlePlayerInput );
 			var steps = new List<int>();
@@ -335,14 +335,14 @@ namespace Tests.InGame
 			for ( int i = 0; i < 400; i++ )
 			{
 				Frames( 1 );
-				int before = (int)F<Slider>( w, "_AmountSlider" ).value;
+				int before = (int)FieldValue<Slider>( w, "_AmountSlider" ).value;
 				w.ManualUpdate( Time.deltaTime );
-				int step = (int)F<Slider>( w, "_AmountSlider" ).value - before;
+				int step = (int)FieldValue<Slider>( w, "_AmountSlider" ).value - before;
 				if ( step != 0 )
 					steps.Add( step );
 			}
 			Assert.Equal( Enumerable.Repeat( 1, 6 ).Concat( Enumerable.Repeat( 5, 6 ) ).Concat( Enumerable.Repeat( 25, 6 ) ).Concat( new[] { 100 } ), steps.Take( 19 ) );
-			Assert.Equal( 1000f, F<Slider>( w, "_AmountSlider" ).value );
+			Assert.Equal( 1000f, FieldValue<Slider>( w, "_AmountSlider" ).value );
 
 			Frames( 2 );
 			w.ManualUpdate( Time.deltaTime );
@@ -367,18 +367,18 @@ namespace Tests.InGame
 			var conversation = new Journal.Conversation();
 			var chosen = new List<string>();
 			dialog.ReinitDialog( new QHEvents.StartDialogParams { heroID = "h1", npcID = "npc_smith", npcIcon = "Icons/NPC/smith" }, conversation, s => chosen.Add( s ) );
-			Assert.Equal( "npc_smith", F<Text>( dialog, "_NPCName" ).text );
-			Assert.Equal( 1, F<RectTransform>( dialog, "_NPCIcon" ).childCount );
+			Assert.Equal( "npc_smith", FieldValue<Text>( dialog, "_NPCName" ).text );
+			Assert.Equal( 1, FieldValue<RectTransform>( dialog, "_NPCIcon" ).childCount );
 
 			dialog.SetSpeech( Speech( "Lv.", true ), "npc1" );
-			Assert.Equal( "Lv.", F<Text>( dialog, "_Text" ).text );
+			Assert.Equal( "Lv.", FieldValue<Text>( dialog, "_Text" ).text );
 			for ( int i = 1; i <= 4; i++ )
 				dialog.SetSpeech( Speech( "answer_" + i, false, true ), "sender" + i );
-			var answers = new[] { 1, 2, 3 }.Select( i => F<DialogAnswer>( dialog, "_AnswerText" + i ) ).ToArray();
+			var answers = new[] { 1, 2, 3 }.Select( i => FieldValue<DialogAnswer>( dialog, "_AnswerText" + i ) ).ToArray();
 			Assert.All( answers, a => Assert.True( a.gameObject.activeSelf ) );
-			Assert.Equal( "answer_3", F<Text>( answers[2], "_Text" ).text );
+			Assert.Equal( "answer_3", FieldValue<Text>( answers[2], "_Text" ).text );
 
-			F<Button>( answers[1], "_Button" ).onClick.Invoke();
+			FieldValue<Button>( answers[1], "_Button" ).onClick.Invoke();
 			Assert.Equal( new[] { "sender2" }, chosen );
 			Assert.Equal( new[] { ( false, "Lv." ), ( true, "answer_2" ) }, conversation.speeches.Select( s => ( s.hero, s.text ) ) );
 			Assert.All( answers, a => Assert.False( a.gameObject.activeSelf ) );
@@ -386,7 +386,7 @@ namespace Tests.InGame
 			var got = Make<GotItemsWindow>();
 			got.AddItem( new Hat { itemID = "cap" }, 2 );
 			got.AddItem( NewItem( Item.ItemType.Heal, 5 ), 1 );
-			Transform slots = F<Transform>( got, "_Slots" );
+			Transform slots = FieldValue<Transform>( got, "_Slots" );
 			Assert.Equal( 2, slots.childCount );
 			UISlot first = slots.GetChild( 0 ).GetComponent<UISlot>();
 			Assert.Equal( ( UISlot.SlotType.NonInteractable, 2, "cap" ), ( first.slotType, first.item.amount, first.item.gameItem.itemID ) );
@@ -401,12 +401,12 @@ namespace Tests.InGame
 			var dialog = Make<Dialog>();
 			var conversation = new Journal.Conversation();
 			var chosen = new List<string>();
-			var answer1 = F<DialogAnswer>( dialog, "_AnswerText1" );
+			var answer1 = FieldValue<DialogAnswer>( dialog, "_AnswerText1" );
 
 			dialog.ReinitDialog( new QHEvents.StartDialogParams { heroID = "remote", npcID = "npc_smith" }, conversation, s => chosen.Add( s ) );
 			dialog.SetSpeech( Speech( "answer_1", false, true ), "s1" );
-			Assert.False( F<Button>( dialog, "_ButtonNext" ).interactable );
-			F<Button>( answer1, "_Button" ).onClick.Invoke();
+			Assert.False( FieldValue<Button>( dialog, "_ButtonNext" ).interactable );
+			FieldValue<Button>( answer1, "_Button" ).onClick.Invoke();
 			Input.HoldKey( KeyCode.Z );
 			Frames( 1 );
 			dialog.ManualUpdate( 0 );
@@ -438,24 +438,24 @@ namespace Tests.InGame
 
 			slot.UpdateSlot( hero );
 			Assert.True( slot.gameObject.activeSelf );
-			Assert.Equal( "1", F<Text>( slot, "_SkillLevel" ).text );
-			Assert.Equal( "Lv.4", F<Text>( slot, "_NeededHeroLevel" ).text );
-			Assert.Equal( Color.white, F<Image>( slot, "_SkillIcon" ).color );
-			Assert.Equal( new[] { true, true, false, false }, new[] { "_SkillLevelObject", "_InQuickPanelObject", "_ReadyToUpgradeObject", "_NeededHeroLevel" }.Select( n => F<object>( slot, n ) is GameObject g ? g.activeSelf : On( slot, n ) ) );
+			Assert.Equal( "1", FieldValue<Text>( slot, "_SkillLevel" ).text );
+			Assert.Equal( "Lv.4", FieldValue<Text>( slot, "_NeededHeroLevel" ).text );
+			Assert.Equal( Color.white, FieldValue<Image>( slot, "_SkillIcon" ).color );
+			Assert.Equal( new[] { true, true, false, false }, new[] { "_SkillLevelObject", "_InQuickPanelObject", "_ReadyToUpgradeObject", "_NeededHeroLevel" }.Select( n => FieldValue<object>( slot, n ) is GameObject g ? g.activeSelf : On( slot, n ) ) );
 
 			hero.level = 4;
 			hero.skillPoints = 1;
 			slot.UpdateSlot( hero );
-			Assert.True( F<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
+			Assert.True( FieldValue<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
 
 			skill.skillLevel = 0;
 			hero.level = 1;
 			hero.quickSkills.Clear();
 			slot.UpdateSlot( hero );
-			Assert.Equal( "Lv.2", F<Text>( slot, "_NeededHeroLevel" ).text );
+			Assert.Equal( "Lv.2", FieldValue<Text>( slot, "_NeededHeroLevel" ).text );
 			Assert.True( On( slot, "_NeededHeroLevel" ) );
-			Assert.False( F<GameObject>( slot, "_SkillLevelObject" ).activeSelf || F<GameObject>( slot, "_InQuickPanelObject" ).activeSelf || F<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
-			Assert.Equal( F<Color>( slot, "_NotAvailableSkillColor" ), F<Image>( slot, "_SkillIcon" ).color );
+			Assert.False( FieldValue<GameObject>( slot, "_SkillLevelObject" ).activeSelf || FieldValue<GameObject>( slot, "_InQuickPanelObject" ).activeSelf || FieldValue<GameObject>( slot, "_ReadyToUpgradeObject" ).activeSelf );
+			Assert.Equal( FieldValue<Color>( slot, "_NotAvailableSkillColor" ), FieldValue<Image>( slot, "_SkillIcon" ).color );
 
 			slot.UpdateSlot( NewHero( "h2" ) );
 			Assert.False( slot.gameObject.activeSelf );
@@ -513,21 +513,21 @@ namespace Tests.InGame
 			// The password and text prompts enable submit only while their text is not empty.
 			var prompt = Make<EnterTextWindow>();
 			prompt.OpenWindow();
-			Assert.False( F<Button>( prompt, "_ButtonSubmit" ).interactable );
+			Assert.False( FieldValue<Button>( prompt, "_ButtonSubmit" ).interactable );
 			prompt.SetText( "Alice" );
 			prompt.ManualUpdate( 0 );
-			Assert.True( F<Button>( prompt, "_ButtonSubmit" ).interactable );
+			Assert.True( FieldValue<Button>( prompt, "_ButtonSubmit" ).interactable );
 			var password = Make<EnterPasswordWindow>();
-			F<InputField>( password, "_Password" ).text = "old";
+			FieldValue<InputField>( password, "_Password" ).text = "old";
 			password.OpenWindow();
 			password.ManualUpdate( 0 );
-			Assert.False( F<Button>( password, "_ButtonSubmit" ).interactable );
+			Assert.False( FieldValue<Button>( password, "_ButtonSubmit" ).interactable );
 
 			// A save slot's icon is made from the hero's portrait.
 			var slot = Make<GameSlot>();
 			var portrait = new Texture2D( 8, 8 );
 			slot.Init( "Lv.2", 3, null, portrait, null );
-			Assert.Same( portrait, F<Image>( slot, "_Icon" ).sprite.texture );
+			Assert.Same( portrait, FieldValue<Image>( slot, "_Icon" ).sprite.texture );
 		}
 	}
 }

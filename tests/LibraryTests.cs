@@ -256,13 +256,13 @@ namespace Tests.Library
 		[Fact]
 		public void Stat_RefusesBeforeInitEmptyNamesAndDuplicates()
 		{
-			var flag = typeof( StatSystem ).GetField( "m_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static );
-			var was = flag.GetValue( null );
+			var initializedField = typeof( StatSystem ).GetField( "m_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static );
+			var wasInitialized = initializedField.GetValue( null );
 			var early = new Tracker();
-			flag.SetValue( null, false );
+			initializedField.SetValue( null, false );
 			StatSystem.AddSystem( early );
 			StatSystem.SendEvent( "QH_early", new EventPropertyCollection() );
-			flag.SetValue( null, was );
+			initializedField.SetValue( null, wasInitialized );
 			StatSystem.Init();
 			StatSystem.SendEvent( "QH_late", new EventPropertyCollection() );
 			Assert.Empty( early.events );

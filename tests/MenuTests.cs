@@ -48,20 +48,20 @@ namespace Tests
 				PlayerLoop.RunFrame();
 		}
 
-		public static T F<T>( object o, string name )
+		public static T FieldValue<T>( object o, string name )
 		{
 			return (T)o.GetType().GetField( name, BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( o );
 		}
 
 		public static RectTransform Slots( MainMenu menu, string mode )
 		{
-			object m = F<object>( menu, mode );
+			object m = FieldValue<object>( menu, mode );
 			return (RectTransform)m.GetType().GetField( "_GameSlots" ).GetValue( m );
 		}
 
 		public static string[] SlotTexts( RectTransform slots )
 		{
-			return Enumerable.Range( 0, slots.childCount ).Select( i => F<Text>( slots.GetChild( i ).GetComponent<GameSlot>(), "_Text" ).text ).ToArray();
+			return Enumerable.Range( 0, slots.childCount ).Select( i => FieldValue<Text>( slots.GetChild( i ).GetComponent<GameSlot>(), "_Text" ).text ).ToArray();
 		}
 
 		public static void Click( RectTransform slots, int index )
@@ -74,8 +74,8 @@ namespace Tests
 		{
 			var slots = Slots( menu, "_Single" );
 			Click( slots, SlotTexts( slots ).ToList().IndexOf( "New game" ) );
-			F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Normal();
-			F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+			FieldValue<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Normal();
+			FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 			string file = SavePath( App.game.saveIndex );
 			string text = File.ReadAllText( file );
 			text = System.Text.RegularExpressions.Regex.Replace( text, "\"m_version\":\"[^\"]*\"", "\"m_version\":\"" + version + "\"" );
@@ -97,8 +97,8 @@ namespace Tests
 		public void StartShowsVersionSingleModeAndNewGame()
 		{
 			var menu = MenuRun.Start();
-			Assert.Equal( "v" + Application.version + "s", MenuRun.F<Text>( menu, "_GameVersion" ).text );
-			Assert.Equal( GameMode.Single, MenuRun.F<GameMode>( menu, "m_gameMode" ) );
+			Assert.Equal( "v" + Application.version + "s", MenuRun.FieldValue<Text>( menu, "_GameVersion" ).text );
+			Assert.Equal( GameMode.Single, MenuRun.FieldValue<GameMode>( menu, "m_gameMode" ) );
 			Assert.Equal( new[] { "New game" }, MenuRun.SlotTexts( MenuRun.Slots( menu, "_Single" ) ) );
 		}
 
@@ -107,10 +107,10 @@ namespace Tests
 		{
 			var menu = MenuRun.Start();
 			MenuRun.Click( MenuRun.Slots( menu, "_Single" ), 0 );
-			var difficulty = MenuRun.F<DifficultyWindow>( menu, "_DifficultyWindow" );
+			var difficulty = MenuRun.FieldValue<DifficultyWindow>( menu, "_DifficultyWindow" );
 			Assert.True( difficulty.open );
 			difficulty.UI_Hard();
-			var customisation = MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" );
+			var customisation = MenuRun.FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" );
 			Assert.True( customisation.open );
 			customisation.UI_Next( "hair" );
 			customisation.UI_Done();
@@ -181,7 +181,7 @@ namespace Tests
 			MenuRun.MakeSave( menu, "0.9.90", new DateTime( 2019, 1, 1 ) );
 			menu = MenuRun.Start( false );
 			MenuRun.Click( MenuRun.Slots( menu, "_Single" ), 0 );
-			var customisation = MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" );
+			var customisation = MenuRun.FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" );
 			Assert.True( customisation.open );
 			customisation.UI_Next( "body" );
 			customisation.UI_Done();
@@ -190,7 +190,7 @@ namespace Tests
 
 			menu = MenuRun.Start( false );
 			MenuRun.Click( MenuRun.Slots( menu, "_Single" ), 0 );
-			Assert.False( MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" ).open );
+			Assert.False( MenuRun.FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" ).open );
 		}
 
 		[Fact]
@@ -202,7 +202,7 @@ namespace Tests
 			menu = MenuRun.Start( false );
 			var slots = MenuRun.Slots( menu, "_Single" );
 			MenuRun.Click( slots, 3 );
-			var window = MenuRun.F<DeleteGameSaveWindow>( menu, "_DeleteGameSaveWindow" );
+			var window = MenuRun.FieldValue<DeleteGameSaveWindow>( menu, "_DeleteGameSaveWindow" );
 			Assert.True( window.open );
 
 			window.UI_DeleteSave( 0 );
@@ -224,14 +224,14 @@ namespace Tests
 				menu.UI_OnCouch();
 				MenuRun.Click( MenuRun.Slots( menu, "_Couch" ), 0 );
 				if ( !continued )
-					MenuRun.F<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Easy();
-				var couch = MenuRun.F<StartCouchWindow>( menu, "_StartCouchWindow" );
+					MenuRun.FieldValue<DifficultyWindow>( menu, "_DifficultyWindow" ).UI_Easy();
+				var couch = MenuRun.FieldValue<StartCouchWindow>( menu, "_StartCouchWindow" );
 				Assert.True( couch.open );
 				for ( int p = 0; p < 2; p++ )
 				{
 					couch.UI_Join( p );
-					MenuRun.F<SelectHeroWindow>( menu, "_SelectHeroWindow" ).UI_SelectHero( -1 );
-					MenuRun.F<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
+					MenuRun.FieldValue<SelectHeroWindow>( menu, "_SelectHeroWindow" ).UI_SelectHero( -1 );
+					MenuRun.FieldValue<CustomisationWindow>( menu, "_CustomisationWindow" ).UI_Done();
 					MenuRun.Frames( 2 );
 				}
 				couch.UI_Start();
@@ -250,14 +250,14 @@ namespace Tests
 		{
 			var menu = MenuRun.Start();
 			menu.UI_OpenOptions();
-			var options = MenuRun.F<OptionsWindow>( menu, "m_options" );
-			MenuRun.F<Slider>( options, "_SoundVolume" ).value = 0.5f;
-			MenuRun.F<Toggle>( options, "_AutoAttack" ).isOn = false;
-			MenuRun.F<Toggle>( options, "_Bloom" ).isOn = false;
-			var name = MenuRun.F<InputField>( options, "_PlayerName" );
+			var options = MenuRun.FieldValue<OptionsWindow>( menu, "m_options" );
+			MenuRun.FieldValue<Slider>( options, "_SoundVolume" ).value = 0.5f;
+			MenuRun.FieldValue<Toggle>( options, "_AutoAttack" ).isOn = false;
+			MenuRun.FieldValue<Toggle>( options, "_Bloom" ).isOn = false;
+			var name = MenuRun.FieldValue<InputField>( options, "_PlayerName" );
 			name.text = "Ann";
 			name.onEndEdit.Invoke( "Ann" );
-			var slots = MenuRun.F<RectTransform>( options, "_ControlsParent" );
+			var slots = MenuRun.FieldValue<RectTransform>( options, "_ControlsParent" );
 			var up = slots.GetChild( 0 ).GetComponent<ControlSlot>();
 			up.UI_Listen( 2 );
 			Input.HoldKey( KeyCode.K );
@@ -271,7 +271,7 @@ namespace Tests
 			Assert.False( App.settings.graphics.bloom );
 			Assert.Equal( "Ann", App.server.playerName );
 			Assert.Equal( KeyCode.K, GameInput.GetKeys( ControlType.Up )[2] );
-			options = MenuRun.F<OptionsWindow>( menu, "m_options" );
+			options = MenuRun.FieldValue<OptionsWindow>( menu, "m_options" );
 			options.UI_SetControlsToDefault();
 			Assert.Equal( KeyCode.None, GameInput.GetKeys( ControlType.Up )[2] );
 			options.UI_SetLanguage( "de" );
@@ -284,17 +284,17 @@ namespace Tests
 		{
 			var menu = MenuRun.Start();
 			menu.UI_OpenOptions();
-			var options = MenuRun.F<OptionsWindow>( menu, "m_options" );
+			var options = MenuRun.FieldValue<OptionsWindow>( menu, "m_options" );
 			MenuRun.Frames( 1 );
 			Input.HoldKey( KeyCode.Q );
 			MenuRun.Frames( 2 );
-			Assert.Equal( new[] { false, false, false, false, true }, new[] { "_ToggleControls", "_ToggleGraphics", "_ToggleAudio", "_ToggleGame", "_ToggleLanguage" }.Select( t => MenuRun.F<Toggle>( options, t ).isOn ) );
+			Assert.Equal( new[] { false, false, false, false, true }, new[] { "_ToggleControls", "_ToggleGraphics", "_ToggleAudio", "_ToggleGame", "_ToggleLanguage" }.Select( t => MenuRun.FieldValue<Toggle>( options, t ).isOn ) );
 			Input.HoldKey( KeyCode.E );
 			MenuRun.Frames( 2 );
-			Assert.True( MenuRun.F<Toggle>( options, "_ToggleControls" ).isOn );
+			Assert.True( MenuRun.FieldValue<Toggle>( options, "_ToggleControls" ).isOn );
 
 			int before = App.settings.graphics.resolutionIndex;
-			var resolution = MenuRun.F<ListControl>( options, "_Resolution" );
+			var resolution = MenuRun.FieldValue<ListControl>( options, "_Resolution" );
 			resolution.selectedIndex = before == 0 ? 1 : 0;
 			options.UI_ApplyGraphicsChanges();
 			Assert.Equal( resolution.selectedIndex, App.settings.graphics.resolutionIndex );
@@ -303,7 +303,7 @@ namespace Tests
 			MenuRun.Frames( 2 * 60 );
 			Assert.Equal( before, App.settings.graphics.resolutionIndex );
 			Assert.Equal( before, resolution.selectedIndex );
-			Assert.False( MenuRun.F<YesNoWindow>( options, "_ConfirmGraphicsChangesWindow" ).open );
+			Assert.False( MenuRun.FieldValue<YesNoWindow>( options, "_ConfirmGraphicsChangesWindow" ).open );
 		}
 
 		[Fact]
@@ -320,7 +320,7 @@ namespace Tests
 			}
 			finally
 			{
-				typeof( PlayerLoop ).GetProperty( "quitRequested" ).SetValue( null, false );
+				PlayerLoop.quitRequested = false;
 			}
 		}
 
@@ -332,11 +332,11 @@ namespace Tests
 			App.StartSingle( -1, GameDifficulty.Normal, null );
 			App.game.lastTipNumber = count - 1;
 			MenuRun.Frames( 1 );
-			Assert.Equal( Localization.GetUIText( "tip_" + count ), MenuRun.F<Text>( UnityEngine.Object.FindObjectOfType<Tip>(), "_Text" ).text );
+			Assert.Equal( Localization.GetUIText( "tip_" + count ), MenuRun.FieldValue<Text>( UnityEngine.Object.FindObjectOfType<Tip>(), "_Text" ).text );
 			MenuRun.Frames( 40 );
 			App.LoadNonGameScene( App.MAP_SCENE );
 			MenuRun.Frames( 1 );
-			Assert.Equal( Localization.GetUIText( "tip_1" ), MenuRun.F<Text>( UnityEngine.Object.FindObjectOfType<Tip>(), "_Text" ).text );
+			Assert.Equal( Localization.GetUIText( "tip_1" ), MenuRun.FieldValue<Text>( UnityEngine.Object.FindObjectOfType<Tip>(), "_Text" ).text );
 			MenuRun.Frames( 40 );
 		}
 
@@ -351,7 +351,7 @@ namespace Tests
 			Assert.Equal( 64, texture.width );
 			Assert.Equal( 64, texture.height );
 			Assert.Equal( new[] { "HeroCustom_hair3", "HeroCustom_glasses1", "HeroCustom_face1", "HeroCustom_body2" },
-				new[] { "_Hair", "_Glasses", "_Mask", "_Body" }.Select( n => MenuRun.F<Image>( render, n ).sprite.name ) );
+				new[] { "_Hair", "_Glasses", "_Mask", "_Body" }.Select( n => MenuRun.FieldValue<Image>( render, n ).sprite.name ) );
 		}
 	}
 }

@@ -32,12 +32,12 @@ namespace Tests.Social
 		}
 
 		// The game's side: SteamManager on its object runs Steam's callbacks each frame; App's Update runs social.Update.
-		static pellavel.social.Social Start( string p, object state = null )
+		static pellavel.social.Social Start( string idPrefix, object state = null )
 		{
 			if ( !SteamManager.Initialized )
 				new GameObject( "SteamManager" ).AddComponent<SteamManager>();
 			var social = new pellavel.social.Social();
-			social.Init( new[] { Ach( p + "kills", 120, p + "killsStat" ), Ach( p + "boss", 1 ) }, new ILeaderboardParams[] { new Board( p + "best" ) }, null, state );
+			social.Init( new[] { Ach( idPrefix + "kills", 120, idPrefix + "killsStat" ), Ach( idPrefix + "boss", 1 ) }, new ILeaderboardParams[] { new Board( idPrefix + "best" ) }, null, state );
 			social.Authenticate( null );
 			Frames( social );
 			return social;
@@ -145,11 +145,11 @@ namespace Tests.Social
 		[Fact]
 		public void AppSavesStateAtQuitAndHandsItBackAtNextStart()
 		{
-			Tests.MenuRun.Start();
+			MenuRun.Start();
 			rpg.App.social.social.SetLeaderboardScore( "Halloween", 321 );
 			Application.Quit();
-			typeof( PlayerLoop ).GetProperty( "quitRequested" ).SetValue( null, false );
-			Tests.MenuRun.Start( false );
+			PlayerLoop.quitRequested = false;
+			MenuRun.Start( false );
 			Assert.Equal( 321, rpg.App.social.GetLeaderboard( "Halloween" ).value );
 		}
 
