@@ -55,11 +55,11 @@ namespace UnityPlayer
 
 		static bool Run( string line )
 		{
-			string[] w = line.Split( ' ', 2 );
-			string rest = w.Length > 1 ? w[1].Trim() : "";
-			string[] a = rest.Split( ' ', 2, StringSplitOptions.RemoveEmptyEntries );
-			string arg = a.Length > 1 ? a[1] : null;
-			switch( w[0] )
+			string[] words = line.Split( ' ', 2 );
+			string rest = words.Length > 1 ? words[1].Trim() : "";
+			string[] pathAndRest = rest.Split( ' ', 2, StringSplitOptions.RemoveEmptyEntries );
+			string afterPath = pathAndRest.Length > 1 ? pathAndRest[1] : null;
+			switch( words[0] )
 			{
 				case "quit": return false;
 				case "frames": PlayerLoop.RunFrames( int.Parse( rest ) - 1 ); break;
@@ -69,10 +69,10 @@ namespace UnityPlayer
 					foreach( GameObject go in rest.Length > 0 ? new[] { Find( rest ) } : Roots() )
 						Dump( go, 0 );
 					break;
-				case "call": Call( Find( a[0] ), arg ); break;
+				case "call": Call( Find( pathAndRest[0] ), afterPath ); break;
 				case "click": Click( Find( rest ) ); break;
-				case "set": Set( Find( a[0] ), arg ?? "" ); break;
-				default: Console.WriteLine( "unknown command: " + w[0] + " (frames N, call PATH METHOD [ARG], click PATH, set PATH VALUE, key KEYCODE, load SCENE, dump [PATH], quit)" ); break;
+				case "set": Set( Find( pathAndRest[0] ), afterPath ?? "" ); break;
+				default: Console.WriteLine( "unknown command: " + words[0] + " (frames N, call PATH METHOD [ARG], click PATH, set PATH VALUE, key KEYCODE, load SCENE, dump [PATH], quit)" ); break;
 			}
 			return true;
 		}

@@ -48,9 +48,9 @@ namespace UnityEngine
 		public void SetActive( bool value )
 		{
 			if( m_activeSelf == value || m_destroyed ) return;
-			bool was = activeInHierarchy;
+			bool wasActive = activeInHierarchy;
 			m_activeSelf = value;
-			if( was != activeInHierarchy ) PlayerLoop.ActiveChanged( this, !was );
+			if( wasActive != activeInHierarchy ) PlayerLoop.ActiveChanged( this, !wasActive );
 		}
 
 		internal void ReplaceTransform( Type type )

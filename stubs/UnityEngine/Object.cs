@@ -75,12 +75,11 @@ namespace UnityEngine
 
 		public static T Instantiate<T>( T original, Vector3 position, Quaternion rotation, Transform parent ) where T : Object
 		{
-			T clone = (T)Serialization.Clone( original, parent, false, o =>
+			return (T)Serialization.Clone( original, parent, false, o =>
 			{
 				o.transform.position = position;
 				o.transform.rotation = rotation;
 			} );
-			return clone;
 		}
 
 		public static T FindObjectOfType<T>() where T : Object

@@ -81,17 +81,17 @@ namespace UnityEngine
 			foreach( Component c in src.m_components )
 			{
 				if( c is Transform || c.m_destroyed ) continue;
-				var n = (Component)New( c.GetType() );
-				n.m_gameObject = go;
-				if( c is Behaviour b ) ( (Behaviour)n ).m_enabled = b.m_enabled;
-				go.m_components.Add( n );
-				map[c] = n;
+				var copy = (Component)New( c.GetType() );
+				copy.m_gameObject = go;
+				if( c is Behaviour b ) ( (Behaviour)copy ).m_enabled = b.m_enabled;
+				go.m_components.Add( copy );
+				map[c] = copy;
 			}
 			foreach( Transform ch in src.transform.m_children )
 			{
-				GameObject cc = CloneTree( ch.gameObject, map );
-				cc.m_activeSelf = ch.gameObject.m_activeSelf;
-				cc.transform.SetParent( go.transform, false );
+				GameObject childCopy = CloneTree( ch.gameObject, map );
+				childCopy.m_activeSelf = ch.gameObject.m_activeSelf;
+				childCopy.transform.SetParent( go.transform, false );
 			}
 			return go;
 		}
